@@ -1,0 +1,21 @@
+/*
+ * Carries the name, template and path for a new project, passed as an EPLAN ActionCallingContext.
+ */
+using Eplan.EplApi.ApplicationFramework;
+
+namespace Form.Model
+{
+
+    public class CreatProject : ActionCallingContext
+    {
+        public string Name { get; set; }
+
+        public string Template { get; set; }
+
+        public string Path { get; set; }
+
+        public CreatProject()
+        {
+        }
+    }
+}

@@ -1,0 +1,44 @@
+/*
+ * Holds five separate PLC family entries; replacing any of them raises change notification,
+ * refreshing bound views.
+ */
+using PropertyChanged;
+using Stylet;
+
+
+namespace Form.Model
+{
+    /// <summary>
+    /// PLC信息
+    /// </summary>
+
+    [AddINotifyPropertyChangedInterface]
+
+    public class PLCData
+    {
+        /// <summary>
+        ///  PLC信息一实例
+        /// </summary>
+        public PLCInfo PLCInfo1 { get; set; }
+
+
+
+
+
+        /// <summary>
+        /// Entries two to five mirror the first.
+        /// </summary>
+        public PLCInfo PLCInfo2 { get; set; }
+
+
+        public PLCInfo PLCInfo3 { get; set; }
+
+
+        public PLCInfo PLCInfo4 { get; set; }
+
+
+        public PLCInfo PLCInfo5 { get; set; }
+
+
+    }
+}

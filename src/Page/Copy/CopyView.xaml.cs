@@ -1,0 +1,387 @@
+/*
+ * Shows the structure items to copy in an editable grid. The user can number the active
+ * destination level in sequence and invert the per-row source and destination selections, then
+ * confirm passes the whole collection to the caller's Copy callback. The collection is shared by
+ * reference: the constructor clears its destination values, AutoNum and the invert buttons change
+ * the items in place, and the callback receives those same objects. After the callback, unless
+ * Config.Instance.ManualNum is set, each item's value for the active level is sent to a label
+ * printer through ProtCard.SendMessageAsync.
+ */
+using System;
+using System.Threading.Tasks;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Input;
+using System.Windows.Media;
+
+namespace Form.Page.Copy
+{
+    /// <summary>
+    /// CopyView.xaml 的交互逻辑
+    /// 　　复制结构
+    /// </summary>
+    public partial class CopyView : Window
+    {
+        public Stylet.BindableCollection<global::Form.Model.CopyItem> CopyItems { get; set; }
+        public Action<Stylet.BindableCollection<global::Form.Model.CopyItem>> Copy { get; set; }
+        /// <summary>
+        /// TxtStep starts at 1 so AutoNum has a usable step even if the user never edits it; title
+        /// only sets the caption in the custom title bar.
+        /// </summary>
+        public CopyView(Stylet.BindableCollection<global::Form.Model.CopyItem> copyItems, Action<Stylet.BindableCollection<global::Form.Model.CopyItem>> copy, string title = "复制")
+        {
+            InitializeComponent();
+            TxtStep.Text = "1";
+            this.TxtTitle.Text = title;
+            CopyItems = copyItems;
+            Copy = copy;
+            // The chained assignment nulls Num and all three destination level values of every
+            // item, so the grid opens with blank targets. Every DstL1, DstL2 and DstL3 must be
+            // non-null or this throws.
+            foreach (var item in CopyItems)
+            {
+                item.Num = item.DstL1.Value = item.DstL2.Value = item.DstL3.Value = null;
+            }
+            EditGrid.ItemsSource = CopyItems;
+        }
+
+        /// <summary>
+        /// Records which of the two PthMax geometries Max last set; false matches the icon the XAML
+        /// starts with.
+        /// </summary>
+        bool isFull = false;
+        /// <summary>
+        /// 最大化
+        /// </summary>
+        /// <param name="sender"></param>
+        /// <param name="e"></param>
+        private void Max(object sender, MouseButtonEventArgs e)
+        {
+            isFull = !isFull;
+            // The full state sizes the window to SystemParameters.WorkArea from the top-left
+            // corner, so the taskbar stays visible.
+            if (isFull)
+            {
+                Top = 0;
+                Left = 0;
+                Width = SystemParameters.WorkArea.Width;
+                Height = SystemParameters.WorkArea.Height;
+                PthMax.Data = Geometry.Parse("M152 192h312v40H192v272h-40V192z m384 0h288a40 40 0 0 1 40 40v288a40 40 0 0 1-40 40h-288a40 40 0 0 1-40-40V232a40 40 0 0 1 40-40z m8 40v272h272V232h-272z");
+            }
+            else
+            {
+                PthMax.Data = Geometry.Parse("M880 112H144c-17.7 0-32 14.3-32 32v736c0 17.7 14.3 32 32 32h736c17.7 0 32-14.3 32-32V144c0-17.7-14.3-32-32-32z m-40 728H184V184h656v656z");
+            }
+        }
+
+        private void Min(object sender, MouseButtonEventArgs e)
+        {
+            this.WindowState = WindowState.Minimized;
+        }
+
+        /// <summary>
+        /// A double-click on the window toggles Max. A single press starts DragMove, which throws
+        /// when the left button is already released, and the catch absorbs that.
+        /// </summary>
+        private void Window_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
+        {
+            try
+            {
+                if (e.ClickCount == 2)
+                {
+                    if (sender == this)
+                    {
+                        Max(sender, e);
+                    }
+
+                }
+                else
+                {
+                    DragMove();
+                }
+            }
+            catch (Exception ex)
+            {
+            }
+        }
+
+        /// <summary>
+        /// Chooses the level that AutoNum and Confrim work on: 1 is DstL1, 2 is DstL2 and 3 is
+        /// DstL3. Any other value makes both skip every item.
+        /// </summary>
+        private int times = 1;
+        /// <summary>
+        /// TxtNum starts with placeholder text, and AutoNum reads it with int.Parse, which throws
+        /// on non-digits. Clicking the border swaps either placeholder for 1 before focusing and
+        /// leaves any other text unchanged.
+        /// </summary>
+        private void Border_MouseDown(object sender, MouseButtonEventArgs e)
+        {
+            if (TxtNum.Text == "起始数字")
+            {
+                TxtNum.Text = "1";
+            }
+            else if (TxtNum.Text == "内容递增步长")
+            {
+                TxtNum.Text = "1";
+            }
+            TxtNum.Focus();
+        }
+
+        private void Close(object sender, MouseButtonEventArgs e)
+        {
+            this.Close();
+        }
+
+        /// <summary>
+        /// Row i gets the start number plus step times i, plus the number HasIntChars finds in that
+        /// row's current value. The result goes into the active level and is mirrored into Num.
+        /// </summary>
+        private void AutoNum(object sender, RoutedEventArgs e)
+        {
+            // TryParse leaves step at 0 for blank or non-numeric text. Each case then turns 0 into
+            // 1, while a negative step counts down.
+            int.TryParse(TxtStep.Text, out int step);
+            for (int i = 0; i < CopyItems.Count; i++)
+            {
+                switch (times)
+                {
+                    case 1:
+                        step = (step == 0 ? 1 : step);
+                        var tmp1 = CopyItems[i].DstL1.Value;
+                        // Only num1, header1h, header1 and last1h from this call are used
+                        // afterwards; last1 is overwritten on the next line.
+                        StringHelper.HasIntChars( tmp1,out string header1h,out string header1,out string last1h,out string last1,out int num1);
+
+                        // Example: with TxtNum 5, step 2 and num1 0, rows 0, 1 and 2 get 5, 7 and
+                        // 9. With num1 10, row 1 would get 17. FormatException is thrown here when
+                        // TxtNum is not an integer.
+                        last1 = (num1 + (int.Parse(TxtNum.Text) + (step) * i)).ToString();
+                        // When header1h is empty, only the bare number is kept. Otherwise the
+                        // pieces are joined around the new number as header1h, header1, number,
+                        // last1h.
+                        var s1 = string.IsNullOrEmpty(header1h) ? last1 : ( header1h + header1 + last1 + last1h);
+                        CopyItems[i].Num = s1;
+                        CopyItems[i].DstL1.Value = s1;
+                        break;
+                    // Same steps as case 1, applied to DstL2; case 3 does the same for DstL3.
+                    case 2:
+                        step = (step == 0 ? 1 : step);
+                        var tmp2 = CopyItems[i].DstL2.Value;
+                        StringHelper.HasIntChars(tmp2, out string header2h, out string header2, out string last2h, out string last2, out int num2);
+                        last2 = (num2 + (int.Parse(TxtNum.Text) + (step) * i)).ToString();
+                        var s2 = string.IsNullOrEmpty(header2h) ? last2 : (header2h + header2 + last2 + last2h);
+                        CopyItems[i].Num = s2;
+                        CopyItems[i].DstL2.Value = s2;
+                        break;
+                    case 3:
+                        step = (step == 0 ? 1 : step);
+                        var tmp3 = CopyItems[i].DstL3.Value;
+                        StringHelper.HasIntChars(tmp3, out string header3h, out string header3, out string last3h, out string last3, out int num3);
+
+                        last3 = (num3 + (int.Parse(TxtNum.Text) + (step) * i)).ToString();
+                        var s3 = string.IsNullOrEmpty(header3h) ? last3 : (header3h + header3 + last3 + last3h);
+                        CopyItems[i].Num = s3;
+                        CopyItems[i].DstL3.Value = s3;
+                        break;
+                }
+            }
+        }
+
+        /// <summary>
+        /// Each invert button flips one flag on every row, so a mixed selection becomes its
+        /// complement. The other five handlers do the same for their own flag.
+        /// </summary>
+        private void DstL1Select_Click(object sender, RoutedEventArgs e)
+        {
+            foreach (var item in CopyItems)
+            {
+                item.DstL1Select = !item.DstL1Select;
+            }
+            EditGrid.ItemsSource = CopyItems;
+        }
+
+        private void DstL2Select_Click(object sender, RoutedEventArgs e)
+        {
+            foreach (var item in CopyItems)
+            {
+                item.DstL2Select = !item.DstL2Select;
+            }
+            EditGrid.ItemsSource = CopyItems;
+        }
+
+        private void DstL3Select_Click(object sender, RoutedEventArgs e)
+        {
+            foreach (var item in CopyItems)
+            {
+                item.DstL3Select = !item.DstL3Select;
+            }
+            EditGrid.ItemsSource = CopyItems;
+        }
+
+        private void Sour1Select_Click(object sender, RoutedEventArgs e)
+        {
+            foreach (var item in CopyItems)
+            {
+                item.Sour1Select = !item.Sour1Select;
+            }
+            EditGrid.ItemsSource = CopyItems;
+        }
+
+        private void SourL2Select_Click(object sender, RoutedEventArgs e)
+        {
+            foreach (var item in CopyItems)
+            {
+                item.SourL2Select = !item.SourL2Select;
+            }
+            EditGrid.ItemsSource = CopyItems;
+        }
+
+        private void SourL3Select_Click(object sender, RoutedEventArgs e)
+        {
+            foreach (var item in CopyItems)
+            {
+                item.SourL3Select = !item.SourL3Select;
+            }
+            EditGrid.ItemsSource = CopyItems;
+        }
+
+        private void Confrim(object sender, RoutedEventArgs e)
+        {
+            // The callback runs before any printing is queued, so a callback that throws stops the
+            // printing and leaves the window open.
+            Copy?.Invoke(CopyItems);
+            // Because foreach gives each iteration a fresh item variable, every timer prints its
+            // own item. All timers are started in this one loop with the same interval.
+            foreach (var item in CopyItems)
+            {
+                switch (times)
+                {
+                    case 1:
+                        if (!Form.Config.Instance.ManualNum)
+                        {
+                            // The DispatcherTimer is not tied to this window, so it still fires
+                            // after Close at the end of the method, 0.2 s after it starts.
+                            var timer = new System.Windows.Threading.DispatcherTimer()
+                            {
+                                Interval = TimeSpan.FromSeconds(0.2)
+                            };
+                            timer.Tick += (s1,e1) =>
+                             {
+                                 // Stopping on the first tick makes the timer fire once.
+                                 timer.Stop();
+                                 // Commands go out in a fixed order: clear, 25, the content line,
+                                 // print 1, then 24 after a 2 s pause. Each send starts only after
+                                 // the step before it has finished.
+                                 Dorrolio.ProtCard.SendMessageAsync("clear").ContinueWith(t =>
+                                 {
+                                     // A faulted send shows 打印机错误! through ShowSnakebarError. The
+                                     // next ContinueWith hangs off that error handler, which
+                                     // completes or is cancelled in either case, so the next
+                                     // command is sent whether or not this one failed.
+                                     Dorrolio.ProtCard.SendMessageAsync("25")
+                                                         .ContinueWith(t1 => App.MainViewModel.ShowSnakebarError("打印机错误!"), TaskContinuationOptions.OnlyOnFaulted)
+                                                         .ContinueWith(r =>
+                                                         {
+                                                             // The item's DstL1 value is wrapped in double quotes
+                                                             // and followed by a space and a carriage return.
+                                                             Dorrolio.ProtCard.SendMessageAsync("set_print_content:1:\"" + item.DstL1.Value + "\" \r")
+                                                                                 .ContinueWith(t2 => App.MainViewModel.ShowSnakebarError("打印机错误!"), TaskContinuationOptions.OnlyOnFaulted)
+                                                                                 .ContinueWith(r1 =>
+                                                                                 {
+                                                                                     // These continuations run on the default scheduler,
+                                                                                     // so the 2 s Thread.Sleep blocks a thread-pool
+                                                                                     // thread rather than the UI. print 1 is not awaited
+                                                                                     // before the pause.
+                                                                                     Dorrolio.ProtCard.SendMessageAsync("print 1");
+                                                                                     System.Threading.Thread.Sleep(2000);
+                                                                                     Dorrolio.ProtCard.SendMessageAsync("24");
+                                                                                 });
+                                                         });
+
+
+                                 });
+                             };
+                            timer.Start();
+                        }
+
+                        break;
+                    // Cases 2 and 3 send the same sequence with DstL2 or DstL3 as the content.
+                    case 2:
+                        if (!Form.Config.Instance.ManualNum)
+                        {
+
+                            var timer = new System.Windows.Threading.DispatcherTimer()
+                            {
+                                Interval = TimeSpan.FromSeconds(0.2)
+                            };
+                            timer.Tick += (s1,e1) =>
+                            {
+                                timer.Stop();
+                                Dorrolio.ProtCard.SendMessageAsync("clear").ContinueWith(t =>
+                                {
+                                    Dorrolio.ProtCard.SendMessageAsync("25")
+                                                        .ContinueWith(t1 => App.MainViewModel.ShowSnakebarError("打印机错误!"), TaskContinuationOptions.OnlyOnFaulted)
+                                                        .ContinueWith(r =>
+                                                        {
+                                                            Dorrolio.ProtCard.SendMessageAsync("set_print_content:1:\"" + item.DstL2.Value + "\" \r")
+                                                                                .ContinueWith(t2 => App.MainViewModel.ShowSnakebarError("打印机错误!"), TaskContinuationOptions.OnlyOnFaulted)
+                                                                                .ContinueWith(r1 =>
+                                                                                {
+                                                                                    Dorrolio.ProtCard.SendMessageAsync("print 1");
+                                                                                    System.Threading.Thread.Sleep(2000);
+                                                                                    Dorrolio.ProtCard.SendMessageAsync("24");
+                                                                                });
+                                                        });
+
+
+                                });
+                            };
+                            timer.Start();
+
+                        }
+                        break;
+                    case 3:
+                        if (!Form.Config.Instance.ManualNum)
+                        {
+                            var timer = new System.Windows.Threading.DispatcherTimer()
+                            {
+                                Interval = TimeSpan.FromSeconds(0.2)
+                            };
+                            timer.Tick += (s1,e1) =>
+                            {
+                                timer.Stop();
+                                Dorrolio.ProtCard.SendMessageAsync("clear").ContinueWith(t =>
+                                {
+                                    Dorrolio.ProtCard.SendMessageAsync("25")
+                                                        .ContinueWith(t1 => App.MainViewModel.ShowSnakebarError("打印机错误!"), TaskContinuationOptions.OnlyOnFaulted)
+                                                        .ContinueWith(r =>
+                                                        {
+                                                            Dorrolio.ProtCard.SendMessageAsync("set_print_content:1:\"" + item.DstL3.Value + "\" \r")
+                                                                                .ContinueWith(t2 => App.MainViewModel.ShowSnakebarError("打印机错误!"), TaskContinuationOptions.OnlyOnFaulted)
+                                                                                .ContinueWith(r1 =>
+                                                                                {
+                                                                                    Dorrolio.ProtCard.SendMessageAsync("print 1");
+                                                                                    System.Threading.Thread.Sleep(2000);
+                                                                                    Dorrolio.ProtCard.SendMessageAsync("24");
+                                                                                });
+                                                        });
+
+
+                                });
+                            };
+                            timer.Start();
+                        };
+                        break;
+                }
+            }
+
+            this.Close();
+        }
+
+        private void Cancel(object sender, RoutedEventArgs e)
+        {
+            this.Close();
+        }
+    }
+}

@@ -1,0 +1,566 @@
+/*
+ * Hosts VarGrid, the grid of VarRange rows for the tab picked by MainMenuViewModel.SelectedIndex,
+ * together with title-bar handling and exit logic. Each grid handler reads the view model from
+ * DataContext, changes the selected tab's VarRanges and writes the change through XmlHelper, some
+ * calls wrapped in EplanPorts.Method. CopyVarRow stores the selected ranges and a label on the
+ * view model, and PasteVarRow later reads both back. Every close goes through StartExit, whose
+ * _exitStarted flag keeps the title button and the system close from running it twice.
+ * RestartToVersionSelect starts a fresh copy of the entry program before closing.
+ */
+using System;
+using System.ComponentModel;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading.Tasks;
+using System.Windows;
+using System.Windows.Input;
+using System.Windows.Threading;
+using Eplan.EplApi.Base;
+using Form.Model;
+using Form.Page.ModifyNode;
+using HandyControl.Controls;
+using Microsoft.Win32;
+using Newtonsoft.Json;
+using Screen = Stylet.Screen;
+
+namespace Form.Page.MainMenu
+{
+    /// <summary>
+    /// MainMenuView.xaml 的交互逻辑
+    /// </summary>
+    public partial class MainMenuView : System.Windows.Window
+    {
+        public MainMenuView()
+        {
+            InitializeComponent();
+        }
+
+        private void Max(object sender, MouseButtonEventArgs e)
+        {
+            // Every click starts its own 0.5 second timer. Only exactly two clicks before the
+            // first timer fires toggle maximize; three give no change, and later timers find times
+            // already 0.
+            times += 1;
+            DispatcherTimer timer = new DispatcherTimer();
+            timer.Interval = TimeSpan.FromSeconds(0.5); // 延迟0.5秒
+            timer.Tick += (s, e1) =>
+            {
+                timer.Stop();
+                if (times == 2)
+                {
+                    this.WindowState = this.WindowState == WindowState.Maximized ? WindowState.Normal : WindowState.Maximized;
+                }
+                times = 0;
+            };
+            timer.Start();
+        }
+
+        private void Close(object sender, MouseButtonEventArgs e)
+        {
+            // The close button goes through StartExit instead of closing directly, so it shares
+            // the once-only guard with a system close.
+            StartExit("标题按钮");
+        }
+
+        private async void StartExit(string source)
+        {
+            // Close below raises OnClosing, which calls back into this method. The flag turns that
+            // second call into a no-op, and any close request made during the delay is ignored the
+            // same way.
+            if (_exitStarted)
+            {
+                return;
+            }
+
+            _exitStarted = true;
+
+            try
+            {
+                // After the await, the rest runs about 100 ms later on the window's dispatcher,
+                // once the handler that started the exit has returned.
+                await Task.Delay(100);
+                Close();
+            }
+            catch (Exception ex)
+            {
+                // If Close throws, the exception is traced with its source and passed to
+                // BaseService.WriteLog, and the process then exits with code 0. A failure in the
+                // logging itself is swallowed, so the exit still happens.
+                Trace.WriteLine($"[MainMenuView] StartExit failed, source={source}, exception={ex}");
+
+                try
+                {
+                    BaseService.WriteLog($"菜单退出主窗口关闭失败,source={source}");
+                    BaseService.WriteLog(ex.Message);
+                    BaseService.WriteLog(ex.StackTrace ?? string.Empty);
+                }
+                catch
+                {
+                }
+
+                Environment.Exit(0);
+            }
+        }
+
+        protected override void OnClosing(CancelEventArgs e)
+        {
+            // Both a system close and the Close call inside StartExit arrive here. base.OnClosing
+            // runs in either case, and e.Cancel is never set.
+            StartExit("系统窗口关闭");
+
+            base.OnClosing(e);
+        }
+
+        private void OfficialSite_Click(object sender, MouseButtonEventArgs e)
+        {
+            try
+            {
+                // Process.Start with an address hands it to the shell's default handler.
+                Process.Start("https://www.vendor-site.example/");
+            }
+            catch
+            {
+                // ignore
+            }
+        }
+
+        public void RestartToVersionSelect()
+        {
+            try
+            {
+                // When no entry assembly is available, exePath is empty and no new process starts,
+                // but the window still closes.
+                var exePath = Assembly.GetEntryAssembly()?.Location ?? "";
+
+                if (!string.IsNullOrWhiteSpace(exePath) && File.Exists(exePath))
+                {
+                    // ⭐ 必须起新进程
+                    Process.Start(new ProcessStartInfo
+                    {
+                        FileName = exePath,
+                        UseShellExecute = true
+                    });
+                }
+
+                // Clearing the flag lets the Close below run StartExit again from OnClosing
+                // instead of stopping at the guard left by an earlier exit.
+                _exitStarted = false;
+
+                // ⭐ 关闭当前窗口（不要 Environment.Exit）
+                Close();
+            }
+            catch (Exception ex)
+            {
+                // A failure shows its message and leaves this window open, because Close is
+                // skipped.
+                Message.PushAsync(ex.Message);
+            }
+        }
+
+
+        private bool isFull = false;
+        /// <summary>
+        /// times is shared by every timer Max creates. _exitStarted stays true once an exit begins
+        /// unless RestartToVersionSelect clears it.
+        /// </summary>
+        private int times = 0;
+        private bool _exitStarted;
+        private void Min(object sender, MouseButtonEventArgs e)
+        {
+            this.WindowState = WindowState.Minimized;
+        }
+        private void Window_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
+        {
+            if (isFull == false)
+            {
+                try
+                {
+                    Keyboard.ClearFocus();
+                    // A double click toggles maximize instead of dragging, and a maximized window
+                    // is not dragged.
+                    if (e.ClickCount > 1)
+                    {
+                        this.WindowState = this.WindowState == WindowState.Maximized ? WindowState.Normal : WindowState.Maximized;
+                        return;
+                    }
+                    if (this.WindowState == WindowState.Maximized) return;
+                    this.DragMove();
+                }
+                catch
+                {
+                    // Any exception here ends the process immediately.
+                    System.Diagnostics.Process.GetCurrentProcess().Kill();
+                }
+            }
+        }
+
+        private void Border_MouseDown(object sender, MouseButtonEventArgs e)
+        {
+        }
+
+        /// <summary>
+        /// 编辑区域分组
+        /// </summary>
+        private void EditVarRow(object sender, RoutedEventArgs e)
+        {
+            try
+            {
+                if (VarGrid.SelectedItems != null)
+                {
+                    // Only the first selected range is edited, because the loop breaks after one
+                    // modal dialog.
+                    foreach (VarRange item in VarGrid.SelectedItems)
+                    {
+                        // The callback runs only when the dialog confirms with both fields filled.
+                        // It updates the row in place, then saves a new VarRange through
+                        // XmlHelper.saveVarRanges inside EplanPorts.Method. That VarRange carries
+                        // the tab's ShebeiBiaoshi, the row's Er and Row, and the new Name and No.
+                        // Cancelling leaves the row unchanged.
+                        new ModifyNodeView(item.No, item.Name, (newNo, newName) => {
+
+                            var packer = DataContext as MainMenuViewModel;
+
+                            item.No = newNo;
+                            item.Name = newName;
+
+                            VarRange dto = new VarRange();
+                            dto.ShebeiBiaoshi = packer.VarTabItems[packer.SelectedIndex].ShebeiBiaoshi;
+                            dto.Er = item.Er;
+                            dto.Row = item.Row;
+                            dto.Name = newName;
+                            dto.No = newNo;
+                            EplanPorts.Method(transaction =>
+                            {
+                                XmlHelper.saveVarRanges(dto);
+                            });
+                        }).ShowDialog();
+
+                        break;
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+
+            }
+        }
+
+        /// <summary>
+        /// 删除区域分组
+        /// </summary>
+        private void DeleteVarRow(object sender, RoutedEventArgs e)
+        {
+            try
+            {
+                if (VarGrid.SelectedItems != null)
+                {
+                    // The selection is copied with ToList first. Removing rows from VarRanges also
+                    // drops them from SelectedItems, which would break a live enumeration.
+                    foreach (VarRange item in VarGrid.SelectedItems.Cast<VarRange>().ToList())
+                    {
+                        var packer = DataContext as MainMenuViewModel;
+                        packer.VarTabItems[packer.SelectedIndex].VarRanges.Remove(item);
+                        // Each range leaves the grid collection first and is then deleted from
+                        // storage by its NowId.
+                        XmlHelper.deleteVarRangeById(item.NowId);
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+
+            }
+        }
+
+        /// <summary>
+        /// 预览区域
+        /// </summary>
+        private void PreviewVarRow(object sender, RoutedEventArgs e)
+        {
+
+        }
+
+        /// <summary>
+        /// 更改表头
+        /// </summary>
+        private void VarValueChanged(object sender, System.Windows.Controls.SelectionChangedEventArgs e)
+        {
+            try
+            {
+                var packer = DataContext as MainMenuViewModel;
+                // The view model's CopyItems is pointed at the selected tab's own collection, not
+                // a copy, so edits through it change that tab's data.
+                packer.CopyItems = packer.VarTabItems[packer.SelectedIndex].CopyItems;
+            }
+            catch
+            {
+
+            }
+        }
+
+        /// <summary>
+        /// 上移
+        /// </summary>
+        private void MoveVarUp(object sender, RoutedEventArgs e)
+        {
+            try
+            {
+                if (VarGrid.SelectedItems != null)
+                {
+                    foreach (VarRange item in VarGrid.SelectedItems)
+                    {
+                        // Row is 1-based, so only rows 2 and above can move up. The first movable
+                        // selected row is handled, and the loop stops.
+                        if (item.Row - 1 > 0)
+                        {
+                            BtnVarUp.IsEnabled = false;
+
+                            var packer = DataContext as MainMenuViewModel;
+                            var VarRanges = packer.VarTabItems[packer.SelectedIndex].VarRanges;
+
+
+                            // The swap expects exactly one range to hold Row - 1. For example,
+                            // moving Row 3 gives it 2, and the range that had 2 gets 3.
+                            var targetItem = VarRanges.FirstOrDefault(x => x.Row == item.Row - 1);
+
+                            item.Row -= 1;
+                            targetItem.Row += 1;
+
+
+                            // Both ranges are saved with their new Row values so storage matches
+                            // the grid.
+                            VarRange dto = new VarRange();
+                            dto.ShebeiBiaoshi = packer.VarTabItems[packer.SelectedIndex].ShebeiBiaoshi;
+                            dto.Er = item.Er;
+                            dto.Row = item.Row;
+                            dto.Name = item.Name;
+                            dto.No = item.No;
+                            XmlHelper.saveVarRanges(dto);
+
+                            VarRange dto1 = new VarRange();
+                            dto1.ShebeiBiaoshi = packer.VarTabItems[packer.SelectedIndex].ShebeiBiaoshi;
+                            dto1.Er = targetItem.Er;
+                            dto1.Row = targetItem.Row;
+                            dto1.Name = targetItem.Name;
+                            dto1.No = targetItem.No;
+                            XmlHelper.saveVarRanges(dto1);
+
+                            // Sorting by Row puts the two swapped rows into display order.
+                            VarRanges.Sort(x => x.Row);
+                            break;
+                        }
+                    }
+                }
+                // The button is re-enabled on every path, including when the lookup or a save
+                // throws.
+                BtnVarUp.IsEnabled = true;
+            }
+            catch
+            {
+                BtnVarUp.IsEnabled = true;
+            }
+        }
+
+        /// <summary>
+        /// 下移
+        /// </summary>
+        private void MoveVarDown(object sender, RoutedEventArgs e)
+        {
+            try
+            {
+                if (VarGrid.SelectedItems != null)
+                {
+                    foreach (VarRange item in VarGrid.SelectedItems)
+                    {
+                        var packer = DataContext as MainMenuViewModel;
+                        var VarRanges = packer.VarTabItems[packer.SelectedIndex].VarRanges;
+                        // Moving down needs Row + 1 to be at most the range count, so the last row
+                        // stays put; with 4 ranges, Row 4 cannot move.
+                        if (item.Row + 1 <= VarRanges.Count)
+                        {
+                            BtnVarDown.IsEnabled = false;
+
+                            // This is the same swap as MoveVarUp in the other direction: Row 2
+                            // becomes 3 and the former 3 becomes 2. Both rows are saved, then the
+                            // list is sorted.
+                            var targetItem = VarRanges.FirstOrDefault(x => x.Row == item.Row + 1);
+
+                            item.Row += 1;
+                            targetItem.Row -= 1;
+
+
+                            VarRange dto = new VarRange();
+                            dto.ShebeiBiaoshi = packer.VarTabItems[packer.SelectedIndex].ShebeiBiaoshi;
+                            dto.Er = item.Er;
+                            dto.Row = item.Row;
+                            dto.Name = item.Name;
+                            dto.No = item.No;
+                            XmlHelper.saveVarRanges(dto);
+
+                            VarRange dto1 = new VarRange();
+                            dto1.ShebeiBiaoshi = packer.VarTabItems[packer.SelectedIndex].ShebeiBiaoshi;
+                            dto1.Er = targetItem.Er;
+                            dto1.Row = targetItem.Row;
+                            dto1.Name = targetItem.Name;
+                            dto1.No = targetItem.No;
+                            XmlHelper.saveVarRanges(dto1);
+
+                            VarRanges.Sort(x => x.Row);
+                            break;
+                        }
+
+                    }
+                }
+                BtnVarDown.IsEnabled = true;
+            }
+            catch
+            {
+                BtnVarDown.IsEnabled = true;
+            }
+            BtnVarDown.IsEnabled = true;
+        }
+
+        /// <summary>
+        /// 复制区域
+        /// </summary>
+        private void CopyVarRow(object sender, RoutedEventArgs e)
+        {
+            try
+            {
+                if (VarGrid.SelectedItems != null)
+                {
+                    var packer = DataContext as MainMenuViewModel;
+
+                    // Each copy replaces the previous copied set.
+                    packer.VarCopyItems.Clear();
+
+                    // PasteVarRow compares this label with the target tab's DevTabIdStr to decide
+                    // on the extra EplanPorts.CopyVarRow step.
+                    packer.VarCopyName = XmlHelper.loadDevVariableTableLabel(packer.VarTabItems[packer.SelectedIndex].ShebeiBiaoshi);
+
+                    foreach (VarRange item in VarGrid.SelectedItems)
+                    {
+                        // The stored items are the same VarRange objects shown in the grid, so
+                        // later edits to those rows change what gets pasted.
+                        packer.VarCopyItems.Add(item);
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+
+            }
+        }
+
+        /// <summary>
+        /// 粘贴区域
+        /// </summary>
+        private void PasteVarRow(object sender, RoutedEventArgs e)
+        {
+            try
+            {
+                var packer = DataContext as MainMenuViewModel;
+                var VarRanges = packer.VarTabItems[packer.SelectedIndex].VarRanges;
+
+                foreach (var item in packer.VarCopyItems)
+                {
+                    VarRange dto = new VarRange();
+                    dto.ShebeiBiaoshi = packer.VarTabItems[packer.SelectedIndex].ShebeiBiaoshi;
+                    // Every pasted range gets a new Guid as Er and goes after the current last
+                    // row. Count grows with each Add, so three ranges pasted onto 5 get Rows 6, 7
+                    // and 8.
+                    dto.Er = Guid.NewGuid().ToString();
+                    dto.Row = VarRanges.Count + 1;
+                    dto.Name = item.Name;
+                    dto.No = item.No;
+
+                    EplanPorts.Method(transaction =>
+                    {
+                        XmlHelper.saveVarRanges(dto);
+                    });
+
+                    // When the copy label matches the target tab's DevTabIdStr, Er is set back to
+                    // the source range's value before EplanPorts.CopyVarRow. The grid then holds
+                    // the dto with that Er.
+                    if (packer.VarCopyName == packer.VarTabItems[packer.SelectedIndex].DevTabIdStr)
+                    {
+                        dto.Er = item.Er;
+                        EplanPorts.CopyVarRow(dto);
+                    }
+
+                    VarRanges.Add(dto);
+
+
+                    // Item settings stored for the source range's Er under the current tab's
+                    // ShebeiBiaoshi are loaded, and each is saved again as a new CopyItem under
+                    // those same two values. BiaoTouSeql and BàiáNèIsEnableds are collections
+                    // assigned by reference, so the new item shares them with the loaded one.
+                    XmlHelper.loadCopyItemsS(packer.VarTabItems[packer.SelectedIndex].ShebeiBiaoshi, item.Er).ForEach((citem) =>
+                    {
+                        CopyItem copyItem = new CopyItem();
+                        copyItem.Bià = citem.Bià;
+                        copyItem.BàiáNè = citem.BàiáNè;
+                        copyItem.ZhanWèi = citem.ZhanWèi;
+                        copyItem.IsEnabled = citem.IsEnabled;
+                        copyItem.WeizhiHanshu = citem.WeizhiHanshu;
+                        copyItem.Dàibì = citem.Dàibì;
+                        copyItem.Row = citem.Row;
+                        copyItem.Len = citem.Len;
+                        copyItem.BeiZhu = citem.BeiZhu;
+                        copyItem.BiaoTouPreviw = citem.BiaoTouPreviw;
+                        copyItem.BiaoTouName = citem.BiaoTouName;
+                        copyItem.BiaoTouSeql = citem.BiaoTouSeql;
+                        copyItem.GenBiaoTou = citem.GenBiaoTou;
+                        copyItem.ChuLi = citem.ChuLi;
+
+                        copyItem.PinLiControl = citem.PinLiControl;
+                        copyItem.PinFa = citem.PinFa;
+                        copyItem.Merge = citem.Merge;
+                        copyItem.BiZhong = citem.BiZhong;
+                        copyItem.Color = citem.Color;
+
+                        copyItem.IsNew = citem.IsNew;
+                        copyItem.YouXiao = citem.YouXiao;
+
+                        copyItem.BàiáNèIsEnableds = citem.BàiáNèIsEnableds;
+                        copyItem.SelectedChuLi = citem.SelectedChuLi;
+                        copyItem.SelectedDataFrom = citem.SelectedDataFrom;
+
+                        copyItem.JieDian = citem.JieDian;
+                        copyItem.BiaoSelectedIndex = citem.BiaoSelectedIndex;
+
+
+                        copyItem.IsSingle = citem.IsSingle;
+                        copyItem.BindingType = citem.BindingType;
+
+                        copyItem.BingExports = citem.BingExports;
+
+                        XmlHelper.saveCopyItem(copyItem, packer.VarTabItems[packer.SelectedIndex].ShebeiBiaoshi, item.Er);
+                    });
+
+                }
+            }
+            catch (Exception ex)
+            {
+                // Any failure shows its message, and ranges saved and added before it remain.
+                Message.PushAsync(ex.Message);
+            }
+        }
+
+        private void VarGrid_RightSelect(object sender, MouseButtonEventArgs e)
+        {
+            try
+            {
+                var msg = VarGrid.SelectedItems.Count;
+                // The context menu opens only when at least one row is selected.
+                VarGrid.ContextMenu.IsOpen = msg > 0;
+            }
+            catch (Exception ex)
+            {
+
+            }
+        }
+    }
+}

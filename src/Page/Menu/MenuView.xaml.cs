@@ -1,0 +1,147 @@
+/*
+ * Side menu whose buttons switch the page shown in the main window. A click highlights the pressed
+ * button and builds a view by name from the button's Tag. It gives that view the DataContext of
+ * the neighbouring page and swaps it into the Border that contains this menu. It then selects the
+ * view model tab whose Catalog equals the button text. Two visual-tree helpers locate that Border
+ * and its sibling.
+ */
+using System;
+using System.Diagnostics;
+using System.Linq;
+using System.Reflection;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Controls.Primitives;
+using System.Windows.Media;
+using System.Windows.Threading;
+using Form.Page.MainMenu;
+
+namespace Form.Page.Menu
+{
+    /// <summary>
+    /// MenuView.xaml 的交互逻辑
+    /// </summary>
+    public partial class MenuView : UserControl
+    {
+        public MenuView()
+        {
+            InitializeComponent();
+        }
+
+
+        public void Button_Click(object sender, RoutedEventArgs e)
+        {
+            try
+            {
+                Button targetButton = sender as Button;
+
+                // Tag "Abc" resolves to Form.Page.Abc.AbcView in the executing assembly. A missing
+                // type throws, and a type that is not a UserControl leaves view null; either way
+                // the catch ends the process.
+                var treetype = targetButton.Tag.ToString();
+
+                // Every child of StkAllBtk is cast to Button, so the panel may hold nothing else.
+                foreach (Button menuBtn in StkAllBtk.Children)
+                {
+                    menuBtn.Background = Brushes.White;
+                }
+                targetButton.Background = Brushes.LightBlue;
+
+                // mainPage is the nearest Border above this menu, and rhs is the next Border
+                // beside it. The new view takes rhs's page DataContext and replaces mainPage's
+                // child.
+                var mainPage = FindFirstParentBorder<Border>(this);
+                var rhs = GetNextSibling<Border>(mainPage);
+                var menuPage = rhs.Child as UserControl;
+                AssemblyName assembly = Assembly.GetExecutingAssembly().GetName();
+                var view = Activator.CreateInstance(assembly.Name, $"Form.Page.{treetype}.{treetype}View").Unwrap() as UserControl;
+                view.DataContext = menuPage.DataContext;
+                mainPage.Child = view;
+
+                var mainViewModel = mainPage.DataContext as MainMenuViewModel;
+                var operatType = targetButton.Content.ToString().Trim();
+                // If no tab has that Catalog, SelectedVarTabItem is set to null.
+                var vari = mainViewModel.VarTabItems.FirstOrDefault(x => x.Catalog == operatType);
+                mainViewModel.SelectedVarTabItem = vari;
+
+            }
+            catch
+            {
+                System.Diagnostics.Process.GetCurrentProcess().Kill();
+            }
+
+        }
+
+
+        /// <summary>
+        /// Walks up the visual tree and returns the closest ancestor of type T, never child itself,
+        /// or null once the root is passed.
+        /// </summary>
+        public static T FindFirstParentBorder<T>(DependencyObject child) where T : DependencyObject
+        {
+            // 获取父元素
+            DependencyObject parentObject = VisualTreeHelper.GetParent(child);
+
+            // 如果没有父元素
+            if (parentObject == null) return null;
+
+            // 如果父元素是Border类型
+            if (parentObject is T)
+            {
+                return (T)parentObject;
+            }
+
+            // 继续在父元素的树上寻找
+            return FindFirstParentBorder<T>(parentObject);
+        }
+
+        /// <summary>
+        /// Returns the first T after element among its parent's visual children, wrapping to the
+        /// first T in the list when none follows. For children Border A, Grid, Border B with
+        /// element A, the result is B. With element B nothing follows, so A comes back; if element
+        /// is the only T, element itself is returned.
+        /// </summary>
+        public static T GetNextSibling<T>(DependencyObject element) where T : DependencyObject
+        {
+            DependencyObject parent = VisualTreeHelper.GetParent(element);
+
+            if (parent == null)
+            {
+                return null;
+            }
+
+            DependencyObject firstSibling = null;
+            int found = 0;
+            int nextIndex = 0;
+
+            int children = VisualTreeHelper.GetChildrenCount(parent);
+            Debug.Assert(0 <= children, "The visual tree has unexpected reported that is has negative number of children.");
+
+            for (int i = 0; i < children; ++i)
+            {
+                DependencyObject child = VisualTreeHelper.GetChild(parent, i);
+
+                if (child is T)
+                {
+                    if (firstSibling == null)
+                    {
+                        firstSibling = child;
+                    }
+
+                    if (found == 1)
+                    {
+                        return (T)child;
+                    }
+                }
+
+                if (child == element)
+                {
+                    found = 1;
+                    nextIndex = i + 1;
+                }
+            }
+
+            return firstSibling as T;
+        }
+    }
+}

@@ -1,0 +1,48 @@
+/*
+ * Wraps one GlobalVariable as a grid row. Name, description, type and items read straight from the
+ * wrapped variable, and only Value can be written, directly into it, so edits in the grid change
+ * the variable before any save.
+ */
+using System;
+using System.ComponentModel;
+using System.Windows;
+using Eplan.EplApi.HEServices;
+using Eplan.EplApi.MasterData;
+using dorsaRio.Factory;
+using dorsaRio.Model;
+using Form.Model;
+using Stylet;
+using Swc.@event;
+
+namespace Form.Page.VarManager
+{
+    /// <summary>DataGrid 行包装（继承 PropertyChangedBase 以支持 Stylet 双向绑定）</summary>
+    public class VarRow : PropertyChangedBase
+    {
+        private readonly MainMenu.MainMenuViewModel _mm;
+
+        public VarRow(MainMenu.MainMenuViewModel mm, GlobalVariable gv)
+        {
+            _mm = mm;
+            Gv = gv;
+        }
+
+        public GlobalVariable Gv { get; }
+        public string Name => Gv.Name;
+        public string Description => Gv.Description;
+        public string Type => Gv.Type;
+        public BindableCollection<SaveControlItem> Items => Gv.Items;
+
+        public string Value
+        {
+            get => Gv.Value;
+            set
+            {
+                // Null becomes an empty string. The notification keeps the grid cell in step when
+                // Value is set from code.
+                Gv.Value = value ?? "";
+                NotifyOfPropertyChange(nameof(Value));
+            }
+        }
+    }
+}
