@@ -5,8 +5,6 @@
  * empty strings, so a new object has no null members, and the roots are left out of the JSON only
  * when null.
  */
-using Eplan.EplApi.DataModel;
-using Eplan.EplApi.DataModel.Graphics;
 using dorsaRio.Model;
 using dorsaRio.Util;
 using Newtonsoft.Json;
@@ -14,8 +12,6 @@ using Stylet;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
-using Function = Eplan.EplApi.DataModel.Function;
-using Font = Eplan.EplApi.DataModel.Graphics.Font;
 
 namespace Form.Model
 {

@@ -357,7 +357,7 @@ namespace Form.Model
                             sc.Type.Items = new List<string>(def.Items);
                             sc.SelectTag = MarcoOperation.BuildLKVBindingTag(bindVar);
                             // The shown text becomes the first item of the definition's list.
-                            sc.Text = def.Items.FirstOrDefault();
+                            sc.TextValue = def.Items.FirstOrDefault();
                         }
                     }
                     else

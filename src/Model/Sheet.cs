@@ -4,6 +4,7 @@
  * JSON attributes control how it is stored with Newtonsoft.Json.
  */
 using dorsaRio.Model;
+using dorsaRio.Util;
 using Newtonsoft.Json;
 using PropertyChanged;
 using Stylet;
@@ -42,6 +43,10 @@ namespace Form.Model
         public Dictionary<string, Dictionary<string, string>> TerminalBlockInfo { get; set; } // 端子排列型参数（来自DB的Terminal行）
 
         public BindableCollection<GroupModel> Controls { get; set; }
+
+        // 宏文件中读出的控件（按宏分组）与表格几何值引用
+        public List<List<MarcoControl>> MarcoList { get; set; } = new List<List<MarcoControl>>();
+        public List<MarcoReference> MarcoReferenceList { get; set; } = new List<MarcoReference>();
 
         /// <summary>
         /// 获取页码

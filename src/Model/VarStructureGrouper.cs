@@ -151,6 +151,6 @@ namespace Form.Model
 
         // 近似结构键（种类/名称）
         public static string StructKey(Sheet s) =>
-            (s?.SheetType ?? "") + "/" + (s?.Name ?? "");
+            (s?.DrawingType ?? "") + "/" + (s?.SheetName ?? "");
     }
 }

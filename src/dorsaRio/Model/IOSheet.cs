@@ -5,12 +5,8 @@
  * None of the classes has behaviour: every value is read and written through public
  * auto-properties, so the code that fills them decides which values are set.
  */
-using Eplan.EplApi.DataModel.EObjects;
 using Eplan.EplApi.DataModel;
 using System.Collections.Generic;
-using Eplan.EplApi.DataModel.Graphics;
-using dorsaRio.Helper;
-using Eplan.EplApi.DataModel.Templates;
 using Form.Model;
 
 namespace dorsaRio.Model

@@ -7,9 +7,7 @@
  * property.
  */
 using PropertyChanged;
-using HandyControl.Tools;
 using Stylet;
-using CalcEngine;
 
 namespace dorsaRio.Model
 {

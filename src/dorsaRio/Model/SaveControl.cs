@@ -6,6 +6,7 @@
 using Newtonsoft.Json;
 using PropertyChanged;
 using System;
+using System.Collections.Generic;
 
 namespace dorsaRio.Model
 {
@@ -25,7 +26,17 @@ namespace dorsaRio.Model
         /// <summary>
         /// textbox 的类型
         /// </summary>
-        public string Type { get; set; }
+        public string ComponentType { get; set; }
+
+        /// <summary>
+        /// 下拉框/计数控件的源数据清单
+        /// </summary>
+        public SaveControlType Type { get; set; } = new SaveControlType();
+
+        /// <summary>
+        /// 下拉框/计数控件的 # / % 绑定标记
+        /// </summary>
+        public string SelectTag { get; set; }
 
         /// <summary>
         /// textbox combobox 的选中项
@@ -53,6 +64,14 @@ namespace dorsaRio.Model
         /// bound global variable
         /// </summary>
         public string BoundGlobalVar { get; set;}
+    }
+
+    /// <summary>
+    /// The item list of a dropdown or count control.
+    /// </summary>
+    public class SaveControlType
+    {
+        public List<string> Items { get; set; }
     }
 
     /// <summary>
