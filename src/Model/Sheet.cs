@@ -17,6 +17,8 @@ namespace Form.Model
     {
         public string SheetName { get; set; }
         public string SheetNo { get; set; }
+        public int No { get; set; } // 图纸固有序号（图表行按此对应）
+        public string PageSeq { get; set; } // 页序
         public string Gnfp { get; set; }
         public string Gcdh { get; set; }
         public string Wzdh { get; set; }
