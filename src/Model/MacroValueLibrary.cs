@@ -4,6 +4,7 @@
  */
 using System;
 using System.Collections.Generic;
+using Newtonsoft.Json;
 
 namespace Form.Model
 {
@@ -11,6 +12,7 @@ namespace Form.Model
     {
         public int Version { get; set; }
         public Dictionary<string, MacroValueEntry> Macros { get; set; }
+        [JsonProperty("GlobalVariableUi")]
         public List<GlobalVariableDef> GlobalVariables { get; set; }
     }
 }

@@ -9,6 +9,7 @@ using Newtonsoft.Json;
 using PropertyChanged;
 using Stylet;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace Form.Model
 {
@@ -30,6 +31,39 @@ namespace Form.Model
         public string DrawingType { get; set; } // 原理图/接线图模板类型
 
         public string DevNo { get; set; } // 点位代号
+        public string Zone { get; set; } // 区域
+        public string SelectedTemplate { get; set; } // 模板相对路径
+        public string TemplateSelected { get; set; } // 模板层级 Id
+        public int AllocationMethod { get; set; } // 分配方式编号
+        public string ArrangementCab { get; set; } // 柜体排列
+
+        // 图纸内容：列（含模块）、竖线、模块与四段/三段标题
+        public List<Modular.Column> Columns { get; set; } = new List<Modular.Column>();
+        public List<double> VerticalLines { get; set; } = new List<double>();
+        public List<Modular> Modulars { get; set; } = new List<Modular>();
+        public List<string> FourPartColors { get; set; } = new List<string>();
+        public List<string> ThreePartColors { get; set; } = new List<string>();
+        public string[] FourPartNames { get; set; } = new string[4];
+        public string[] ThreePartNames { get; set; } = new string[3];
+        public bool FourPartIsShow { get; set; }
+        public bool ThreePartIsShow { get; set; }
+        public bool InstallationLocationIsShow { get; set; }
+
+        // 计数控件按名称取值
+        public int Separator_Width_Px { get; set; } // 分隔线宽度
+        public string LoopGroupAccess { get; set; } // 回路组权限
+        public int ReservedWidth { get; set; } // 代宽
+        public string SheetAccess { get; set; } // 图纸权限
+
+        // 结构标识与表头
+        public string DesignationExtended { get; set; }
+        public string CrossReferenceExtended { get; set; }
+        public string BiaoTou { get; set; }
+        public string ZhanWei { get; set; }
+        public string L1 { get; set; }
+        public string L2 { get; set; }
+        public string L3 { get; set; }
+        public string Sheet1from { get; set; }
 
         public string IORule { get; set; } // 点位规则
         public string IOSour { get; set; } // 源数据来源
@@ -49,6 +83,37 @@ namespace Form.Model
         // 宏文件中读出的控件（按宏分组）与表格几何值引用
         public List<List<MarcoControl>> MarcoList { get; set; } = new List<List<MarcoControl>>();
         public List<MarcoReference> MarcoReferenceList { get; set; } = new List<MarcoReference>();
+
+        /// <summary>
+        /// A fresh sheet of project: the next free No and page number, its groups copied from the
+        /// design tree. It is not added to the project.
+        /// </summary>
+        public Sheet New(TemplateRootModel templateRoot, ConfigFile config, FormProject project)
+        {
+            var sheets = project?.Sheets ?? new Chart.SegregationList<Sheet>();
+            No = sheets.Select(x => x.No).DefaultIfEmpty(0).Max() + 1;
+            SheetNo = (sheets.Select(x => int.TryParse(x.SheetNo, out int n) ? n : 0).DefaultIfEmpty(0).Max() + 1).ToString();
+            PageSeq = sheets.Count.ToString();
+            SheetName = $"Page-{SheetNo}";
+            PageCount = 1;
+            DrawingType = project?.DrawingType ?? templateRoot?.DrawingType;
+            IOallocationMethod = templateRoot?.IOallocationMethod;
+            Controls = templateRoot?.Groups == null
+                ? new BindableCollection<GroupModel>()
+                : JsonConvert.DeserializeObject<BindableCollection<GroupModel>>(JsonConvert.SerializeObject(templateRoot.Groups));
+            return this;
+        }
+
+        /// <summary>Places the imported row as a modular in a column of its own.</summary>
+        public void AddModular(ImportData data)
+        {
+            var modular = new Modular(data);
+            Modulars.Add(modular);
+            Columns.Add(new Modular.Column { Modulars = { modular } });
+        }
+
+        /// <summary>Identifies this sheet within its project, also across copies.</summary>
+        public string GetPageToken() => No.ToString(System.Globalization.CultureInfo.InvariantCulture);
 
         /// <summary>
         /// 获取页码

@@ -44,6 +44,16 @@ namespace dorsaRio.Model
         [JsonProperty(NullValueHandling = NullValueHandling.Ignore)]
         public int? Zone { get; set; }
 
+        /// <summary>
+        /// 排序
+        /// </summary>
+        public int Sort { get; set; }
+
+        /// <summary>
+        /// 子控件
+        /// </summary>
+        public BindableCollection<GroupModel> Controls { get; set; }
+
         public GroupModel()
         {
             // Creating Nodes up front lets callers add children without a null check.

@@ -11,5 +11,10 @@ namespace dorsaRio.Model
         public string Name { get; set; }
         public string FileName { get; set; }
         public string AbsolutePath { get; set; }
+
+        // 触头标识（正极 / 负极 / 起始编号）
+        public string PostiveIdentifier { get; set; }
+        public string NegativeIdentifier { get; set; }
+        public string IdentifierNo { get; set; }
     }
 }

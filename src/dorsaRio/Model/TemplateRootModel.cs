@@ -2,6 +2,7 @@
  * Root of the sidebar template configuration. It holds the Groups collection plus page and drawing
  * settings, and it implements INotifyPropertyChanged so WPF bindings can subscribe to its changes.
  */
+using System.Collections.Generic;
 using System.ComponentModel;
 using Stylet;
 using Newtonsoft.Json;
@@ -14,6 +15,14 @@ namespace dorsaRio.Model
     /// </summary>
     public class TemplateRootModel : INotifyPropertyChanged
     {
+        /// <summary>
+        /// 设计树名称
+        /// </summary>
+        public string Name { get; set; }
+        /// <summary>
+        /// 模板树：每个模板的相对路径与层级
+        /// </summary>
+        public List<TemplateNode> Tree { get; set; } = new List<TemplateNode>();
         /// <summary>
         /// 侧边栏配置实体列表
         /// </summary>
@@ -41,5 +50,17 @@ namespace dorsaRio.Model
         public string IOallocationMethod { get; set; }
 
         public event PropertyChangedEventHandler PropertyChanged;
+    }
+
+    public class TemplateNode
+    {
+        public string RelativePath { get; set; }
+        public List<TemplateLevel> Levels { get; set; } = new List<TemplateLevel>();
+    }
+
+    public class TemplateLevel
+    {
+        public string Id { get; set; }
+        public string Name { get; set; }
     }
 }
