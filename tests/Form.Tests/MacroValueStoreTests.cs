@@ -78,7 +78,7 @@ namespace Form.Tests
 
         // Fault: Merge writes MacroValueLibrary.GlobalVariables under the key "GlobalVariables",
         // while Load reads "GlobalVariableUi", so stored definitions are lost on the next Load.
-        [Fact(Skip = "Fault in src/Model/MacroValueLibrary.cs:14: GlobalVariables is not serialised as GlobalVariableUi")]
+        [Fact]
         public void Merge_VariableDefinitionsSurviveTheNextLoad()
         {
             MacroValueStore.Merge(_root, null, new List<GlobalVariableDef> { new GlobalVariableDef { Name = "Len" } });
