@@ -16,5 +16,11 @@ namespace dorsaRio.Model
         public string PostiveIdentifier { get; set; }
         public string NegativeIdentifier { get; set; }
         public string IdentifierNo { get; set; }
+
+        /// <summary>Takes the file name again from AbsolutePath after the macro moved.</summary>
+        public void GeneValue(Eplan.EplApi.DataModel.Project project)
+        {
+            FileName = System.IO.Path.GetFileName(AbsolutePath);
+        }
     }
 }
