@@ -118,6 +118,45 @@ namespace Form.Model
 		}
 
 		/// <summary>
+		/// Text of the node in a menu tree (sheets and their pages), and the text of the menu it
+		/// sits under.
+		/// </summary>
+		public string MenuName
+		{
+		get;
+		set;
+		}
+
+		public string ParentMenuName
+		{
+		get;
+		set;
+		}
+
+		/// <summary>
+		/// The children under the name the menu trees use; the same collection as ChildItems.
+		/// </summary>
+		public BindableCollection<TreeViewItem> Items
+		{
+			get => ChildItems;
+			set => ChildItems = value;
+		}
+
+		/// <summary>
+		/// True for a leaf, a node without children.
+		/// </summary>
+		public bool IsLastChild => ChildItems == null || ChildItems.Count == 0;
+
+		/// <summary>
+		/// The check box of the node in a tree with check boxes.
+		/// </summary>
+		public bool IsChecked
+		{
+		get;
+		set;
+		}
+
+		/// <summary>
 		/// Every node starts with an empty, non-null child collection, so children can be added
 		/// without a null check.
 		/// </summary>

@@ -1,0 +1,47 @@
+/*
+ * Walks over trees of TreeViewItem nodes, each node with its children in Items: EachNode runs an
+ * action on every node, GetCheckedItems lists the checked ones, and SelectToList finds the node
+ * whose selector gives at least one item (for example the parent of a checked node).
+ */
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace Form.Model
+{
+    public static class TreeViewItemExtensions
+    {
+        /// <summary>
+        /// Runs the action on every node, parents before their children.
+        /// </summary>
+        public static void EachNode(this IEnumerable<TreeViewItem> nodes, Action<TreeViewItem> action)
+        {
+            foreach (TreeViewItem node in nodes.ToList())
+            {
+                action(node);
+                if (node.Items != null) node.Items.EachNode(action);
+            }
+        }
+
+        /// <summary>
+        /// The checked nodes at every depth, in tree order.
+        /// </summary>
+        public static List<TreeViewItem> GetCheckedItems(this IEnumerable<TreeViewItem> nodes)
+        {
+            var result = new List<TreeViewItem>();
+            nodes.EachNode(n => { if (n.IsChecked) result.Add(n); });
+            return result;
+        }
+
+        /// <summary>
+        /// The first node, in tree order, for which the selector gives at least one item; null
+        /// when there is none.
+        /// </summary>
+        public static TreeViewItem SelectToList(this IEnumerable<TreeViewItem> nodes, Func<TreeViewItem, IEnumerable<TreeViewItem>> selector)
+        {
+            TreeViewItem found = null;
+            nodes.EachNode(n => { if (found == null && selector(n).Any()) found = n; });
+            return found;
+        }
+    }
+}
