@@ -1094,7 +1094,7 @@ namespace Form.Page.MainMenu
             if (oldName == newName) return false;
 
             // 弹框：名称 / 项目宏根 / 项目图表根 + 模板 / 工作目录
-            var dlg = new RenameProjectDialog(newName, oldMacroRoot, oldChtRoot)
+            var dlg = new Form.Page.RenameProject.RenameProjectView(newName, oldMacroRoot, oldChtRoot)
             {
                 Owner = Application.Current?.MainWindow
             };

@@ -3,14 +3,9 @@
  * empty border on the right. The constructor only builds that layout and adds nothing to the tree.
  */
 using Eplan.EplApi.ApplicationFramework;
-using Eplan.EplApi.DataModel.Graphics;
 using Form.Config;
-using Form.CustomControl;
 using Form.Model;
 using Form.Page.RenameProject;
-using Form.Script.Api;
-using Form.Script.DrawMacro;
-using Form.Share;
 using Newtonsoft.Json.Linq;
 using System.Windows;
 using System.Windows.Controls;

@@ -6,16 +6,12 @@
 using Eplan.EplApi.ApplicationFramework;
 using System.Windows;
 using Form.Config;
-using Form.Config.EplBinding;
+using static Form.Config.EplBinding;
 using Form.Page.Start;
 using Form.Script.Helper;
 using Eplan.EplApi.DataModel;
-using Form.Page.Macro;
 using Form.Page.Project;
-using Form.Debug;
 using System.Collections.Generic;
-using Eplan.EplApi.DataModel.Graphics;
-using Form.Script.DrawFunction;
 
 namespace Form.Page.Start
 {
