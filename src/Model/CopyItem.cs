@@ -5,6 +5,7 @@
  */
 using System.ComponentModel;
 using PropertyChanged;
+using Stylet;
 
 namespace Form.Model
 {
@@ -58,6 +59,72 @@ namespace Form.Model
         /// Sheet is null after construction until a caller assigns it.
         /// </summary>
         public Sheet Sheet { get; set; }
+
+        #region 点号配置
+
+        /// <summary>
+        /// The settings of one item of a variable range (点号配置): its number and code, place
+        /// holder, position function, size, header options and the switches of its export.
+        /// </summary>
+        public string Bià { get; set; }
+
+        public string BàiáNè { get; set; }
+
+        public string ZhanWèi { get; set; }
+
+        public bool IsEnabled { get; set; }
+
+        public string WeizhiHanshu { get; set; }
+
+        public int Dàibì { get; set; }
+
+        public int Row { get; set; }
+
+        public int Len { get; set; }
+
+        public string BeiZhu { get; set; }
+
+        public string BiaoTouPreviw { get; set; }
+
+        public string BiaoTouName { get; set; }
+
+        public BindableCollection<string> BiaoTouSeql { get; set; }
+
+        public bool GenBiaoTou { get; set; }
+
+        public string ChuLi { get; set; }
+
+        public bool PinLiControl { get; set; }
+
+        public bool PinFa { get; set; }
+
+        public bool Merge { get; set; }
+
+        public bool BiZhong { get; set; }
+
+        public bool Color { get; set; }
+
+        public bool IsNew { get; set; }
+
+        public bool YouXiao { get; set; }
+
+        public BindableCollection<bool> BàiáNèIsEnableds { get; set; }
+
+        public int SelectedChuLi { get; set; }
+
+        public int SelectedDataFrom { get; set; }
+
+        public string JieDian { get; set; }
+
+        public int BiaoSelectedIndex { get; set; }
+
+        public bool IsSingle { get; set; }
+
+        public string BindingType { get; set; }
+
+        public string BingExports { get; set; }
+
+        #endregion 点号配置
 
         public CopyItem()
         {

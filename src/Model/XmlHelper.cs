@@ -1,0 +1,122 @@
+/*
+ * Keeps the variable ranges of the device tables and the item settings of each range in one .xml
+ * file under the per-user data folder:
+ *   <Devices><Device Id="ShebeiBiaoshi" Label="...">
+ *     <VarRange Id="NowId" Er="..." Row="..." Name="..." No="..."/>
+ *     <CopyItem Er="...">item settings as JSON</CopyItem>
+ *   </Device></Devices>
+ * A range is found by its NowId once stored, before that by device and Er.
+ */
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Xml.Linq;
+using Newtonsoft.Json;
+
+namespace Form.Model
+{
+    public static class XmlHelper
+    {
+        private static readonly object Sync = new object();
+
+        public static string FilePath => Path.Combine(Infrastructure.AppData.RootPath, "VarRanges.xml");
+
+        /// <summary>
+        /// Writes the range: updates the stored one, or adds it with a new NowId, which is set on
+        /// the range passed in.
+        /// </summary>
+        public static void saveVarRanges(VarRange range)
+        {
+            lock (Sync)
+            {
+                XDocument doc = Load();
+                XElement node = range.NowId > 0
+                    ? doc.Root.Descendants("VarRange").FirstOrDefault(x => (int)x.Attribute("Id") == range.NowId)
+                    : Device(doc, range.ShebeiBiaoshi).Elements("VarRange").FirstOrDefault(x => (string)x.Attribute("Er") == range.Er);
+                if (node == null)
+                {
+                    range.NowId = doc.Root.Descendants("VarRange").Select(x => (int)x.Attribute("Id")).DefaultIfEmpty(0).Max() + 1;
+                    node = new XElement("VarRange", new XAttribute("Id", range.NowId));
+                    Device(doc, range.ShebeiBiaoshi).Add(node);
+                }
+                else if (range.NowId == 0)
+                {
+                    range.NowId = (int)node.Attribute("Id");
+                }
+                node.SetAttributeValue("Er", range.Er ?? "");
+                node.SetAttributeValue("Row", range.Row);
+                node.SetAttributeValue("Name", range.Name ?? "");
+                node.SetAttributeValue("No", range.No ?? "");
+                Save(doc);
+            }
+        }
+
+        public static void deleteVarRangeById(int nowId)
+        {
+            lock (Sync)
+            {
+                XDocument doc = Load();
+                doc.Root.Descendants("VarRange").Where(x => (int)x.Attribute("Id") == nowId).Remove();
+                Save(doc);
+            }
+        }
+
+        /// <summary>
+        /// The label of the device's variable table, empty when none is stored.
+        /// </summary>
+        public static string loadDevVariableTableLabel(string shebeiBiaoshi)
+        {
+            lock (Sync)
+            {
+                return (string)Load().Root.Elements("Device")
+                    .FirstOrDefault(x => (string)x.Attribute("Id") == shebeiBiaoshi)?.Attribute("Label") ?? "";
+            }
+        }
+
+        /// <summary>
+        /// The item settings stored for a range, in the order they were saved.
+        /// </summary>
+        public static List<CopyItem> loadCopyItemsS(string shebeiBiaoshi, string er)
+        {
+            lock (Sync)
+            {
+                XElement device = Load().Root.Elements("Device").FirstOrDefault(x => (string)x.Attribute("Id") == shebeiBiaoshi);
+                if (device == null) return new List<CopyItem>();
+                return device.Elements("CopyItem").Where(x => (string)x.Attribute("Er") == er)
+                    .Select(x => JsonConvert.DeserializeObject<CopyItem>(x.Value)).ToList();
+            }
+        }
+
+        public static void saveCopyItem(CopyItem item, string shebeiBiaoshi, string er)
+        {
+            lock (Sync)
+            {
+                XDocument doc = Load();
+                Device(doc, shebeiBiaoshi).Add(new XElement("CopyItem", new XAttribute("Er", er ?? ""), JsonConvert.SerializeObject(item)));
+                Save(doc);
+            }
+        }
+
+        private static XElement Device(XDocument doc, string shebeiBiaoshi)
+        {
+            XElement device = doc.Root.Elements("Device").FirstOrDefault(x => (string)x.Attribute("Id") == shebeiBiaoshi);
+            if (device == null)
+            {
+                device = new XElement("Device", new XAttribute("Id", shebeiBiaoshi ?? ""));
+                doc.Root.Add(device);
+            }
+            return device;
+        }
+
+        private static XDocument Load()
+        {
+            return File.Exists(FilePath) ? XDocument.Load(FilePath) : new XDocument(new XElement("Devices"));
+        }
+
+        private static void Save(XDocument doc)
+        {
+            Directory.CreateDirectory(Path.GetDirectoryName(FilePath));
+            doc.Save(FilePath);
+        }
+    }
+}
