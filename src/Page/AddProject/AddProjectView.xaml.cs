@@ -18,9 +18,9 @@ namespace Form.Page.AddProject;
 
 public partial class AddProjectView : Window
 {
-    private Action<string, string, string, Project> Callback;
+    private Action<string, string, string, Eplan.EplApi.DataModel.Project> Callback;
 
-    public AddProjectView(Action<string, string, string, Project> callback)
+    public AddProjectView(Action<string, string, string, Eplan.EplApi.DataModel.Project> callback)
     {
         InitializeComponent();
         // The save folder starts from the configured auto-save path; the version text is copied
