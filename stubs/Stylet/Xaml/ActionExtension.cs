@@ -1,8 +1,9 @@
 // Stand-in for Stylet's {s:Action} markup extension (Stylet is not served here). Used as a
 // Command it gives an ICommand; used as an event handler it gives a delegate. Either way it calls
 // the named method on the element's DataContext, passing the command parameter or the event
-// arguments when the method takes one.
+// arguments when the method takes one, and the sender first when it takes two.
 using System;
+using System.Linq;
 using System.Reflection;
 using System.Windows;
 using System.Windows.Input;
@@ -43,14 +44,19 @@ namespace Stylet.Xaml
 
             public Invoker(FrameworkElement element, string method) { _element = element; _method = method; }
 
-            public void Handle(object sender, EventArgs e) => Call(_element?.DataContext, _method, e);
+            public void Handle(object sender, EventArgs e) => Call(_element?.DataContext, _method, e, sender);
         }
 
-        internal static void Call(object target, string method, object argument)
+        internal static void Call(object target, string method, object argument, object sender = null)
         {
-            MethodInfo info = target?.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.Public);
+            // Of same-named overloads the one with the fewest parameters is called; a method may
+            // take nothing, the argument, or the sender and the argument.
+            MethodInfo info = target?.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public)
+                .Where(m => m.Name == method && m.GetParameters().Length <= 2)
+                .OrderBy(m => m.GetParameters().Length).FirstOrDefault();
             if (info == null) return;
-            info.Invoke(target, info.GetParameters().Length == 0 ? null : new[] { argument });
+            int count = info.GetParameters().Length;
+            info.Invoke(target, count == 0 ? null : count == 1 ? new[] { argument } : new[] { sender, argument });
         }
     }
 
