@@ -12,7 +12,7 @@ namespace Form.Manager
     {
         public static TextBlock TxtConnectedVersion =>
             Application.Current.Windows.OfType<Window>()
-                .Select(w => w.FindName(nameof(TxtConnectedVersion)))
+                .Select(w => w.FindName("TxtConnectedVersion"))
                 .OfType<TextBlock>().FirstOrDefault();
     }
 }

@@ -15,7 +15,7 @@ namespace Form.Page.Project
         public static List<GridProject> ListGP = new List<GridProject>();
 
         public static readonly DependencyProperty IsCheckedProperty =
-            DependencyProperty.Register(nameof(IsChecked), typeof(bool), typeof(GridProject));
+            DependencyProperty.Register("IsChecked", typeof(bool), typeof(GridProject));
 
         public bool IsChecked
         {
