@@ -138,7 +138,7 @@ namespace Form.Model
         /// </summary>
         public FormProject ConvertFrom(IEnumerable<TreeViewItem> items, bool copy)
         {
-            var names = new HashSet<string>(items.Select(x => x.Label));
+            var names = new HashSet<string>(items.Select(x => x.MenuName));
             var sheets = (Sheets ?? Enumerable.Empty<Sheet>()).Where(s => s.Columns.Where(c => c.Enabled)
                 .SelectMany(c => c.Modulars).Select(m => m.ToModularAttribute())
                 .Any(a => names.Contains(a.ComponentName) || names.Contains(a.PartsName) || names.Contains(a.Description)));

@@ -86,7 +86,7 @@ namespace Form.Tests
             var project = new FormProject();
             Sheet a = NewSheet(project, "A1-1");
             NewSheet(project, "B1-1");
-            var items = new List<TreeViewItem> { new TreeViewItem { Label = "A1-1-P" } };
+            var items = new List<TreeViewItem> { new TreeViewItem { MenuName = "A1-1-P" } };
 
             FormProject copied = project.ConvertFrom(items, true);
             FormProject shared = project.ConvertFrom(items, false);
