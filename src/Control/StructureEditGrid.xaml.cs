@@ -138,16 +138,16 @@ namespace Form.Control
             var result = new List<string>();
             // With no structure whose SourPath equals the cover number, the list is empty, and
             // every row later counts as missing from the cover.
-            var cover = fp.ProjectStructures.FirstOrDefault(x => x.SourPath == rootNo);
+            var cover = fp.ProjectStructure.FirstOrDefault(x => x.No == rootNo);
             if (cover == null) return result;
-            foreach (var child in (cover.Children ?? new List<ProjectStructure>()))
+            foreach (var child in (cover.Items ?? new BindableCollection<ProjectStructure>()))
                 FlattenInto(child, "*", result);
             return result;
         }
 
         private static void FlattenInto(ProjectStructure node, string path, List<string> acc)
         {
-            string num = node.SourPath ?? "";
+            string num = node.No ?? "";
             // Builds the list in pre-order, so an index is the position in cover order. Example:
             // cover child "01", its child "02", its child "03" yield "01", "01.02", "01.02.03" in
             // that order.
@@ -157,7 +157,7 @@ namespace Form.Control
             // entries can equal a row's "L1.L2.L3".
             if (string.IsNullOrEmpty(path) || path.Split('.').Length <= 4)
                 acc.Add(newPath);
-            foreach (var c in (node.Children ?? new List<ProjectStructure>()))
+            foreach (var c in (node.Items ?? new BindableCollection<ProjectStructure>()))
                 FlattenInto(c, newPath, acc);
         }
         // 解析页码为整数，无法解析返回 -1
@@ -172,7 +172,7 @@ namespace Form.Control
             if (items == null || items.Count == 0) return;
             var fp = StructureData.StructureExcel;
             if (fp == null) return;
-            string root = fp.projectConfig.TotalCoverNo;
+            string root = fp.TotalCoverNo;
             if (string.IsNullOrWhiteSpace(root)) return;
 
             // Rebuilt on every call, including each keystroke in the page column.
@@ -182,7 +182,7 @@ namespace Form.Control
             // A negative page such as "-3" ends up as a negative key, the same as text that does
             // not parse, so both take the "no page" branches below.
             for (int i = 0; i < items.Count; i++)
-                keyOf[i] = int.TryParse(items[i].SourSheetNo, out int n) ? n : -1;
+                keyOf[i] = int.TryParse(items[i].SourPageNo, out int n) ? n : -1;
 
             for (int i = 0; i < items.Count; i++)
             {
@@ -202,7 +202,7 @@ namespace Form.Control
                 if (ci.HasOptions)
                 {
                     // 根据目录号、图线、图纸号查找存在图纸数组中的数据
-                    fileLinePageNo = fp.projectConfig.SheetData.FirstOrDefault(s => 
+                    fileLinePageNo = fp.Sheets.FirstOrDefault(s => 
                             s.L1 == ci.SourL1 
                             && s.L2 == ci.SourL2 
                             && s.L3 == ci.SourL3) ?? new Sheet();
@@ -238,11 +238,11 @@ namespace Form.Control
                 // least 0. Example: pos 3, key -1 gives 3 > -1, so the row is flagged and the row
                 // style paints it red.
                 if (isFront)
-                    ci.IsConflict = false;       // 跳过检查
+                    ci.HasConflict = false;       // 跳过检查
                 else if (keyOf[i] < 0)
-                    ci.IsConflict = false; // 页码不存在标记返回
+                    ci.HasConflict = false; // 页码不存在标记返回
                 else
-                    ci.IsConflict = (pos == int.MaxValue) || (pos > key); // 不存在：比较出来    
+                    ci.HasConflict = (pos == int.MaxValue) || (pos > key); // 不存在：比较出来    
             }
         }
         #region 窗口编辑模式
@@ -251,7 +251,7 @@ namespace Form.Control
         {
             // The Tag comes from the page column's EditingElementStyle, so only typing in that
             // column reruns the check.
-            if (sender is TextBox tb && tb.Tag as string == "SourSheetNo")
+            if (sender is TextBox tb && tb.Tag as string == "SourPageNo")
                 RecomputeConflicts();
         }
 
@@ -261,16 +261,16 @@ namespace Form.Control
             // 提交时校验并标红：页码只能为整数
             if (e.Column is DataGridTextColumn tc
                 && tc.Binding is System.Windows.Data.Binding b
-                && b.Path.Path == "SourSheetNo"
+                && b.Path.Path == "SourPageNo"
                 && e.EditingElement is TextBox tb)
             {
                 // 1) 判整数（page 可为数值或字符串）
                 int pageVal;
                 var pageStr = ""; 
-                // pageStr is the row's current SourSheetNo, written back into the editor when the
+                // pageStr is the row's current SourPageNo, written back into the editor when the
                 // new text is rejected.
                 if (e.Row.DataContext is CopyItem srcItem)
-                    pageStr = srcItem.SourSheetNo;
+                    pageStr = srcItem.SourPageNo;
                 // TryParse leaves pageVal at 0 on failure. So "abc" and "0" both get the first
                 // message, and only a parsed non-positive number such as "-3" gets the second.
                 bool intOk = int.TryParse((tb.Text ?? "").Trim(), out pageVal);
@@ -313,7 +313,7 @@ namespace Form.Control
         /// </summary>
         private static bool IsWritableTag(string tag)
             => tag == "SourL1" || tag == "SourL2" || tag == "SourL3"
-               || tag == "SourSheetNo" || tag == "ChangeSourSheetNo" || tag == "SourProjectName";
+               || tag == "SourPageNo" || tag == "ChangeSourSheetNo" || tag == "SourProjectName";
 
         /// <summary>按 Tag 取某行某列的字符串值（对应 PropertyChanged.Fody 生成同名属性）</summary>
         private static string GetCellValue(CopyItem ci, string tag)
@@ -325,7 +325,7 @@ namespace Form.Control
                 case "SourL1":           return ci.SourL1 ?? "";
                 case "SourL2":           return ci.SourL2 ?? "";
                 case "SourL3":           return ci.SourL3 ?? "";
-                case "SourSheetNo":      return ci.SourSheetNo ?? "";
+                case "SourPageNo":      return ci.SourPageNo ?? "";
                 case "ChangeSourSheetNo":return ci.ChangeSourSheetNo ?? "";
                 case "SourProjectName":  return ci.SourProjectName ?? "";
                 default:                 return "";
@@ -341,7 +341,7 @@ namespace Form.Control
                 case "SourL1":           ci.SourL1 = value; break;
                 case "SourL2":           ci.SourL2 = value; break;
                 case "SourL3":           ci.SourL3 = value; break;
-                case "SourSheetNo":      ci.SourSheetNo = value; break;
+                case "SourPageNo":      ci.SourPageNo = value; break;
                 case "ChangeSourSheetNo":ci.ChangeSourSheetNo = value; break; 
                 case "SourProjectName":  ci.SourProjectName = value; break;
             }

@@ -5,6 +5,7 @@
  */
 using System.ComponentModel;
 using PropertyChanged;
+using Stylet;
 
 namespace Form.Model
 {
@@ -58,6 +59,50 @@ namespace Form.Model
         /// Sheet is null after construction until a caller assigns it.
         /// </summary>
         public Sheet Sheet { get; set; }
+
+        // 结构复制表格：源项目名、变更页码、封面顺序冲突、编号与各层级的选择
+        public string SourProjectName { get; set; }
+        public string ChangeSourSheetNo { get; set; }
+        public bool HasOptions { get; set; }
+        public bool IsChangeConflict { get; set; }
+        public string Num { get; set; }
+        public bool Sour1Select { get; set; }
+        public bool SourL2Select { get; set; }
+        public bool SourL3Select { get; set; }
+        public bool DstL1Select { get; set; }
+        public bool DstL2Select { get; set; }
+        public bool DstL3Select { get; set; }
+
+        // 变量区间的点号配置项
+        public string Bià { get; set; }
+        public string BàiáNè { get; set; }
+        public int Dàibì { get; set; }
+        public string ZhanWèi { get; set; }
+        public bool IsEnabled { get; set; }
+        public string WeizhiHanshu { get; set; }
+        public int Row { get; set; }
+        public int Len { get; set; }
+        public string BeiZhu { get; set; }
+        public string BiaoTouPreviw { get; set; }
+        public string BiaoTouName { get; set; }
+        public BindableCollection<string> BiaoTouSeql { get; set; }
+        public bool GenBiaoTou { get; set; }
+        public string ChuLi { get; set; }
+        public bool PinLiControl { get; set; }
+        public bool PinFa { get; set; }
+        public bool Merge { get; set; }
+        public bool BiZhong { get; set; }
+        public bool Color { get; set; }
+        public bool IsNew { get; set; }
+        public bool YouXiao { get; set; }
+        public BindableCollection<bool> BàiáNèIsEnableds { get; set; }
+        public int SelectedChuLi { get; set; }
+        public int SelectedDataFrom { get; set; }
+        public string JieDian { get; set; }
+        public int BiaoSelectedIndex { get; set; }
+        public bool IsSingle { get; set; }
+        public string BindingType { get; set; }
+        public BindableCollection<string> BingExports { get; set; }
 
         public CopyItem()
         {

@@ -2,8 +2,11 @@
  * Holds five separate PLC family entries; replacing any of them raises change notification,
  * refreshing bound views.
  */
+using Newtonsoft.Json;
 using PropertyChanged;
 using Stylet;
+using System.Collections.Generic;
+using System.Linq;
 
 
 namespace Form.Model
@@ -38,6 +41,11 @@ namespace Form.Model
 
 
         public PLCInfo PLCInfo5 { get; set; }
+
+        /// <summary>一级列表：已设置的 PLC 信息，按 1 至 5 的顺序。</summary>
+        [JsonIgnore]
+        public List<PLCInfo> Class1PLCList =>
+            new[] { PLCInfo1, PLCInfo2, PLCInfo3, PLCInfo4, PLCInfo5 }.Where(x => x != null).ToList();
 
 
     }

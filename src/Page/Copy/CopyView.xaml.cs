@@ -40,7 +40,7 @@ namespace Form.Page.Copy
             // non-null or this throws.
             foreach (var item in CopyItems)
             {
-                item.Num = item.DstL1.Value = item.DstL2.Value = item.DstL3.Value = null;
+                item.Num = item.DstL1 = item.DstL2 = item.DstL3 = null;
             }
             EditGrid.ItemsSource = CopyItems;
         }
@@ -148,7 +148,7 @@ namespace Form.Page.Copy
                 {
                     case 1:
                         step = (step == 0 ? 1 : step);
-                        var tmp1 = CopyItems[i].DstL1.Value;
+                        var tmp1 = CopyItems[i].DstL1;
                         // Only num1, header1h, header1 and last1h from this call are used
                         // afterwards; last1 is overwritten on the next line.
                         StringHelper.HasIntChars( tmp1,out string header1h,out string header1,out string last1h,out string last1,out int num1);
@@ -162,27 +162,27 @@ namespace Form.Page.Copy
                         // last1h.
                         var s1 = string.IsNullOrEmpty(header1h) ? last1 : ( header1h + header1 + last1 + last1h);
                         CopyItems[i].Num = s1;
-                        CopyItems[i].DstL1.Value = s1;
+                        CopyItems[i].DstL1 = s1;
                         break;
                     // Same steps as case 1, applied to DstL2; case 3 does the same for DstL3.
                     case 2:
                         step = (step == 0 ? 1 : step);
-                        var tmp2 = CopyItems[i].DstL2.Value;
+                        var tmp2 = CopyItems[i].DstL2;
                         StringHelper.HasIntChars(tmp2, out string header2h, out string header2, out string last2h, out string last2, out int num2);
                         last2 = (num2 + (int.Parse(TxtNum.Text) + (step) * i)).ToString();
                         var s2 = string.IsNullOrEmpty(header2h) ? last2 : (header2h + header2 + last2 + last2h);
                         CopyItems[i].Num = s2;
-                        CopyItems[i].DstL2.Value = s2;
+                        CopyItems[i].DstL2 = s2;
                         break;
                     case 3:
                         step = (step == 0 ? 1 : step);
-                        var tmp3 = CopyItems[i].DstL3.Value;
+                        var tmp3 = CopyItems[i].DstL3;
                         StringHelper.HasIntChars(tmp3, out string header3h, out string header3, out string last3h, out string last3, out int num3);
 
                         last3 = (num3 + (int.Parse(TxtNum.Text) + (step) * i)).ToString();
                         var s3 = string.IsNullOrEmpty(header3h) ? last3 : (header3h + header3 + last3 + last3h);
                         CopyItems[i].Num = s3;
-                        CopyItems[i].DstL3.Value = s3;
+                        CopyItems[i].DstL3 = s3;
                         break;
                 }
             }
@@ -258,7 +258,7 @@ namespace Form.Page.Copy
                 switch (times)
                 {
                     case 1:
-                        if (!Form.Config.Instance.ManualNum)
+                        if (!Form.Model.ConfigFile.Instance.ManualNum)
                         {
                             // The DispatcherTimer is not tied to this window, so it still fires
                             // after Close at the end of the method, 0.2 s after it starts.
@@ -285,7 +285,7 @@ namespace Form.Page.Copy
                                                          {
                                                              // The item's DstL1 value is wrapped in double quotes
                                                              // and followed by a space and a carriage return.
-                                                             Dorrolio.ProtCard.SendMessageAsync("set_print_content:1:\"" + item.DstL1.Value + "\" \r")
+                                                             Dorrolio.ProtCard.SendMessageAsync("set_print_content:1:\"" + item.DstL1 + "\" \r")
                                                                                  .ContinueWith(t2 => App.MainViewModel.ShowSnakebarError("打印机错误!"), TaskContinuationOptions.OnlyOnFaulted)
                                                                                  .ContinueWith(r1 =>
                                                                                  {
@@ -308,7 +308,7 @@ namespace Form.Page.Copy
                         break;
                     // Cases 2 and 3 send the same sequence with DstL2 or DstL3 as the content.
                     case 2:
-                        if (!Form.Config.Instance.ManualNum)
+                        if (!Form.Model.ConfigFile.Instance.ManualNum)
                         {
 
                             var timer = new System.Windows.Threading.DispatcherTimer()
@@ -324,7 +324,7 @@ namespace Form.Page.Copy
                                                         .ContinueWith(t1 => App.MainViewModel.ShowSnakebarError("打印机错误!"), TaskContinuationOptions.OnlyOnFaulted)
                                                         .ContinueWith(r =>
                                                         {
-                                                            Dorrolio.ProtCard.SendMessageAsync("set_print_content:1:\"" + item.DstL2.Value + "\" \r")
+                                                            Dorrolio.ProtCard.SendMessageAsync("set_print_content:1:\"" + item.DstL2 + "\" \r")
                                                                                 .ContinueWith(t2 => App.MainViewModel.ShowSnakebarError("打印机错误!"), TaskContinuationOptions.OnlyOnFaulted)
                                                                                 .ContinueWith(r1 =>
                                                                                 {
@@ -342,7 +342,7 @@ namespace Form.Page.Copy
                         }
                         break;
                     case 3:
-                        if (!Form.Config.Instance.ManualNum)
+                        if (!Form.Model.ConfigFile.Instance.ManualNum)
                         {
                             var timer = new System.Windows.Threading.DispatcherTimer()
                             {
@@ -357,7 +357,7 @@ namespace Form.Page.Copy
                                                         .ContinueWith(t1 => App.MainViewModel.ShowSnakebarError("打印机错误!"), TaskContinuationOptions.OnlyOnFaulted)
                                                         .ContinueWith(r =>
                                                         {
-                                                            Dorrolio.ProtCard.SendMessageAsync("set_print_content:1:\"" + item.DstL3.Value + "\" \r")
+                                                            Dorrolio.ProtCard.SendMessageAsync("set_print_content:1:\"" + item.DstL3 + "\" \r")
                                                                                 .ContinueWith(t2 => App.MainViewModel.ShowSnakebarError("打印机错误!"), TaskContinuationOptions.OnlyOnFaulted)
                                                                                 .ContinueWith(r1 =>
                                                                                 {

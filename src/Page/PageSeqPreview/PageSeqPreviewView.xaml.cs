@@ -31,7 +31,7 @@ namespace Form.Page.PageSeqPreview
             }
             PreviewGrid.ItemsSource = rows;
 
-            var dupCount = rows.Count(r => r.HasDup);
+            var dupCount = rows.Count(r => r.HasConflict);
             // A single duplicate disables ConfirmBtn, so the dialog can only be closed through the
             // relabelled button and never returns true. rows must be non-null because Count is
             // called on it.

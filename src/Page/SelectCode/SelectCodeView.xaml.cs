@@ -6,8 +6,6 @@
  */
 using Form.Config;
 using Form.Model;
-using Form.Script.Api;
-using Form.Script.DrawFunction;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -56,7 +54,7 @@ namespace Form.Page.SelectCode
             // does nothing and the window stays open.
             if (this.TreCode.SelectedItem is ProjectStructure s)
             {
-                this.Callback(s.Code);
+                this.Callback(s.No);
                 this.Close();
             }
         }
@@ -71,12 +69,12 @@ namespace Form.Page.SelectCode
         {
             if (items.Count <= 1)
             {
-                return structure.Children.FirstOrDefault(x => x.Name == items[0].Name);
+                return structure.Items.FirstOrDefault(x => x.Name == items[0].Name);
             }
             else
             {
                 string name = items[0].Name;
-                var node = structure.Children.FirstOrDefault(x => x.Name == name);
+                var node = structure.Items.FirstOrDefault(x => x.Name == name);
                 items.RemoveAt(0);
                 return this.GetSelectNode(node, items);
             }

@@ -60,12 +60,12 @@ public partial class SelectPLCView : Window
         // until a series is clicked.
         if (PLCData?.Class1PLCList != null)
             foreach (var item in PLCData.Class1PLCList)
-                if (item.PlcFlag == 1)
+                if (item.IsSelect)
                 {
                     this.CurClass1 = item;
                     break;
                 }
-        ItemClass2.ItemsSource = CurClass1?.Class2PLCList;
+        ItemClass2.ItemsSource = CurClass1?.PLCSeriesInfos;
         ItemClass3.ItemsSource = null;
     }
 
@@ -149,7 +149,7 @@ public partial class SelectPLCView : Window
         // model list so stale models can't be picked.
         if ((sender as FrameworkElement)?.DataContext is not PLCInfo entity) return;
         CurClass1 = entity;
-        ItemClass2.ItemsSource = entity.Class2PLCList;
+        ItemClass2.ItemsSource = entity.PLCSeriesInfos;
         ItemClass3.ItemsSource = null;
     }
 
@@ -157,7 +157,7 @@ public partial class SelectPLCView : Window
     {
         if ((sender as FrameworkElement)?.DataContext is not PLCSeriesInfo entity) return;
         CurClass2 = entity;
-        ItemClass3.ItemsSource = entity.Class3PLCList;
+        ItemClass3.ItemsSource = entity.PLCModes;
     }
 
     /// <summary>

@@ -1,0 +1,13 @@
+/*
+ * Small general helpers: GenerateUniqueId gives a fresh identifier, such as a new sheet's number.
+ */
+using System;
+
+namespace Form
+{
+    public static class Util
+    {
+        /// <summary>32 hex digits, new on every call.</summary>
+        public static string GenerateUniqueId() => Guid.NewGuid().ToString("N");
+    }
+}
