@@ -1,0 +1,74 @@
+using System.Collections.Generic;
+using System.Linq;
+using Form.Model;
+using Xunit;
+
+namespace Form.Tests
+{
+    public class PageSequenceCalculatorTests
+    {
+        private static PageSeqItem Page(string gcdh, string group, int? seq, bool generate, int width = 0, int? zone = null) =>
+            new PageSeqItem { Gcdh = gcdh, Gnfp = "F", Wzdh = "W", PageGroup = group, Seq = seq, WillGenerate = generate, Width = width, Zone = zone };
+
+        [Fact]
+        public void Preview_NumbersSegmentsConsecutivelyPerDomainAndZone()
+        {
+            var rows = PageSequenceCalculator.Preview(new List<PageSeqItem>
+            {
+                Page("P1", "B", 2, true), Page("P1", "A", 1, true), Page("P1", "A", 1, true),
+                Page("P1", "C", null, true, width: 3),
+                Page("P2", "A", 5, true), Page("P1", "A", 1, true, zone: 2),
+            });
+
+            var p1 = rows.Where(r => r.Domain == "P1" && r.Zone == null).ToList();
+            Assert.Equal(new[] { "A", "B", "C" }, p1.Select(r => r.GroupName));
+            Assert.Equal(new[] { (1, 2), (3, 3), (4, 6) }, p1.Select(r => (r.StartNo, r.EndNo)));
+            Assert.Equal(2, p1[0].Pages);
+            // Another project code or zone starts its own numbering.
+            Assert.Equal(1, rows.Single(r => r.Domain == "P2").StartNo);
+            Assert.Equal(1, rows.Single(r => r.Zone == 2).StartNo);
+            Assert.DoesNotContain(rows, r => r.HasConflict);
+        }
+
+        [Fact]
+        public void Preview_MarksPendingSegmentsOverlappingAReservedOne()
+        {
+            var rows = PageSequenceCalculator.Preview(new List<PageSeqItem>
+            {
+                Page("P", "Old", 3, false, width: 2),
+                Page("P", "New", 1, true), Page("P", "New", 1, true), Page("P", "New", 1, true),
+                Page("P", "Tail", 9, true),
+            });
+
+            var old = rows.Single(r => r.GroupName == "Old");
+            Assert.False(old.InScope);
+            Assert.Equal((3, 4), (old.StartNo, old.EndNo));
+            var added = rows.Single(r => r.GroupName == "New");
+            Assert.True(added.InScope);
+            Assert.True(added.HasConflict);
+            Assert.Contains("Old", added.ConflictNote);
+            // A pending segment after the reserved one continues behind it.
+            var tail = rows.Single(r => r.GroupName == "Tail");
+            Assert.Equal(5, tail.StartNo);
+            Assert.False(tail.HasConflict);
+        }
+
+        [Fact]
+        public void FromSheets_GivesOnePagePerSheetPageWithParsedSequenceAndZone()
+        {
+            var sheets = new[]
+            {
+                new Sheet { Gcdh = "P", PageGroup = "A", PageCount = 2, PageSeq = "4", Zone = "1", ReservedWidth = 3 },
+                new Sheet { Gcdh = "P", PageGroup = "B", PageCount = 0, PageSeq = "x", Zone = "" },
+            };
+
+            var items = PageSequenceCalculator.FromSheets(sheets, willGenerate: false);
+
+            Assert.Equal(3, items.Count);
+            Assert.All(items.Take(2), i => Assert.Equal((4, 1, 3), (i.Seq.Value, i.Zone.Value, i.Width)));
+            Assert.Null(items[2].Seq);
+            Assert.Null(items[2].Zone);
+            Assert.False(items[2].WillGenerate);
+        }
+    }
+}
