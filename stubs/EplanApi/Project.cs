@@ -5,5 +5,8 @@ namespace Eplan.EplApi.DataModel
     public class Project
     {
         public string ProjectLinkFilePath { get; set; }
+
+        /// <summary>Closes the project in the host; the stand-in has nothing to release.</summary>
+        public void Close() { }
     }
 }

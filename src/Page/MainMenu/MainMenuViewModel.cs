@@ -2405,7 +2405,7 @@ namespace Form.Page.MainMenu
                     // 'D:\Root'. Errors leave the old value.
                     var chtBasePath = Form.Services.ChartPaths.CanonPath(
                         0, FormProject.Path, FormProject.ChtRootPath, ConfigFile?.ChtRootPath);
-                    if (string.IsNullOrWhiteSpace(chtBasePath) || chtBasePath.EndsWith("cht") || chtBasePath.EndsWith("cht" + Path.DirectorySeparatorChar))
+                    if (string.IsNullOrWhiteSpace(chtBasePath) || chtBasePath.EndsWith(Path.DirectorySeparatorChar + "cht") || chtBasePath.EndsWith("cht" + Path.DirectorySeparatorChar))
                         chtBasePath = FormProject.Path;
                     var chtDir = Path.GetDirectoryName(Path.GetDirectoryName(chtBasePath));
                     if (string.IsNullOrWhiteSpace(chtDir))
