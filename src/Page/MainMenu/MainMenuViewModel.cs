@@ -2361,12 +2361,12 @@ namespace Form.Page.MainMenu
                         {
                             Name = v.Name,
                             Description = v.Description,
-                            ValueType = v.ValueType,
-                            DefaultValue = v.DefaultValue is string s0
-                                ? (CanonicalizeFormula(s0) is string c0 && !string.Equals(c0, s0, StringComparison.Ordinal) ? (object)c0 : v.DefaultValue)
-                                : v.DefaultValue,
-                            ListItems = v.ListItems?.Select(it => it is string s1
-                                ? (object)CanonicalizeFormula(s1)
+                            Type = v.Type,
+                            Value = v.Value is string s0
+                                ? (CanonicalizeFormula(s0) is string c0 && !string.Equals(c0, s0, StringComparison.Ordinal) ? c0 : v.Value)
+                                : v.Value,
+                            Items = v.Items?.Select(it => it is string s1
+                                ? CanonicalizeFormula(s1)
                                 : it).ToList()
                         });
                     }))(craftVariableDefs);
