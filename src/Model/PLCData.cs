@@ -39,6 +39,13 @@ namespace Form.Model
 
         public PLCInfo PLCInfo5 { get; set; }
 
+        /// <summary>
+        /// PLC文件的功能文本（对应的宏文件路径）与所属工程（.elk 文件名）
+        /// </summary>
+        public string FunctionText { get; set; }
+
+        public string ManagingProject { get; set; }
+
 
     }
 }

@@ -2514,7 +2514,7 @@ namespace Form.Page.MainMenu
                                                                foreach (var mm in col.Modulars)
                                                                    mm.EachPLCs(p =>
                                                                    {
-                                                                       if (pd.FunctionText == p.ToPLCAttribute().FilePath
+                                                                       if (pd.FunctionText == p.ToPLCAttribute().FilePath?.AbsolutePath
                                                                         && pd.ManagingProject == Path.GetFileName(_projPath))
                                                                            mm.ToModularAttribute().PLCNumber = Path.GetFileNameWithoutExtension(filePath);
                                                                    });
