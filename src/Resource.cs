@@ -8,7 +8,7 @@ namespace Form
 {
     public static class Resource
     {
-        /// <summary>The default skin.</summary>
-        public static string QssPath => Path.Combine(AppContext.BaseDirectory, "Resource", "Style", "Default.qss");
+        /// <summary>The default skin: a resource dictionary file beside the program.</summary>
+        public static string QssPath => Path.Combine(AppContext.BaseDirectory, "Resource", "Style", "Default.xaml");
     }
 }

@@ -1,6 +1,7 @@
 /*
- * The colours notes are drawn in, taken from a skin (.qss) file: each 'note-<name>: #RRGGBB'
- * declaration becomes an application brush resource under the key 'note-<name>'.
+ * The colours notes are drawn in, taken from a skin file: each 'note-<name>' followed on its line
+ * by a colour (#RRGGBB or #AARRGGBB), as in 'note-warn: #FF8800;' or x:Key="note-warn"
+ * Color="#FF8800", becomes an application brush resource under the key 'note-<name>'.
  */
 using System.Collections.Generic;
 using System.IO;
@@ -12,7 +13,7 @@ namespace Form.Services
 {
     public static class NoteColorHelper
     {
-        private static readonly Regex Declaration = new Regex(@"(note-[\w-]+)\s*:\s*(#(?:[0-9A-Fa-f]{8}|[0-9A-Fa-f]{6}))\b");
+        private static readonly Regex Declaration = new Regex(@"(note-[\w-]+)[^#\r\n]*(#(?:[0-9A-Fa-f]{8}|[0-9A-Fa-f]{6}))\b");
         private static readonly List<string> LoadedKeys = new List<string>();
 
         /// <summary>Replaces the note colours with those of the skin file; a missing file leaves none.</summary>
