@@ -47,6 +47,13 @@ namespace Form.Model
         public List<PLCInfo> Class1PLCList =>
             new[] { PLCInfo1, PLCInfo2, PLCInfo3, PLCInfo4, PLCInfo5 }.Where(x => x != null).ToList();
 
+        /// <summary>
+        /// PLC文件的功能文本（对应的宏文件路径）与所属工程（.elk 文件名）
+        /// </summary>
+        public string FunctionText { get; set; }
+
+        public string ManagingProject { get; set; }
+
 
     }
 }

@@ -2361,12 +2361,12 @@ namespace Form.Page.MainMenu
                         {
                             Name = v.Name,
                             Description = v.Description,
-                            ValueType = v.ValueType,
-                            DefaultValue = v.DefaultValue is string s0
-                                ? (CanonicalizeFormula(s0) is string c0 && !string.Equals(c0, s0, StringComparison.Ordinal) ? (object)c0 : v.DefaultValue)
-                                : v.DefaultValue,
-                            ListItems = v.ListItems?.Select(it => it is string s1
-                                ? (object)CanonicalizeFormula(s1)
+                            Type = v.Type,
+                            Value = v.Value is string s0
+                                ? (CanonicalizeFormula(s0) is string c0 && !string.Equals(c0, s0, StringComparison.Ordinal) ? c0 : v.Value)
+                                : v.Value,
+                            Items = v.Items?.Select(it => it is string s1
+                                ? CanonicalizeFormula(s1)
                                 : it).ToList()
                         });
                     }))(craftVariableDefs);
@@ -2405,7 +2405,7 @@ namespace Form.Page.MainMenu
                     // 'D:\Root'. Errors leave the old value.
                     var chtBasePath = Form.Services.ChartPaths.CanonPath(
                         0, FormProject.Path, FormProject.ChtRootPath, ConfigFile?.ChtRootPath);
-                    if (string.IsNullOrWhiteSpace(chtBasePath) || chtBasePath.EndsWith("cht") || chtBasePath.EndsWith("cht" + Path.DirectorySeparatorChar))
+                    if (string.IsNullOrWhiteSpace(chtBasePath) || chtBasePath.EndsWith(Path.DirectorySeparatorChar + "cht") || chtBasePath.EndsWith("cht" + Path.DirectorySeparatorChar))
                         chtBasePath = FormProject.Path;
                     var chtDir = Path.GetDirectoryName(Path.GetDirectoryName(chtBasePath));
                     if (string.IsNullOrWhiteSpace(chtDir))
@@ -2514,7 +2514,7 @@ namespace Form.Page.MainMenu
                                                                foreach (var mm in col.Modulars)
                                                                    mm.EachPLCs(p =>
                                                                    {
-                                                                       if (pd.FunctionText == p.ToPLCAttribute().FilePath
+                                                                       if (pd.FunctionText == p.ToPLCAttribute().FilePath?.AbsolutePath
                                                                         && pd.ManagingProject == Path.GetFileName(_projPath))
                                                                            mm.ToModularAttribute().PLCNumber = Path.GetFileNameWithoutExtension(filePath);
                                                                    });
