@@ -98,6 +98,7 @@ namespace Form.Model
             List<Sheet> list = (sheets ?? new List<Sheet>()).Where(s => s != null).ToList();
             Follow(FourParts, list, s => s.FourPartNames, isBatch);
             Follow(ThreeParts, list, s => s.ThreePartNames, isBatch);
+            foreach (Sheet sheet in list) sheet.ChartView = FourParts.FirstOrDefault(r => r.SheetNo == sheet.No);
             Project = projectPath;
             Write(Path);
         }

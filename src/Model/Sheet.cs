@@ -65,6 +65,9 @@ namespace Form.Model
         public string L3 { get; set; }
         public string Sheet1from { get; set; }
 
+        [JsonIgnore]
+        public Chart.Row ChartView { get; set; } // 图表中对应的四段行
+
         public string IORule { get; set; } // 点位规则
         public string IOSour { get; set; } // 源数据来源
 
