@@ -65,6 +65,9 @@ namespace Form.Model
 
         public bool BranchAndLoopMergeLock { get; set; }
 
+        /// <summary>Numbers are entered by hand, so no labels are printed.</summary>
+        public bool ManualNum { get; set; }
+
         /// <summary>Named values read through GetValue, such as default paths and labels.</summary>
         public Dictionary<string, string> Values { get; set; } = new Dictionary<string, string>();
 

@@ -72,6 +72,9 @@ namespace Form.Model
         public string PageType { get; set; }
         public string PageWidth { get; set; }
 
+        // 封面结构编号：其子树决定封面顺序
+        public string TotalCoverNo { get; set; }
+
         public event PropertyChangedEventHandler PropertyChanged;
 
         /// <summary>Reads a .ckt file; null when it is missing or unreadable.</summary>
