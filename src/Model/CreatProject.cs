@@ -17,5 +17,8 @@ namespace Form.Model
         public CreatProject()
         {
         }
+
+        /// <summary>A project can be created once the EPLAN install is bound.</summary>
+        public bool Creat() => !string.IsNullOrEmpty(Form.Config.EplBinding.BoundBinPath);
     }
 }

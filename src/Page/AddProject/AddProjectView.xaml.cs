@@ -11,7 +11,6 @@ using System.Windows.Input;
 using Eplan.EplApi.DataModel;
 using Form.Manager;
 using Form.Model;
-using Form.Util;
 using WinForms = System.Windows.Forms;
 
 namespace Form.Page.AddProject;
