@@ -5,6 +5,8 @@
  * name.
  */
 using System;
+using System.Collections.Generic;
+using Newtonsoft.Json;
 using Stylet;
 using PropertyChanged;
 using dorsaRio.Model;
@@ -23,6 +25,31 @@ namespace Form.Model
         public BindableCollection<SaveControlItem> Items { get; set; }
 
         public int SelectValue { get; set; }
+
+        /// <summary>GUID（N 格式），新建变量时赋值。</summary>
+        public string Id { get; set; }
+
+        /// <summary>输入框中显示的默认值。</summary>
+        public string DefaultValue { get; set; }
+
+        public bool Visible { get; set; } = true;
+        public bool Lock { get; set; }
+
+        /// <summary>系统自带的基础变量，不可重命名。</summary>
+        public bool IsBase { get; set; }
+
+        /// <summary>列表变量的选项文字。</summary>
+        public List<string> ListItems { get; set; }
+
+        /// <summary>
+        /// 选项表：字符串类型时为空的 string[2, 0]，列表类型时每个选项一对 [KeyName, Name]；
+        /// object 让两种形状都能写入，并可由 JSON 读回。
+        /// </summary>
+        public object Array { get; set; }
+
+        /// <summary>EPLAN 端对应的变量组对象（仅运行时）。</summary>
+        [JsonIgnore]
+        public MasterDataConfig.DataB.AQV AQV { get; set; }
 
         /// <summary>
         /// 不可用作为全局变量名的标识符：设备代号及其正则分段令牌。

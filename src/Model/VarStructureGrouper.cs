@@ -15,8 +15,12 @@ using dorsaRio.Util;
 namespace Form.Model
 {
     // ---- 变量引用扫描 + 结构分组 ----
-    public static class VarStructureGrouper
+    public class VarStructureGrouper
     {
+        // GlobalVariable.Type 的取值
+        public const string TYPE_STRING = nameof(VariableType.STRING);
+        public const string TYPE_LIST = nameof(VariableType.LIST);
+
         // 引用种类
         public enum RefKind { Text, Dropdown, Count }
 
@@ -148,6 +152,37 @@ namespace Form.Model
             }
             return grouped;
         }
+
+        // 按变量名分组引用；工程中没有任何引用的变量逐个放进 StructNode.KeyUnused 组
+        public Dictionary<string, List<VarRefDetail>> GroupByRef(FormProject project)
+        {
+            var grouped = GroupByVar(project);
+            var unused = (project.GlobalVariables ?? Enumerable.Empty<GlobalVariable>())
+                .Where(v => !string.IsNullOrEmpty(v?.Name) && !grouped.ContainsKey(v.Name))
+                .Select(v => new VarRefDetail { VarName = v.Name })
+                .ToList();
+            grouped[Form.Page.VarManager.StructNode.KeyUnused] = unused;
+            return grouped;
+        }
+
+        // 变量名 → 其引用出现的结构键集合（不含未使用组）
+        public static Dictionary<string, HashSet<string>> BuildVarStructMap(Dictionary<string, List<VarRefDetail>> refsByVar)
+        {
+            var map = new Dictionary<string, HashSet<string>>(refsByVar.Comparer);
+            foreach (var kv in refsByVar)
+            {
+                if (kv.Key == Form.Page.VarManager.StructNode.KeyUnused) continue;
+                map[kv.Key] = new HashSet<string>(kv.Value.Select(r => StructKey(r.Sheet)));
+            }
+            return map;
+        }
+
+        // 按结构分组排列一个变量的引用：同一结构键的引用相邻，结构内按控件名
+        public static List<VarRefDetail> Build(IEnumerable<VarRefDetail> refs) =>
+            (refs ?? Enumerable.Empty<VarRefDetail>())
+                .OrderBy(r => StructKey(r.Sheet), StringComparer.Ordinal)
+                .ThenBy(r => r.ControlName ?? "", StringComparer.Ordinal)
+                .ToList();
 
         // 近似结构键（种类/名称）
         public static string StructKey(Sheet s) =>

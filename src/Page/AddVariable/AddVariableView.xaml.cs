@@ -4,6 +4,7 @@
  * and passes it to the caller's callback. The window closes only if the callback approves.
  */
 using System;
+using System.Linq;
 using System.Text.RegularExpressions;
 using System.Windows;
 using System.Windows.Controls;
@@ -106,6 +107,16 @@ public partial class AddVariableView : Window
                 DefaultValue = TxtValue.Text,
             }) == true)
             Close();
+    }
+
+    /// <summary>在公式编辑器中编辑值，候选为工程中的全局变量；确定后写回值框。</summary>
+    private void EditFormula(object sender, RoutedEventArgs e)
+    {
+        var candidates = (Page.Variables.GlobalVariableHelper.Current?.Variables ?? new Stylet.BindableCollection<GlobalVariable>())
+            .Select(v => new dorsaRio.Control.FormulaCandidate { Kind = "变量", Label = $"{v.Name} {v.Description}".Trim(), Token = v.Name })
+            .ToList();
+        var editor = new FormulaEditor.FormulaEditorView(TxtValue.Text, candidates) { Owner = this };
+        if (editor.ShowDialog() == true) TxtValue.Text = editor.ResultText;
     }
 
     private void Cancel(object sender, RoutedEventArgs e)
