@@ -1632,7 +1632,6 @@ namespace Form.Page.MainMenu
                 typeof(VarRefPreviewViewModel),
                 new object[] { 
                     varName,
-                    sheet.Name,
                     items
                  } 
                 ) as VarRefPreviewViewModel;
@@ -1795,9 +1794,9 @@ namespace Form.Page.MainMenu
             {
                 Id = Guid.NewGuid().ToString("N"),
                 Name = name,
-                NameDesc = desc,
+                Description = desc,
                 DefaultValue = "",
-                ValueType = VarStructureGrouper.TYPE_STRING,
+                Type = VarStructureGrouper.TYPE_STRING,
                 Visible = true,
                 Lock = false,
                 ListItems = new List<string>(),
@@ -1817,9 +1816,9 @@ namespace Form.Page.MainMenu
             {
                 Id = Guid.NewGuid().ToString("N"),
                 Name = name,
-                NameDesc = desc,
+                Description = desc,
                 DefaultValue = "",
-                ValueType = VarStructureGrouper.TYPE_LIST,
+                Type = VarStructureGrouper.TYPE_LIST,
                 ListItems = new List<string>((sc.SelectList ?? new System.Collections.ObjectModel.ObservableCollection<SaveControlItem>()).Select(it => it.Name)),
                 Visible = true,
                 Lock = false,

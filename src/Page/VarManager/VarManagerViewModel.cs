@@ -14,13 +14,11 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Data;
 using Eplan.EplApi.DataModel;
-using dorsaRio.Factory;
 using eplan = Eplan.EplApi.Data.CommonContextMenu;
 using dorsaRio.Model;
 using Form.Model;
 using Stylet;
 using StyletIoC;
-using Swc.@event;
 
 namespace Form.Page.VarManager
 {
@@ -154,7 +152,7 @@ namespace Form.Page.VarManager
             // When objects are selected in the CAD context, the selected group is used; otherwise
             // the default group is used. The group is then activated so that the add command that
             // follows targets it.
-            MasterDataConfig.DataB.AQV varGroup = hasSel ? MasterDataConfig.DataB.ReadSelectVarGroup() : MasterDataConfig.DataB.eplan.NFun.GetDefaultVarGroup();
+            MasterDataConfig.DataB.AQV varGroup = hasSel ? MasterDataConfig.DataB.ReadSelectVarGroup() : eplan.NFun.GetDefaultVarGroup();
             varGroup.IsCurrent = true;
             MasterDataConfig.DataB.AQP.ActivateVarGroupCommand(varGroup);
             MasterDataConfig.DataB.AQP.AddGroupOrVariableCommand(isVar: true);
@@ -173,7 +171,7 @@ namespace Form.Page.VarManager
             if (row == null) return;
             SelectedRow = row;
             // Passes the row's AQV as the single object to OpenObjects.
-            EplanApi.bbm.PageFile.File2.OpenObjects(null, new List<IDataObject> { row.Gv.AQV }, null);
+            EplanApi.bbm.PageFile.File2.OpenObjects(null, new List<Eplan.EplApi.DataModel.IDataObject> { row.Gv.AQV }, null);
         }
 
         public void DeleteVar(VarRow row)
@@ -236,7 +234,7 @@ namespace Form.Page.VarManager
                 {
                     // Writes each row's value into the first project variable with the same name;
                     // rows with no match are skipped.
-                    var gv = _boundProject.Variables.FirstOrDefault(g => g.Name == row.Name);
+                    var gv = _boundProject.GlobalVariables.FirstOrDefault(g => g.Name == row.Name);
                     if (gv != null)
                         gv.Value = row.Value;
                 }
@@ -267,11 +265,11 @@ namespace Form.Page.VarManager
                 return;
             // Each detail's Variables gives a name. Distinct keeps several details that share a
             // name from removing the same variable twice.
-            toRemove = unused.Select(x => x.Variables).Distinct().ToList();
+            toRemove = unused.Select(x => x.VarName).Distinct().ToList();
 
             foreach (var name in toRemove)
             {
-                var gv = _boundProject?.Variables.FirstOrDefault(g => g.Name == name);
+                var gv = _boundProject?.GlobalVariables.FirstOrDefault(g => g.Name == name);
                 // Names missing from the bound project, or with no AQV, are skipped.
                 if (gv?.AQV == null) continue;
                 MasterDataConfig.DataB.AQP.ActivateVarGroupCommand(gv.AQV);
@@ -378,7 +376,7 @@ namespace Form.Page.VarManager
             _boundProject = ProjectContainer.Current?.Get<FormProject>();
             // With no Structure an empty group is used, so the grid is empty even when a project
             // is bound.
-            var groups = structs == null ? new GlobalVariableGroup() : (_boundProject?.VarGroup ?? new GlobalVariableGroup());
+            var groups = structs == null ? new GlobalVariableGroup() : (_boundProject != null ? new GlobalVariableGroup { Variables = _boundProject.GlobalVariables } : new GlobalVariableGroup());
 
             foreach (var gv in groups.Variables.OrderBy(g => g.Name))
                 _rows.Add(new VarRow(_mm, gv));
@@ -420,7 +418,7 @@ namespace Form.Page.VarManager
                 else if (_refsByVar != null && _refsByVar.TryGetValue(row.Name, out var refs))
                 {
                     // 变量曾出现在树上（有引用）则按正常规则判定
-                    show = refs.Any(r => StructMatch(r.Structure, node.Key, node.Level));
+                    show = refs.Any(r => StructMatch(VarStructureGrouper.StructKey(r.Sheet), node.Key, node.Level));
                 }
 
                 if (!show) return false;

@@ -7,11 +7,7 @@
 using System.Collections.Generic;
 using System.Windows;
 using Eplan.EplApi.DataModel;
-using Eplan.EplApi.DataModel.Graphics;
 using StyletIoC;
-using dorsaRio.Factory;
-using MasterDataConfig.DataB;
-using Utility;
 using Form.Model;
 using Stylet;
 
@@ -51,14 +47,22 @@ namespace Form.Page.VarManager
                 Lines.Add(new RefLine
                 {
                     No = i + 1,
-                    Page = r.Page ?? "",
+                    Page = r.Sheet?.SheetNo ?? "",
                     Struct = StructText(r.Sheet),
-                    Who = r.Who ?? "",
-                    How = r.How ?? "",
+                    Who = r.ControlName ?? "",
+                    How = r.Kind.ToString(),
                 });
             }
             // Shown over the empty grid only when no lines were added.
             EmptyText = Lines.Count == 0 ? "无引用" : "";
+        }
+
+        /// <summary>在自己的窗口中显示预览。</summary>
+        public void Preview()
+        {
+            var view = new VarRefPreviewView { DataContext = this };
+            View = view;
+            view.Show();
         }
 
         public void ActivateWindow()

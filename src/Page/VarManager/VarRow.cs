@@ -6,13 +6,9 @@
 using System;
 using System.ComponentModel;
 using System.Windows;
-using Eplan.EplApi.HEServices;
-using Eplan.EplApi.MasterData;
-using dorsaRio.Factory;
 using dorsaRio.Model;
 using Form.Model;
 using Stylet;
-using Swc.@event;
 
 namespace Form.Page.VarManager
 {
