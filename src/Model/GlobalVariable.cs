@@ -26,6 +26,9 @@ namespace Form.Model
 
         public int SelectValue { get; set; }
 
+        /// <summary>在变量表中的次序：表格按它排序，上移/下移交换它。</summary>
+        public int AddedOrder { get; set; }
+
         /// <summary>GUID（N 格式），新建变量时赋值。</summary>
         public string Id { get; set; }
 

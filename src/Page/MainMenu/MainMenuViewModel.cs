@@ -1667,7 +1667,7 @@ namespace Form.Page.MainMenu
             var gv = NewStringVar(name, desc);
             if (!handyShowDialog(gv, v)) return;
             sc.VarSource = VarSourceMode.MANUAL;
-            sc.BoundVariableName = gv.Name;
+            sc.BoundGlobalVar = gv.Name;
             FillDescriptionFromBinding(sc);
         }
 
@@ -1686,7 +1686,7 @@ namespace Form.Page.MainMenu
                 return;
             }
             if (sc.VarSource != VarSourceMode.AUTO) return;
-            var opts = sc.SelectList;
+            var opts = sc.Items;
             if (opts == null || opts.Count == 0)
             {
                 handyMessageDialog("请先在「下拉选项列表」中填入选项后再点击生成。");
@@ -1697,7 +1697,7 @@ namespace Form.Page.MainMenu
             var gv = NewListVar(name, desc, sc);
             if (!handyShowDialog(gv)) return;
             sc.VarSource = VarSourceMode.MANUAL;
-            sc.BoundVariableName = gv.Name;
+            sc.BoundGlobalVar = gv.Name;
             FillDescriptionFromBinding(sc);
         }
 
@@ -1727,7 +1727,7 @@ namespace Form.Page.MainMenu
                 return;
             }
             sc.VarSource = VarSourceMode.AUTO;
-            sc.BoundVariableName = null;
+            sc.BoundGlobalVar = null;
             handyMessageDialog("已解除变量绑定。");
         }
 
@@ -1819,10 +1819,10 @@ namespace Form.Page.MainMenu
                 Description = desc,
                 DefaultValue = "",
                 Type = VarStructureGrouper.TYPE_LIST,
-                ListItems = new List<string>((sc.SelectList ?? new System.Collections.ObjectModel.ObservableCollection<SaveControlItem>()).Select(it => it.Name)),
+                ListItems = new List<string>((sc.Items ?? new System.Collections.ObjectModel.ObservableCollection<SaveControlItem>()).Select(it => it.Name)),
                 Visible = true,
                 Lock = false,
-                Array = (sc.SelectList ?? new System.Collections.ObjectModel.ObservableCollection<SaveControlItem>())
+                Array = (sc.Items ?? new System.Collections.ObjectModel.ObservableCollection<SaveControlItem>())
                             .Select(it => new[] { it.KeyName ?? "", it.Name ?? "" })
                             .ToArray()
             };
@@ -1892,8 +1892,8 @@ namespace Form.Page.MainMenu
                 if (g.Controls != null && g.Controls.Count > 0)
                     CollectVarRefs(g.Controls, refMap, macrosByName, countRefMap, ownerSheet);
 
-                if (!(g is SaveControl sc) || string.IsNullOrWhiteSpace(sc.BoundVariableName)) continue;
-                string varName = sc.BoundVariableName.Trim();
+                if (!(g is SaveControl sc) || string.IsNullOrWhiteSpace(sc.BoundGlobalVar)) continue;
+                string varName = sc.BoundGlobalVar.Trim();
 
                 if (!refMap.TryGetValue(varName, out List<System.ValueTuple<SaveControl, string, Sheet>> list))
                 {
@@ -1964,8 +1964,8 @@ namespace Form.Page.MainMenu
                 if (g.Controls != null && g.Controls.Count > 0)
                     MarkAllPairsReconciled(g.Controls);
 
-                if (!(g is SaveControl sc) || string.IsNullOrWhiteSpace(sc.BoundVariableName)) continue;
-                string varName = sc.BoundVariableName.Trim();
+                if (!(g is SaveControl sc) || string.IsNullOrWhiteSpace(sc.BoundGlobalVar)) continue;
+                string varName = sc.BoundGlobalVar.Trim();
 
                 // Base global variables are system-owned — never rename them.
                 var existing = GlobalVariableHelper.Current?.Variables.FirstOrDefault(

@@ -11,7 +11,7 @@ using System.Collections.Generic;
 namespace dorsaRio.Model
 {
     [AddINotifyPropertyChangedInterface]
-    public class SaveControl
+    public class SaveControl : GroupModel
     {
         /// <summary>
         /// placeholder name
@@ -64,6 +64,19 @@ namespace dorsaRio.Model
         /// bound global variable
         /// </summary>
         public string BoundGlobalVar { get; set;}
+
+        /// <summary>AUTO：值由控件自身决定；MANUAL：值来自绑定的全局变量。</summary>
+        public VarSourceMode VarSource { get; set; }
+
+        /// <summary>控件所在宏文件（相对库根）</summary>
+        public string MacroFilePath { get; set; }
+    }
+
+    /// <summary>Where a control's value comes from.</summary>
+    public enum VarSourceMode
+    {
+        AUTO,
+        MANUAL
     }
 
     /// <summary>
@@ -86,5 +99,8 @@ namespace dorsaRio.Model
         /// </summary>
         [JsonProperty("Name")]
         public string Name { get; set; }
+
+        /// <summary>选项的键</summary>
+        public string KeyName { get; set; }
     }
 }
