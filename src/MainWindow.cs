@@ -21,8 +21,8 @@ namespace Form
 
         public static PageWindow Page_VarPreview { get; set; }
 
-        /// <summary>The overlay element named "LoadingOverlay" in the window.</summary>
-        public FrameworkElement LoadingMask => FindName("LoadingOverlay") as FrameworkElement;
+        /// <summary>The window's content, which covers the whole window.</summary>
+        public FrameworkElement LoadingMask => Content as FrameworkElement;
 
         public MainWindow()
         {

@@ -75,6 +75,10 @@ namespace Form.Model
         // 封面结构编号：其子树决定封面顺序
         public string TotalCoverNo { get; set; }
 
+        // 变量有未保存的修改
+        [JsonIgnore]
+        public bool IsProjectDirty { get; set; }
+
         public event PropertyChangedEventHandler PropertyChanged;
 
         /// <summary>Reads a .ckt file; null when it is missing or unreadable.</summary>

@@ -24,6 +24,14 @@ namespace Form.Model
         }
 
         /// <summary>
+        /// Runs the action on every node of a sidebar group (its nodes have no children).
+        /// </summary>
+        public static void EachNode(this IEnumerable<dorsaRio.Model.NodeModel> nodes, Action<dorsaRio.Model.NodeModel> action)
+        {
+            foreach (dorsaRio.Model.NodeModel node in nodes.ToList()) action(node);
+        }
+
+        /// <summary>
         /// The checked nodes at every depth, in tree order.
         /// </summary>
         public static List<TreeViewItem> GetCheckedItems(this IEnumerable<TreeViewItem> nodes)

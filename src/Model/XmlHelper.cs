@@ -12,6 +12,7 @@ using System.IO;
 using System.Linq;
 using System.Xml.Linq;
 using Newtonsoft.Json;
+using Stylet;
 
 namespace Form.Model
 {
@@ -48,6 +49,29 @@ namespace Form.Model
                 node.SetAttributeValue("Name", range.Name ?? "");
                 node.SetAttributeValue("No", range.No ?? "");
                 Save(doc);
+            }
+        }
+
+        /// <summary>One tab per stored device table, its ranges in row order.</summary>
+        public static BindableCollection<VarTabItem> loadVarTabItems()
+        {
+            lock (Sync)
+            {
+                return new BindableCollection<VarTabItem>(Load().Root.Elements("Device").Select(d => new VarTabItem
+                {
+                    ShebeiBiaoshi = (string)d.Attribute("Id"),
+                    DevTabIdStr = (string)d.Attribute("Label") ?? "",
+                    Catalog = (string)d.Attribute("Label") is string label && label.Length > 0 ? label : (string)d.Attribute("Id"),
+                    VarRanges = new BindableCollection<VarRange>(d.Elements("VarRange").Select(x => new VarRange
+                    {
+                        NowId = (int)x.Attribute("Id"),
+                        ShebeiBiaoshi = (string)d.Attribute("Id"),
+                        Er = (string)x.Attribute("Er"),
+                        Row = (int?)x.Attribute("Row") ?? 0,
+                        Name = (string)x.Attribute("Name"),
+                        No = (string)x.Attribute("No")
+                    }).OrderBy(x => x.Row))
+                }));
             }
         }
 

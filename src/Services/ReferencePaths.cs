@@ -19,8 +19,13 @@ namespace Form.Services
         /// <summary>The reference configuration shipped with the program.</summary>
         public static string ConfigFileReference => Path.Combine(AppContext.BaseDirectory, "Config", "config.json");
 
-        /// <summary>The design tree a new project starts from.</summary>
-        public static string TemplatesSource => Path.Combine(AppContext.BaseDirectory, "Templates", "template.json");
+        /// <summary>The design tree chosen in the settings page.</summary>
+        public static string UserTemplatesSource => Path.Combine(Infrastructure.AppData.RootPath, "Templates", "template.json");
+
+        /// <summary>The design tree a new project starts from: the chosen one, else the shipped one.</summary>
+        public static string TemplatesSource => File.Exists(UserTemplatesSource)
+            ? UserTemplatesSource
+            : Path.Combine(AppContext.BaseDirectory, "Templates", "template.json");
 
         /// <summary>The parameter file handed to EPLAN.</summary>
         public static string EplanParameterFile => Path.Combine(Infrastructure.AppData.RootPath, "Parameter", "parameters.txt");

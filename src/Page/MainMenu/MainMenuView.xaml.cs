@@ -30,7 +30,7 @@ namespace Form.Page.MainMenu
     /// <summary>
     /// MainMenuView.xaml 的交互逻辑
     /// </summary>
-    public partial class MainMenuView : System.Windows.Window
+    public partial class MainMenuView : MainWindow
     {
         public MainMenuView()
         {
@@ -132,7 +132,7 @@ namespace Form.Page.MainMenu
             {
                 // When no entry assembly is available, exePath is empty and no new process starts,
                 // but the window still closes.
-                var exePath = Assembly.GetEntryAssembly()?.Location ?? "";
+                var exePath = Environment.ProcessPath ?? "";
 
                 if (!string.IsNullOrWhiteSpace(exePath) && File.Exists(exePath))
                 {

@@ -8,12 +8,10 @@
  * Saving goes through SaveProject, which writes an optional parameter file, syncs the chart (cht)
  * file from a snapshot of the sheets, and then writes the project and the config file.
  */
-using AlibabaCloud.OpenApiClient.Models;
 using OfficeOpenXml;
 using dorsaRio.Model;
 using Eplan.EplApi.DataModel;
 using Form.EPLAN;
-using Form.Excel;
 using Form.Page.Project;
 using Form.Page.Variables;
 using Form.Page.VarManager;
@@ -29,12 +27,7 @@ using Newtonsoft.Json.Linq;
 using Stylet;
 using Form.Page.ReconcileVariables;
 using Form.Page.PageSeqPreview;
-using Form.Page.SeqReview;
-using Form.Service;
-using Form.Dialog.SheetWrite;
 using Form.Services;
-using HandyControl.Data;
-using HandyControl.Properties.Langs;
 using MessageBox = System.Windows.MessageBox;
 using TreeViewItem = Form.Model.TreeViewItem;
 using Microsoft.Win32;
@@ -94,7 +87,7 @@ namespace Form.Page.MainMenu
         /// </summary>
         private void RebuildVarGridView()
         {
-            VarGridView = CollectionViewSource.GetDefaultView(EnsureSheetVariables().SheetGlobalVariables);
+            VarGridView = CollectionViewSource.GetDefaultView(EnsureSheetVariables().GlobalVariables);
             VarGridView.Filter = VarGridFilter;
             // Clearing first stops repeated rebuilds from stacking duplicate AddedOrder sort keys
             // on the shared default view.
@@ -176,10 +169,10 @@ namespace Form.Page.MainMenu
             {
                 // The first checked group is looked up once per sheet, before the group loop, and
                 // its children are unchecked again on every pass of that loop.
-                dorsaRio.Model.GroupModel selectedgroup = sheet.Groups.FirstOrDefault(x => x.IsChecked);
-                foreach (var group in sheet.Groups)
+                dorsaRio.Model.GroupModel selectedgroup = sheet.Controls.FirstOrDefault(x => x.IsChecked);
+                foreach (var group in sheet.Controls)
                 {
-                    group.Nodes.EachNode(n => n.IsExpanded = expanded);
+                    group.Nodes.EachNode(n => n.IsShow = expanded);
                     if (selectedgroup != null)
                         dorsaRio.Control.MultipleTreeView.SetCheckedForAllChildren(selectedgroup.Nodes, false);
                 }
@@ -501,7 +494,7 @@ namespace Form.Page.MainMenu
             if (sender is not GridProject gp) return;
             if (gp.Tag != null && gp.Tag.ToString() == "BatchEdit")
             {
-                if (!GetSheet(ProjectModel.CopyModels, ProjectModel.GetCheckedItems())) return;
+                GetSheet(ProjectModel.CopyModels, ProjectModel.GetCheckedItems());
             }
             gp.IsChecked = !gp.IsChecked;
             GridProject.SetCheckedForAllChildren(ref GridProject.ListGP, false);
@@ -847,7 +840,7 @@ namespace Form.Page.MainMenu
             Chart chart = File.Exists(chtPath) ? Chart.Load(chtPath) : null;
             // 从后往前删除，前面页的下标保持有效
             var selectedViews = pvm.GridView?.OfType<Sheet>()
-                .Where(s => tvis.Any(t => t.MenuName == s.Name))
+                .Where(s => tvis.Any(t => t.MenuName == s.SheetName))
                 .Reverse().ToList() ?? new List<Sheet>();
             foreach (Sheet view in selectedViews)
             {
@@ -1067,14 +1060,14 @@ namespace Form.Page.MainMenu
             if (FormProject == null) return false;
 
             string oldName = FormProject.Name ?? "";
-            string oldTemplate = TemplateRoot?.Name ?? FormProject.TemplateRoot;
+            string oldTemplate = TemplateRoot?.Name ?? FormProject.TemplateRoot?.Name;
             string oldPath = FormProject.Path;
 
             // 项目宏根 + 项目图表根的默认值
             string oldMacroRoot = string.IsNullOrWhiteSpace(FormProject.MacroRootPath)
                 ? (FormProject.Sheets?.Select(s => s.Columns?.SelectMany(c => c.Modulars ?? new List<Modular>())
                                    .SelectMany(m => m.FindPLCsRecursive())
-                                   .Select(p => p?.ToPLCAttribute()?.FilePath ?? "")
+                                   .Select(p => p?.ToPLCAttribute()?.FilePath?.AbsolutePath ?? "")
                                    .Where(p => !string.IsNullOrWhiteSpace(p))
                                    .Select(p => Path.GetDirectoryName(p) ?? "")
                                    .FirstOrDefault()).FirstOrDefault() ?? @"D:\Program")
@@ -1157,7 +1150,7 @@ namespace Form.Page.MainMenu
                     // The name and template are changed and saved to newPath before any macro is
                     // moved.
                     FormProject.Name = newName;
-                    FormProject.TemplateRoot = newTemplate;
+                    if (FormProject.TemplateRoot != null) FormProject.TemplateRoot.Name = newTemplate;
                     FormProject.Save(newPath);
 
                     // The digit pattern takes the first run of digits in a macro name for the
@@ -1338,7 +1331,7 @@ namespace Form.Page.MainMenu
             // moment it is consumed.
             if (project == null) yield break;
             foreach (var sheet in project.Sheets)
-            foreach (var group in sheet.Groups)
+            foreach (var group in sheet.Controls)
             foreach (var node in group.Nodes)
             foreach (var macro in node.Macros)
             {

@@ -243,7 +243,7 @@ namespace Form.Page.VarManager
                 // enabled.
                 ProjectExtensions.SaveVars(
                     project: _boundProject,
-                    oldStructure: _mm.Structure,
+                    oldStructure: _mm.FormProject,
                     autoSaveSync: true,
                     toast: true);
             }
@@ -358,7 +358,7 @@ namespace Form.Page.VarManager
             // Cleared first, so on return the rows reflect only the current project.
             _rows.Clear();
 
-            var structs = _mm.Structure;
+            var structs = _mm.FormProject;
             var grouper = new VarStructureGrouper();
 
             if (structs != null)

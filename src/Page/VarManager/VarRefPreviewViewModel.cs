@@ -62,6 +62,8 @@ namespace Form.Page.VarManager
         {
             var view = new VarRefPreviewView { DataContext = this };
             View = view;
+            MainWindow.Page_VarPreview = new MainWindow.PageWindow { Window = view };
+            view.Closed += (s, e) => MainWindow.Page_VarPreview = null;
             view.Show();
         }
 

@@ -13,6 +13,7 @@ using Form.Model;
 using Form.Page.AddVariable;
 using Newtonsoft.Json;
 using Stylet;
+using Form.Page.VarManager;
 
 namespace Form.Page.Variables
 {
@@ -23,6 +24,23 @@ namespace Form.Page.Variables
         private GlobalVariable _copied;
 
         private static BindableCollection<GlobalVariable> Vars => GlobalVariableHelper.CurrentFormProject?.GlobalVariables;
+
+        /// <summary>打开变量管理器；已打开时刷新并置前。</summary>
+        public void OpenVarManager()
+        {
+            if (MainWindow.Page_VarManager?.Window.DataContext is VarManagerViewModel open)
+            {
+                open.RefreshCmd();
+                open.ActivateWindow();
+                return;
+            }
+            var vm = new VarManagerViewModel(App.MainViewModel);
+            var view = new VarManagerView { DataContext = vm };
+            vm.View = view;
+            MainWindow.Page_VarManager = new MainWindow.PageWindow { Window = view };
+            view.Closed += (s, e) => MainWindow.Page_VarManager = null;
+            view.Show();
+        }
 
         /// <summary>保存变量：写工程文件，并把定义并入宏库根目录下的值库。</summary>
         public void SaveVariables()

@@ -1,0 +1,47 @@
+/*
+ * The project page: the copy tree of the nodes it was opened with, the project tree of the pages
+ * assigned, and the sheets it lists (GridView), refreshed by update.
+ */
+using System.Collections;
+using System.Linq;
+using Form.Model;
+using Form.Page.MainMenu;
+using Stylet;
+
+namespace Form.Page.Project
+{
+    public class ProjectViewModel : Screen
+    {
+        /// <summary>A list of tree nodes, read as its children or its items.</summary>
+        public class Tree : BindableCollection<TreeViewItem>
+        {
+            public BindableCollection<TreeViewItem> Children => this;
+
+            public BindableCollection<TreeViewItem> Items => this;
+        }
+
+        public MainMenuViewModel Main { get; }
+
+        public FormProject FormProject { get; set; }
+
+        public Tree CopyTree { get; } = new Tree();
+
+        public Tree ProjectTree { get; } = new Tree();
+
+        public IEnumerable GridView { get; private set; }
+
+        public ProjectViewModel(MainMenuViewModel main, BindableCollection<TreeViewItem> nodes)
+        {
+            Main = main;
+            CopyTree.AddRange(nodes.SelectMany(n => n.Items).SelectMany(n => n.Items));
+        }
+
+        /// <summary>Lists the sheets of converted, when a selection was converted, else of project.</summary>
+        public void update(FormProject project, FormProject converted)
+        {
+            FormProject = project;
+            GridView = (converted ?? project)?.Sheets?.ToList();
+            NotifyOfPropertyChange(nameof(GridView));
+        }
+    }
+}
