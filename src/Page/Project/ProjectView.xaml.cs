@@ -1,6 +1,6 @@
 /*
- * User control whose XAML places a project tree on the left, with one expanded root item, and an
- * empty border on the right. The constructor only builds that layout and adds nothing to the tree.
+ * User control whose XAML places the project view model's sheet tree, with check boxes, on the
+ * left, and the page's commands on the right. The constructor only builds that layout.
  */
 using Eplan.EplApi.ApplicationFramework;
 using Form.Config;

@@ -36,6 +36,11 @@ namespace Form.Page.Project
             CopyTree.AddRange(nodes.SelectMany(n => n.Items).SelectMany(n => n.Items));
         }
 
+        // The page's own commands act through the main view model.
+        public void MenuClick(object sender, System.Windows.Input.MouseButtonEventArgs e) => Main.MenuClick(sender, e);
+
+        public void DeleteSheet() => Main.DeleteSheet();
+
         /// <summary>Lists the sheets of converted, when a selection was converted, else of project.</summary>
         public void update(FormProject project, FormProject converted)
         {
