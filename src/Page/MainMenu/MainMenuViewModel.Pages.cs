@@ -54,6 +54,7 @@ namespace Form.Page.MainMenu
         private void OnFormProjectChanged()
         {
             ProjectModel.Load(FormProject);
+            CurrentChtPath = Form.Services.ChartPaths.GetPath(FormProject?.Path);
             if (FormProject != null) GlobalVariableHelper.CurrentFormProject = FormProject;
             RebuildVarGridView();
         }
