@@ -3,7 +3,8 @@
  * PageSeqInfo holds an assigned start number and width. PageSeqPreviewRow is one displayable row,
  * and PageSeqConflictException carries only a message. PageSequenceCalculator holds two private
  * nested types, where each Lane keeps an ordered list of Agg entries under one Domain and optional
- * Zone; it turns sheets into page items and page items into the rows of the page-sequence preview.
+ * Zone; it turns sheets into page items, page items into the rows of the page-sequence preview,
+ * and writes a confirmed preview's start numbers back to the sheets.
  */
 using System;
 using System.Collections.Generic;
@@ -179,6 +180,18 @@ namespace Form.Model
                 rows.AddRange(laneRows.OrderBy(r => r.StartNo));
             }
             return rows;
+        }
+
+        /// <summary>
+        /// 落段：每个待分配段的起始页号写回该段的图纸页序（功能符号、工程代号、位置代号、区域与页组相同者）。
+        /// </summary>
+        public static void Apply(IEnumerable<PageSeqPreviewRow> rows, IEnumerable<Sheet> sheets)
+        {
+            foreach (var row in rows.Where(r => r.InScope))
+                foreach (var s in sheets.Where(s => (s.Gcdh ?? "") == row.Domain && s.PageGroup == row.GroupName
+                    && string.Join("/", s.Gnfp, s.Gcdh, s.Wzdh) == row.Structure
+                    && (int.TryParse(s.Zone, out int zone) ? zone : (int?)null) == row.Zone))
+                    s.PageSeq = row.StartNo.ToString();
         }
     }
 }

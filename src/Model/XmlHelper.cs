@@ -121,6 +121,19 @@ namespace Form.Model
             }
         }
 
+        /// <summary>Replaces the item settings stored for a range with items, in their order.</summary>
+        public static void saveCopyItems(IEnumerable<CopyItem> items, string shebeiBiaoshi, string er)
+        {
+            lock (Sync)
+            {
+                XDocument doc = Load();
+                XElement device = Device(doc, shebeiBiaoshi);
+                device.Elements("CopyItem").Where(x => (string)x.Attribute("Er") == (er ?? "")).Remove();
+                foreach (CopyItem item in items) device.Add(new XElement("CopyItem", new XAttribute("Er", er ?? ""), JsonConvert.SerializeObject(item)));
+                Save(doc);
+            }
+        }
+
         private static XElement Device(XDocument doc, string shebeiBiaoshi)
         {
             XElement device = doc.Root.Elements("Device").FirstOrDefault(x => (string)x.Attribute("Id") == shebeiBiaoshi);

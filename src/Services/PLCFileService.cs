@@ -1,7 +1,8 @@
 /*
- * PLC files of an EPLAN project: finding one by name and reading it. A PLC file is XML:
- * <PLCData FunctionText="macro path" ManagingProject="x.elk"> with up to five <PLCInfo PLCName>,
- * each holding <PLCSeriesInfo PLCSeriesName> with <PLCMode PLCModeName PLCModeValue> entries.
+ * PLC files of an EPLAN project: finding one by name, reading it and marking the chosen model. A
+ * PLC file is XML: <PLCData FunctionText="macro path" ManagingProject="x.elk"> with up to five
+ * <PLCInfo PLCName>, each holding <PLCSeriesInfo PLCSeriesName> with <PLCMode PLCModeName
+ * PLCModeValue> entries; PlcFlag="1" marks the chosen entries.
  */
 using Eplan.EplApi.DataModel;
 using Form.Model;
@@ -41,6 +42,19 @@ namespace Form.Services
             return result;
         }
 
+        /// <summary>
+        /// Marks the chosen model in the PLC file: PlcFlag "1" on it, its series and its PLC
+        /// family, "0" on every other entry, so the next read preselects them (IsSelect).
+        /// </summary>
+        public static void SaveSelection(string path, PLCMode mode)
+        {
+            XDocument doc = XDocument.Load(path);
+            bool chosen(XElement m) => (string)m.Attribute("PLCModeName") == mode.PLCModeName && (string)m.Attribute("PLCModeValue") == mode.PLCModeValue;
+            foreach (XElement e in doc.Root.Descendants().Where(x => x.Name == "PLCInfo" || x.Name == "PLCSeriesInfo" || x.Name == "PLCMode").ToList())
+                e.SetAttributeValue("PlcFlag", e.DescendantsAndSelf("PLCMode").Any(chosen) ? "1" : "0");
+            doc.Save(path);
+        }
+
         /// <summary>Reads a PLC file; throws when it is missing or not XML.</summary>
         public static PLCData ReadAsPLCData(string path)
         {
@@ -48,9 +62,11 @@ namespace Form.Services
             var infos = root.Elements("PLCInfo").Select(i => new PLCInfo
             {
                 PLCName = (string)i.Attribute("PLCName"),
+                IsSelect = (string)i.Attribute("PlcFlag") == "1",
                 PLCSeriesInfos = new BindableCollection<PLCSeriesInfo>(i.Elements("PLCSeriesInfo").Select(s => new PLCSeriesInfo
                 {
                     PLCSeriesName = (string)s.Attribute("PLCSeriesName"),
+                    IsSelect = (string)s.Attribute("PlcFlag") == "1",
                     PLCModes = new BindableCollection<PLCMode>(s.Elements("PLCMode").Select(m => new PLCMode
                     {
                         PLCModeName = (string)m.Attribute("PLCModeName"),

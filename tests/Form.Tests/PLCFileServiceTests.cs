@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using Eplan.EplApi.DataModel;
 using Form.Model;
 using Form.Services;
@@ -36,6 +37,25 @@ namespace Form.Tests
             Assert.Equal("6ES7131-6BF01-0BA0", data.PLCInfo1.PLCSeriesInfos[0].PLCModes[0].PLCModeValue);
             Assert.Equal("S200", data.PLCInfo2.PLCName);
             Assert.Null(data.PLCInfo3);
+        }
+
+        [Fact]
+        public void SaveSelection_MarksTheChosenModelsFamilyAndSeriesForTheNextRead()
+        {
+            string file = Path.Combine(_dir, "K1tb.xml");
+            Directory.CreateDirectory(_dir);
+            File.WriteAllText(file,
+                "<PLCData><PLCInfo PLCName=\"S200\" PlcFlag=\"1\"><PLCSeriesInfo PLCSeriesName=\"S7-200\" PlcFlag=\"1\" /></PLCInfo>" +
+                "<PLCInfo PLCName=\"S700\"><PLCSeriesInfo PLCSeriesName=\"S7-1200\" /><PLCSeriesInfo PLCSeriesName=\"S7-1500\">" +
+                "<PLCMode PLCModeName=\"DI\" PLCModeValue=\"6ES7\" /></PLCSeriesInfo></PLCInfo></PLCData>");
+
+            PLCFileService.SaveSelection(file, new PLCMode { PLCModeName = "DI", PLCModeValue = "6ES7" });
+
+            PLCData data = PLCFileService.ReadAsPLCData(file);
+            Assert.False(data.PLCInfo1.IsSelect);
+            Assert.False(data.PLCInfo1.PLCSeriesInfos[0].IsSelect);
+            Assert.True(data.PLCInfo2.IsSelect);
+            Assert.Equal(new[] { false, true }, data.PLCInfo2.PLCSeriesInfos.Select(x => x.IsSelect));
         }
     }
 }

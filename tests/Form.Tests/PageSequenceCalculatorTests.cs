@@ -70,5 +70,22 @@ namespace Form.Tests
             Assert.Null(items[2].Zone);
             Assert.False(items[2].WillGenerate);
         }
+
+        [Fact]
+        public void Apply_WritesPlannedStartsToTheSheetsOfPendingSegmentsOnly()
+        {
+            var kept = new Sheet { Gcdh = "P", Gnfp = "F", Wzdh = "W", PageGroup = "Old", PageSeq = "1", PageCount = 2 };
+            var added = new Sheet { Gcdh = "P", Gnfp = "F", Wzdh = "W", PageGroup = "New", PageSeq = "1" };
+            var other = new Sheet { Gcdh = "P", Gnfp = "F", Wzdh = "W", PageGroup = "New", PageSeq = "1", Zone = "2" };
+            var items = PageSequenceCalculator.FromSheets(new[] { kept }, false);
+            items.AddRange(PageSequenceCalculator.FromSheets(new[] { added, other }, true));
+
+            PageSequenceCalculator.Apply(PageSequenceCalculator.Preview(items), new[] { added, other, kept });
+
+            Assert.Equal("3", added.PageSeq);
+            // Another zone is its own lane and starts at 1; the reserved sheet keeps its sequence.
+            Assert.Equal("1", other.PageSeq);
+            Assert.Equal("1", kept.PageSeq);
+        }
     }
 }
