@@ -2541,6 +2541,12 @@ namespace Form.Page.MainMenu
 
         public void SelectedInterrupt(string IdentifierItemPostive, string Postive, string IdentifierItemNegative, string Negative, string No)
         {
+            MacroModel macro = SelectedMacro();
+            if (macro == null) return;
+            macro.PostiveIdentifier = Postive;
+            macro.NegativeIdentifier = Negative;
+            macro.IdentifierNo = No;
+            PersistFormProject();
         }
 
         private sealed class RenameWork
