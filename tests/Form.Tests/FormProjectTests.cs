@@ -37,6 +37,27 @@ namespace Form.Tests
         }
 
         [Fact]
+        public void SaveThenLoad_KeepsFormControlsInsideTheSheetGroups()
+        {
+            var project = new FormProject();
+            Sheet sheet = NewSheet(project, "A1-1");
+            var group = new GroupModel { GroupName = "G", Controls = new Stylet.BindableCollection<GroupModel>
+            {
+                new SaveControl { Name = "长度1", BoundGlobalVar = "Len", VarSource = VarSourceMode.MANUAL },
+                new GroupModel { GroupName = "Sub" }
+            } };
+            sheet.Controls = new Stylet.BindableCollection<GroupModel> { group };
+            string path = TempFile(".ckt");
+
+            project.Save(path);
+            var controls = FormProject.Load(path).Sheets.Single().Controls.Single().Controls;
+
+            var sc = Assert.IsType<SaveControl>(controls[0]);
+            Assert.Equal(("长度1", "Len", VarSourceMode.MANUAL), (sc.Name, sc.BoundGlobalVar, sc.VarSource));
+            Assert.IsType<GroupModel>(controls[1]);
+        }
+
+        [Fact]
         public void Load_MissingOrBrokenFileGivesNull_SaveWithoutPathWritesNothing()
         {
             string path = TempFile(".ckt");

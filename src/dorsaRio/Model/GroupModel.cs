@@ -8,6 +8,7 @@ using System.ComponentModel;
 
 namespace dorsaRio.Model
 {
+    [JsonConverter(typeof(GroupModelConverter))]
     public class GroupModel : INotifyPropertyChanged
     {
         public string GroupName { get; set; }
