@@ -51,7 +51,7 @@ namespace Form.Page.Variables
             {
                 project.Save(project.Path);
                 if (!string.IsNullOrWhiteSpace(project.MacroRootPath))
-                    MacroValueStore.Merge(project.MacroRootPath, null, project.GlobalVariables.Select(ToDef).ToList());
+                    MacroValueStore.Merge(project.MacroRootPath, null, project.GlobalVariables.Select(Form.Page.ReconcileVariables.ReconcilePlan.ToDef).ToList());
             }
             catch (Exception ex)
             {
@@ -174,15 +174,5 @@ namespace Form.Page.Variables
 
         private static GlobalVariable Clone(GlobalVariable gv) =>
             JsonConvert.DeserializeObject<GlobalVariable>(JsonConvert.SerializeObject(gv));
-
-        private static GlobalVariableDef ToDef(GlobalVariable v) => new GlobalVariableDef
-        {
-            Name = v.Name,
-            Description = v.Description,
-            Type = v.Type,
-            Value = v.Value,
-            Items = v.Items?.Select(it => it.Name).ToList(),
-            SelectValue = v.SelectValue
-        };
     }
 }
