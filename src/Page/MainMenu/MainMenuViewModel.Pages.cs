@@ -223,7 +223,10 @@ namespace Form.Page.MainMenu
                 gv.Type = edited.Type;
                 gv.DefaultValue = edited.DefaultValue;
                 gv.Value = edited.DefaultValue;
-                FormProject?.GlobalVariables.Add(gv);
+                var vars = FormProject?.GlobalVariables;
+                if (vars == null) return true;
+                gv.AddedOrder = vars.Count == 0 ? 0 : vars.Max(v => v.AddedOrder) + 1;
+                vars.Add(gv);
                 return true;
             })
             {
