@@ -174,7 +174,7 @@ namespace Form.Page.MainMenu
         {
             var map = FormProject?.VarCanonicalMap;
             if (string.IsNullOrEmpty(formula) || map == null || map.Count == 0) return formula;
-            return Regex.Replace(formula, @"[\p{L}_][\p{L}\p{Nd}_]*",
+            return dorsaRio.Util.VariableStore.Identifier.Replace(formula,
                 m => !IsWhitelistedToken(m.Value) && map.TryGetValue(m.Value, out string name) ? name : m.Value);
         }
 

@@ -9,7 +9,8 @@ namespace dorsaRio.Util
 {
     public static class VariableStore
     {
-        private static readonly Regex Identifier = new Regex(@"[\p{L}_][\p{L}\p{Nd}_]*");
+        /// <summary>A variable name: a letter or underscore, then letters, digits or underscores.</summary>
+        public static readonly Regex Identifier = new Regex(@"[\p{L}_][\p{L}\p{Nd}_]*");
 
         /// <summary>Each distinct identifier of the formula, in order of first use.</summary>
         public static List<string> ExtractVariableNames(string formula) =>
