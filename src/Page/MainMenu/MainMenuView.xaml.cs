@@ -117,8 +117,8 @@ namespace Form.Page.MainMenu
         {
             try
             {
-                // Process.Start with an address hands it to the shell's default handler.
-                Process.Start("https://www.vendor-site.example/");
+                // Through the shell, so that the address opens in the default browser.
+                Process.Start(new ProcessStartInfo { FileName = "https://www.vendor-site.example/", UseShellExecute = true });
             }
             catch
             {

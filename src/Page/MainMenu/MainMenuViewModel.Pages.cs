@@ -65,13 +65,13 @@ namespace Form.Page.MainMenu
             RebuildVarGridView();
         }
 
-        /// <summary>Shows a page view in the main window, with this view model, or the project page's own, behind it.</summary>
+        /// <summary>Shows a page view in the main window, with this view model, or the project page's own (made anew for another project), behind it.</summary>
         public void Bind(object page)
         {
             if (UserControl == null || !(page is FrameworkElement view)) return;
             if (view is ProjectView)
             {
-                if (!(UserControl.SView is ProjectViewModel))
+                if (!(UserControl.SView is ProjectViewModel shown) || shown.FormProject != FormProject)
                     UserControl.SView = new ProjectViewModel(this, ProjectModel.CopyModels) { FormProject = FormProject };
                 view.DataContext = UserControl.SView;
             }

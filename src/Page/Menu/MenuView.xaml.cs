@@ -1,9 +1,9 @@
 /*
  * Side menu whose buttons switch the page shown in the main window. A click highlights the pressed
- * button and builds a view by name from the button's Tag. It gives that view the DataContext of
- * the neighbouring page and swaps it into the Border that contains this menu. It then selects the
- * view model tab whose Catalog equals the button text. Two visual-tree helpers locate that Border
- * and its sibling.
+ * button and builds a view by name from the button's Tag. The main view model shows that view in
+ * the page host with the page's own view model, as the side menu does, and the menu stays. It then
+ * selects the view model tab whose Catalog equals the button text. Two visual-tree helpers locate
+ * the Border that holds this menu and its sibling.
  */
 using System;
 using System.Diagnostics;
@@ -48,17 +48,15 @@ namespace Form.Page.Menu
                 targetButton.Background = Brushes.LightBlue;
 
                 // mainPage is the nearest Border above this menu, and rhs is the next Border
-                // beside it. The new view takes rhs's page DataContext and replaces mainPage's
-                // child.
+                // beside it, the page host.
                 var mainPage = FindFirstParentBorder<Border>(this);
                 var rhs = GetNextSibling<Border>(mainPage);
                 var menuPage = rhs.Child as UserControl;
                 AssemblyName assembly = Assembly.GetExecutingAssembly().GetName();
                 var view = Activator.CreateInstance(assembly.Name, $"Form.Page.{treetype}.{treetype}View").Unwrap() as UserControl;
-                view.DataContext = menuPage.DataContext;
-                mainPage.Child = view;
 
                 var mainViewModel = mainPage.DataContext as MainMenuViewModel;
+                mainViewModel.Bind(view);
                 var operatType = targetButton.Content.ToString().Trim();
                 // If no tab has that Catalog, SelectedVarTabItem is set to null.
                 var vari = mainViewModel.VarTabItems.FirstOrDefault(x => x.Catalog == operatType);

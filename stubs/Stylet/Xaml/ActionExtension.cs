@@ -2,12 +2,15 @@
 // Command it gives an ICommand; used as an event handler it gives a delegate. Either way it calls
 // the named method on the element's DataContext, passing the command parameter or the event
 // arguments when the method takes one, and the sender first when it takes two.
+// As Stylet's action target, which rows and templates inherit from the view: where the element's
+// DataContext has no such method, the nearest ancestor's (up to the window) that has it is called.
 using System;
 using System.Linq;
 using System.Reflection;
 using System.Windows;
 using System.Windows.Input;
 using System.Windows.Markup;
+using System.Windows.Media;
 
 [assembly: XmlnsDefinition("https://github.com/canton7/Stylet", "Stylet.Xaml")]
 
@@ -44,7 +47,19 @@ namespace Stylet.Xaml
 
             public Invoker(FrameworkElement element, string method) { _element = element; _method = method; }
 
-            public void Handle(object sender, EventArgs e) => Call(_element?.DataContext, _method, e, sender);
+            public void Handle(object sender, EventArgs e) => Call(Target(_element, _method), _method, e, sender);
+        }
+
+        internal static object Target(FrameworkElement element, string method)
+        {
+            for (DependencyObject node = element; node != null;
+                 node = (node is Visual ? VisualTreeHelper.GetParent(node) : null) ?? LogicalTreeHelper.GetParent(node))
+            {
+                object context = (node as FrameworkElement)?.DataContext;
+                if (context != null && context.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public).Any(m => m.Name == method))
+                    return context;
+            }
+            return element?.DataContext;
         }
 
         internal static void Call(object target, string method, object argument, object sender = null)
@@ -71,6 +86,6 @@ namespace Stylet.Xaml
 
         public bool CanExecute(object parameter) => true;
 
-        public void Execute(object parameter) => ActionExtension.Call(_element?.DataContext, _method, parameter);
+        public void Execute(object parameter) => ActionExtension.Call(ActionExtension.Target(_element, _method), _method, parameter);
     }
 }
