@@ -12,8 +12,8 @@ namespace Form.EPLAN
 {
     public static class EPLAN
     {
-        /// <summary>The EPLAN project opened last; null when none is open.</summary>
-        public static Project Project { get; private set; }
+        /// <summary>The EPLAN project opened or created last; null when none is open.</summary>
+        public static Project Project { get; set; }
 
         /// <summary>
         /// Opens the EPLAN project of a file: the file itself when it is an .elk project, otherwise

@@ -99,23 +99,28 @@ namespace Form.Model
             }
         }
 
-        /// <summary>Writes the project to path; with no path there is nowhere to write.</summary>
+        /// <summary>
+        /// Writes the project to path, which becomes its file (Path); with no path there is nowhere
+        /// to write.
+        /// </summary>
         public void Save(string path)
         {
             if (string.IsNullOrWhiteSpace(path)) return;
+            Path = path;
             string folder = System.IO.Path.GetDirectoryName(System.IO.Path.GetFullPath(path));
             Directory.CreateDirectory(folder);
             File.WriteAllText(path, JsonConvert.SerializeObject(this, Formatting.Indented));
         }
 
         /// <summary>
-        /// Fills this project for a new EPLAN project: name, file in folder, design tree read from
-        /// templatesSource, settings and an embedded copy of config, and the design tree's pages.
+        /// Fills this project for a new EPLAN project: name (as its file name, with .ckt), file in
+        /// folder, design tree read from templatesSource, settings, chart root (the configured one,
+        /// else the project's folder) and an embedded copy of config, and the design tree's pages.
         /// </summary>
         public FormProject ToProject(Eplan.EplApi.DataModel.Project project, ConfigFile config, string templatesSource, string folder, string name)
         {
-            Name = name;
-            Path = System.IO.Path.Combine(folder, name + ".ckt");
+            Name = name + ".ckt";
+            Path = System.IO.Path.Combine(folder, Name);
             if (File.Exists(templatesSource))
             {
                 TemplateRoot = JsonConvert.DeserializeObject<TemplateRootModel>(File.ReadAllText(templatesSource));
@@ -129,7 +134,8 @@ namespace Form.Model
                 IOallocationMethod = int.TryParse(config.Common, out int method) ? method : 0;
                 IsShowAttributes = bool.TryParse(config.IsShowAttributes, out bool show) && show;
                 DrawingStandard = config.ResolveDefaultDrawingStandard();
-                ChtRootPath = config.ChtRootPath ?? string.Empty;
+                ChtRootPath = string.IsNullOrWhiteSpace(config.ChtRootPath)
+                    ? System.IO.Path.GetDirectoryName(System.IO.Path.GetFullPath(Path)) : config.ChtRootPath;
             }
             Sheets = new Chart.SegregationList<Sheet>();
             for (int i = 0; i < (TemplateRoot?.PageCount ?? 0); i++)

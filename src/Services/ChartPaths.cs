@@ -1,11 +1,13 @@
 /*
  * Where a project's chart (.cht) file lives. Under a chart root R the folder layout keeps it at
  * R\cht\<project>\<project>.cht and the folderless layout at R\cht\<project>.cht; without a root
- * the project's own folder is the root. Canonical paths are cached until Invalidate.
+ * the project's own folder is the root. Canonical paths are cached until Invalidate. A project's
+ * own chart is the folder-layout file, made when missing.
  */
 using System;
 using System.Collections.Concurrent;
 using System.IO;
+using Form.Model;
 
 namespace Form.Services
 {
@@ -39,6 +41,19 @@ namespace Form.Services
             // Relative paths resolve against the current directory, hence the cache and Invalidate.
             return Canon.GetOrAdd(layout + "|" + projectPath + "|" + root, _ =>
                 GetPath(layout == 0 ? ToFolder(projectPath, root) : ToFolderless(projectPath, root)));
+        }
+
+        /// <summary>
+        /// A project's chart file, where its save syncs it: the folder layout under the root its
+        /// sheets' charts point at, else the project's root, else the configuration's. A missing
+        /// file is created empty; a root that cannot be written leaves it missing.
+        /// </summary>
+        public static string ForProject(FormProject project, string configChtRoot)
+        {
+            string path = CanonPath(0, project?.Path,
+                Form.EPLAN.EPLAN.PathTriangulation.ChtRootForLoad(project?.Sheets, project?.ChtRootPath, configChtRoot), configChtRoot);
+            if (path != null && !File.Exists(path)) try { Chart.New(true, path); } catch { }
+            return path;
         }
 
         /// <summary>Forgets the resolved paths, after the current directory or a root changed.</summary>

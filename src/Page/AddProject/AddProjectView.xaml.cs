@@ -99,7 +99,7 @@ public partial class AddProjectView : Window
             var project = await Task.Run(() =>
             {
                 created = creatProject.Creat();
-                return created ? PEProject.GetNewProject(template, savePath) : null;
+                return created ? PEProject.GetNewProject(template, savePath, name) : null;
             });
 
             // If creation returns false or no project comes back, the dialog stays open without a

@@ -60,7 +60,7 @@ namespace Form.Page.MainMenu
         private void OnFormProjectChanged()
         {
             ProjectModel.Load(FormProject);
-            CurrentChtPath = Form.Services.ChartPaths.GetPath(FormProject?.Path);
+            CurrentChtPath = Form.Services.ChartPaths.ForProject(FormProject, ConfigFile?.ChtRootPath);
             if (FormProject != null) GlobalVariableHelper.CurrentFormProject = FormProject;
             RebuildVarGridView();
         }

@@ -831,10 +831,7 @@ namespace Form.Page.MainMenu
             if (!PersistFormProject()) return;
             List<TreeViewItem> tviRemoveItems = new List<TreeViewItem>();
 
-            // Path.Combine returns FormProject.Path unchanged when that path is rooted, so an
-            // absolute project path is used as it is.
-            string path = Path.Combine(Path.GetDirectoryName(ProjectFilePath), FormProject.Path);
-            string chtPath = (path != null) ? Form.Services.ChartPaths.GetPath(path) : null;
+            string chtPath = CurrentChtPath;
             // chart stays null when no chart file exists, and the null-conditional operators below
             // then skip every chart update.
             Chart chart = File.Exists(chtPath) ? Chart.Load(chtPath) : null;
@@ -1976,7 +1973,8 @@ namespace Form.Page.MainMenu
 
 
         /// <summary>
-        /// Asks for a .ckt file. Whatever the answer, the command set is marked dirty, the command
+        /// Asks for a .ckt file. Unless that leaves no project (a cancel with none open, or a file
+        /// that does not load, changes nothing), the command set is marked dirty, the command
         /// tabs are cleared, Load runs and the current page is bound again. A chosen file is loaded
         /// on a pool thread while the loading dialog shows. When InterceptMissingProjectForLoad
         /// returns true, the method stops here and the action passed to it holds the follow-up
@@ -2002,9 +2000,11 @@ namespace Form.Page.MainMenu
                         FormProject = FormProject.Load(path);
                 });
             loading.Show();
-            if (!string.IsNullOrWhiteSpace(path))
-                FormProject = await Task.Run(() => FormProject.Load(path));
+            FormProject loaded = string.IsNullOrWhiteSpace(path) ? FormProject : await Task.Run(() => FormProject.Load(path));
             loading.Close();
+            // A cancel with no project open, or a file that does not load, leaves all as it was.
+            if (loaded == null) return;
+            FormProject = loaded;
 
             // 路径非法时由 InterceptMissingProjectForLoad 处理，这里只清空当前图纸
             if (!string.IsNullOrWhiteSpace(path) && !File.Exists(path))
@@ -2212,6 +2212,8 @@ namespace Form.Page.MainMenu
             // assignments in place.
             try
             {
+            // The EPLAN project is the open one, so closing it (as a rename does) reaches it.
+            EPLAN.EPLAN.Project = project;
             FormProject = new FormProject().ToProject(project, ConfigFile, ReferencePaths.TemplatesSource, save, name);
             if (GlobalVariableHelper.CurrentFormProject != null) GlobalVariableHelper.CurrentFormProject = FormProject;
             FormProject.Save(FormProject.Path);
@@ -2264,12 +2266,8 @@ namespace Form.Page.MainMenu
 
             if (FormProject != null)
             {
-                // When InterceptMissingProjectForLoad returns true, only the passed Load runs and
-                // the rest of the method is skipped.
-                if (InterceptMissingProjectForLoad(FormProject, () =>
-                {
-                    Load();
-                })) return;
+                // Missing paths are reported; the project then opens as usual.
+                InterceptMissingProjectForLoad(FormProject, null);
                 ProjectFilePath = path;
                 try { FormProject.LastOpenedAt = DateTime.Now; } catch { }
                 try { FormProject.Save(FormProject.Path); } catch { }

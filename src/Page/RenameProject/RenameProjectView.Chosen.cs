@@ -2,6 +2,7 @@
  * The rename form as the main window's rename command opens it: started with the new name, the
  * macro root and the cover (cht) root, shown with ShowDialog. OK ends the dialog with true and
  * keeps the choices; a template or working folder left blank is null, so the caller keeps its own.
+ * A chosen working folder gives the new project file in it (the new name given, in that folder).
  */
 using System.IO;
 
@@ -16,7 +17,7 @@ namespace Form.Page.RenameProject
             {
                 // The box holds the chosen template file; the project keeps the template's name.
                 ChosenTemplateName = string.IsNullOrWhiteSpace(template) ? null : Path.GetFileNameWithoutExtension(template.Trim());
-                ChosenWorkingDir = string.IsNullOrWhiteSpace(path) ? null : path.Trim();
+                ChosenWorkingDir = string.IsNullOrWhiteSpace(path) ? null : Path.Combine(path.Trim(), name);
                 ChosenMacroRootPath = newMacroRoot;
                 ChosenChtRootPath = newChtRoot;
                 DialogResult = true;

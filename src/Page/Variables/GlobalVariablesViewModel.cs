@@ -1,8 +1,9 @@
 /*
  * The variables page behind the main window's variable list: move up/down, copy/paste, edit in
- * AddVariableView, delete one or many, save to the project file and the macro value library, and
- * push a variable's value into the controls bound to it. It works on the variables of the open
- * project (GlobalVariableHelper.CurrentFormProject); Current is the shared instance.
+ * AddVariableView, delete one or many, save (the project with its parameter file, and the macro
+ * value library), and push a variable's value into the controls bound to it. It works on the
+ * variables of the open project (GlobalVariableHelper.CurrentFormProject); Current is the shared
+ * instance.
  */
 using System;
 using System.Collections.Generic;
@@ -42,16 +43,17 @@ namespace Form.Page.Variables
             view.Show();
         }
 
-        /// <summary>保存变量：写工程文件，并把定义并入宏库根目录下的值库。</summary>
+        /// <summary>保存变量：按变量定义保存工程（写参数文件），并把定义并入宏库根目录下的值库。</summary>
         public void SaveVariables()
         {
             var project = GlobalVariableHelper.CurrentFormProject;
             if (project == null) return;
             try
             {
-                project.Save(project.Path);
+                var defs = project.GlobalVariables.Select(Form.Page.ReconcileVariables.ReconcilePlan.ToDef).ToList();
+                App.MainViewModel.SaveProjectOrRollback(null, "保存变量", false, defs);
                 if (!string.IsNullOrWhiteSpace(project.MacroRootPath))
-                    MacroValueStore.Merge(project.MacroRootPath, null, project.GlobalVariables.Select(Form.Page.ReconcileVariables.ReconcilePlan.ToDef).ToList());
+                    MacroValueStore.Merge(project.MacroRootPath, null, defs);
             }
             catch (Exception ex)
             {
