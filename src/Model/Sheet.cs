@@ -83,8 +83,12 @@ namespace Form.Model
 
         public BindableCollection<GroupModel> Controls { get; set; }
 
-        // 宏文件中读出的控件（按宏分组）与表格几何值引用
-        public List<List<MarcoControl>> MarcoList { get; set; } = new List<List<MarcoControl>>();
+        // 宏文件中读出的控件（取自本页的表单控件，按宏分组）与表格几何值引用
+        [JsonIgnore]
+        public List<List<MarcoControl>> MarcoList => Flatten(Controls).OfType<SaveControl>().GroupBy(sc => sc.MacroFilePath)
+            .Select(g => g.Select(sc => new MarcoControl { Name = sc.Name, Type = sc.ComponentType, Text = sc.TextValue,
+                SelectText = sc.BoundGlobalVar, SelectTag = sc.SelectTag, MacroFilePath = sc.MacroFilePath }).ToList())
+            .ToList();
         public List<MarcoReference> MarcoReferenceList { get; set; } = new List<MarcoReference>();
 
         /// <summary>
@@ -114,6 +118,9 @@ namespace Form.Model
             Modulars.Add(modular);
             Columns.Add(new Modular.Column { Modulars = { modular } });
         }
+
+        private static IEnumerable<GroupModel> Flatten(IEnumerable<GroupModel> groups) =>
+            (groups ?? Enumerable.Empty<GroupModel>()).Where(g => g != null).SelectMany(g => new[] { g }.Concat(Flatten(g.Controls)));
 
         /// <summary>Identifies this sheet within its project, also across copies.</summary>
         public string GetPageToken() => No.ToString(System.Globalization.CultureInfo.InvariantCulture);

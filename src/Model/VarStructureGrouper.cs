@@ -39,7 +39,7 @@ namespace Form.Model
         public static List<VarRefDetail> CollectAllRefs(FormProject project)
         {
             var refs = new List<VarRefDetail>();
-            foreach (Sheet sheet in project.Sheet)
+            foreach (Sheet sheet in project.Sheets)
             {
                 // 类型 1：控件文本占位符
                 foreach (List<MarcoControl> macroGroup in sheet.MarcoList)

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using Form.Model;
 using Form.Page.ReconcileVariables;
@@ -45,7 +46,7 @@ namespace Form.Tests
 
             Assert.Equal(new[] { "Len", "Len_1", "Ｎ文字W" }, project.GlobalVariables.Select(v => v.Name));
             Assert.Equal("【外部】", project.GlobalVariables[1].Description);
-            Assert.Equal(new[] { "a", "b" }, project.GlobalVariables[2].Items.Select(i => i.Name));
+            Assert.Equal(new[] { "a", "b" }, project.GlobalVariables[2].ListItems);
             Assert.Equal(new[] { "Len_1", "Ｎ文字W" }, defs.Select(d => d.Name));
             Assert.Equal(new[] { "Done", "Len", "W", "Cut" }, project.ReconciledMacroVars);
         }
@@ -69,6 +70,17 @@ namespace Form.Tests
             Assert.Equal("LEN", Assert.Single(defs).Name);
             Assert.Equal(new[] { "Len" }, project.ReconciledMacroVars);
             Assert.Equal(4, project.GlobalVariables.Count);
+        }
+
+        [Fact]
+        public void ToDef_TakesAListVariablesOptionsIntoTheMacroValueLibrary()
+        {
+            string root = Path.Combine(Path.GetTempPath(), "rp-" + Guid.NewGuid().ToString("N"));
+            var mode = new GlobalVariable { Name = "Mode", Type = VarStructureGrouper.TYPE_LIST, ListItems = new List<string> { "A", "B" } };
+
+            MacroValueStore.Merge(root, null, new List<GlobalVariableDef> { ReconcilePlan.ToDef(mode) });
+
+            Assert.Equal(new[] { "A", "B" }, Assert.Single(MacroValueStore.Load(root).GlobalVariables).Items);
         }
     }
 }

@@ -1,31 +1,40 @@
-using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using dorsaRio.Model;
 using dorsaRio.Util;
 using Form.Model;
+using Newtonsoft.Json;
+using Stylet;
 using Xunit;
 
 namespace Form.Tests
 {
     public class VarStructureGrouperTests
     {
+        // A project made as the program makes one: its sheet's form controls come from the design tree's groups.
         private static FormProject Project()
         {
-            var sheet = new Sheet { SheetName = "S1" };
-            sheet.MarcoList.Add(new List<MarcoControl>
+            var controls = new BindableCollection<GroupModel>
             {
-                new MarcoControl { Name = "t", MacroFilePath = "m1", Text = "{Len}x{ Width }{LEN}" },
-                new MarcoControl { Name = "d", MacroFilePath = "m1", SelectText = "Mode" },
-                new MarcoControl { Name = "c", MacroFilePath = "m1", Type = MarcoOperation.CountType, SelectTag = "N" },
-                new MarcoControl { Name = "x", Text = "{NoPath}", SelectText = "NoPath" }
-            });
-            sheet.MarcoReferenceList.AddRange(new[]
+                new SaveControl { Name = "t", MacroFilePath = "m1", ComponentType = MarcoOperation.TextType, TextValue = "{Len}x{ Width }{LEN}" },
+                new GroupModel { GroupName = "G", Controls = new BindableCollection<GroupModel>
+                {
+                    new SaveControl { Name = "d", MacroFilePath = "m1", ComponentType = MarcoOperation.DropDownType, BoundGlobalVar = "Mode" },
+                    new SaveControl { Name = "c", MacroFilePath = "m1", ComponentType = MarcoOperation.CountType, SelectTag = "N" }
+                } },
+                new SaveControl { Name = "x", TextValue = "{NoPath}", BoundGlobalVar = "NoPath" }
+            };
+            string folder = Path.Combine(Path.GetTempPath(), "vsg-" + System.Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            string template = Path.Combine(folder, "templates.json");
+            File.WriteAllText(template, JsonConvert.SerializeObject(new TemplateRootModel { PageCount = 1, Groups = controls }));
+            var project = new FormProject().ToProject(null, null, template, folder, "P");
+            project.Sheets[0].MarcoReferenceList.AddRange(new[]
             {
                 new MarcoReference { MacroPath = "m2", GetCommonPropertyValue = "==len+Height", CanRefreshByGlobalVariable = true, IsConfirmed = true },
                 new MarcoReference { GetCommonPropertyValue = "=Unconfirmed", CanRefreshByGlobalVariable = true },
                 new MarcoReference { GetCommonPropertyValue = "=Fixed", IsConfirmed = true }
             });
-            var project = new FormProject();
-            project.Sheet.Add(sheet);
             return project;
         }
 
@@ -40,7 +49,7 @@ namespace Form.Tests
             Assert.Equal("N", refs[4].Formula);
             Assert.Equal("len+Height", refs[5].Formula);
             Assert.Equal("m2", refs[5].MacroFilePath);
-            Assert.Equal("S1", refs[0].Sheet.SheetName);
+            Assert.Equal("Page-1", refs[0].Sheet.SheetName);
         }
 
         [Fact]

@@ -1,9 +1,10 @@
 using System.Collections.Generic;
 using System.Linq;
-using dorsaRio.Util;
+using dorsaRio.Model;
 using Form.Model;
 using Form.Page.VarManager;
 using Form.Services;
+using Stylet;
 using Xunit;
 
 namespace Form.Tests
@@ -12,16 +13,15 @@ namespace Form.Tests
     {
         private static Sheet SheetUsing(string type, string name, params string[] texts)
         {
-            var sheet = new Sheet { DrawingType = type, SheetName = name };
-            sheet.MarcoList.Add(texts.Select((t, i) => new MarcoControl { Name = "c" + (texts.Length - i), MacroFilePath = "m", Text = t }).ToList());
-            return sheet;
+            return new Sheet { DrawingType = type, SheetName = name, Controls = new BindableCollection<GroupModel>(
+                texts.Select((t, i) => new SaveControl { Name = "c" + (texts.Length - i), MacroFilePath = "m", TextValue = t })) };
         }
 
         private static FormProject Project()
         {
             var project = new FormProject();
-            project.Sheet.Add(SheetUsing("A", "S2", "{Len}"));
-            project.Sheet.Add(SheetUsing("", "S1", "{LEN}", "{Mode}"));
+            project.Sheets.Add(SheetUsing("A", "S2", "{Len}"));
+            project.Sheets.Add(SheetUsing("", "S1", "{LEN}", "{Mode}"));
             foreach (var name in new[] { "len", "Spare", "MODE" })
                 project.GlobalVariables.Add(new GlobalVariable { Name = name });
             return project;

@@ -106,7 +106,7 @@ public partial class AddVariableView : Window
                 Type = SelectedType(),
                 DefaultValue = TxtValue.Text,
             }) == true)
-            Close();
+            DialogResult = true;
     }
 
     /// <summary>在公式编辑器中编辑值，候选为工程中的全局变量；确定后写回值框。</summary>

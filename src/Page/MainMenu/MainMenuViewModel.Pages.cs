@@ -61,7 +61,7 @@ namespace Form.Page.MainMenu
         {
             ProjectModel.Load(FormProject);
             CurrentChtPath = Form.Services.ChartPaths.GetPath(FormProject?.Path);
-            if (FormProject != null) GlobalVariableHelper.CurrentFormProject = FormProject;
+            GlobalVariableHelper.CurrentFormProject = FormProject;
             RebuildVarGridView();
         }
 

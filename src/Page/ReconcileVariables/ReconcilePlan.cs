@@ -96,7 +96,7 @@ namespace Form.Page.ReconcileVariables
             Description = v.Description,
             Type = v.Type,
             Value = v.Value,
-            Items = v.Items?.Select(it => it.Name).ToList(),
+            Items = v.ListItems?.ToList(),
             SelectValue = v.SelectValue
         };
 
@@ -110,7 +110,6 @@ namespace Form.Page.ReconcileVariables
                 Type = def.Type ?? VarStructureGrouper.TYPE_STRING,
                 Value = def.Value,
                 DefaultValue = def.Value,
-                Items = new BindableCollection<SaveControlItem>((def.Items ?? new List<string>()).Select(i => new SaveControlItem { Name = i })),
                 ListItems = new List<string>(def.Items ?? new List<string>()),
                 SelectValue = def.SelectValue,
                 AddedOrder = vars.Count == 0 ? 0 : vars.Max(v => v.AddedOrder) + 1

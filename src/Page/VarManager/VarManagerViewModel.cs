@@ -147,6 +147,19 @@ namespace Form.Page.VarManager
         // ============================================================
         public void AddVar()
         {
+            // 新建：添加模式的对话框，确定的变量加到工程变量表末尾
+            var dlg = new AddVariable.AddVariableView(null, gv =>
+            {
+                var vars = _boundProject?.GlobalVariables;
+                if (vars == null) return true;
+                gv.Id = Guid.NewGuid().ToString("N");
+                gv.Value = gv.DefaultValue;
+                gv.AddedOrder = vars.Count == 0 ? 0 : vars.Max(v => v.AddedOrder) + 1;
+                vars.Add(gv);
+                _boundProject.IsProjectDirty = true;
+                return true;
+            }) { Owner = View as Window };
+            if (dlg.ShowDialog() != true) return;
             // 在当前选中节点的末尾层级下新建变量
             bool hasSel = eplan.NFun.CommonContextMenuExtension.HasSelectedObjects();
             // When objects are selected in the CAD context, the selected group is used; otherwise
@@ -182,6 +195,8 @@ namespace Form.Page.VarManager
             // removed.
             MasterDataConfig.DataB.AQP.ActivateVarGroupCommand(varGroup);
             MasterDataConfig.DataB.AQP.RemoveVariableOrOrGroupCommand(isVar: true);
+            _boundProject.GlobalVariables.Remove(row.Gv);
+            _boundProject.IsProjectDirty = true;
             RefreshAll();
             BuildTree();
             RefreshView();
@@ -246,6 +261,7 @@ namespace Form.Page.VarManager
                     oldStructure: _mm.FormProject,
                     autoSaveSync: true,
                     toast: true);
+                _boundProject.IsProjectDirty = false;
             }
             catch (System.Exception ex)
             {
@@ -274,6 +290,8 @@ namespace Form.Page.VarManager
                 if (gv?.AQV == null) continue;
                 MasterDataConfig.DataB.AQP.ActivateVarGroupCommand(gv.AQV);
                 MasterDataConfig.DataB.AQP.RemoveVariableOrOrGroupCommand(isVar: true);
+                _boundProject.GlobalVariables.Remove(gv);
+                _boundProject.IsProjectDirty = true;
             }
 
             RefreshAll();
@@ -379,7 +397,11 @@ namespace Form.Page.VarManager
             var groups = structs == null ? new GlobalVariableGroup() : (_boundProject != null ? new GlobalVariableGroup { Variables = _boundProject.GlobalVariables } : new GlobalVariableGroup());
 
             foreach (var gv in groups.Variables.OrderBy(g => g.Name))
+            {
+                // 每个变量带上 EPLAN 端按名称对应的变量对象，编辑/删除命令才有目标
+                if (gv.AQV?.Name != gv.Name) gv.AQV = new MasterDataConfig.DataB.AQV { Name = gv.Name };
                 _rows.Add(new VarRow(_mm, gv));
+            }
 
             // Counts the reference details in the unused entry, not distinct names; CanClearUnused
             // follows this value.

@@ -37,6 +37,7 @@ namespace Form.Page.VarManager
                 // Null becomes an empty string. The notification keeps the grid cell in step when
                 // Value is set from code.
                 Gv.Value = value ?? "";
+                _mm.FormProject.IsProjectDirty = true;
                 NotifyOfPropertyChange(nameof(Value));
             }
         }

@@ -52,6 +52,7 @@ namespace Form.Page.Variables
                 project.Save(project.Path);
                 if (!string.IsNullOrWhiteSpace(project.MacroRootPath))
                     MacroValueStore.Merge(project.MacroRootPath, null, project.GlobalVariables.Select(Form.Page.ReconcileVariables.ReconcilePlan.ToDef).ToList());
+                project.IsProjectDirty = false;
             }
             catch (Exception ex)
             {
