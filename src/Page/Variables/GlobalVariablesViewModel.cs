@@ -54,6 +54,7 @@ namespace Form.Page.Variables
                 App.MainViewModel.SaveProjectOrRollback(null, "保存变量", false, defs);
                 if (!string.IsNullOrWhiteSpace(project.MacroRootPath))
                     MacroValueStore.Merge(project.MacroRootPath, null, defs);
+                project.IsProjectDirty = false;
             }
             catch (Exception ex)
             {
