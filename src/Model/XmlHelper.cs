@@ -5,7 +5,8 @@
  *     <VarRange Id="NowId" Er="..." Row="..." Name="..." No="..."/>
  *     <CopyItem Er="...">item settings as JSON</CopyItem>
  *   </Device></Devices>
- * A range is found by its NowId once stored, before that by device and Er.
+ * A range is found by its NowId; one without is stored as a new row. A table's label is its Label,
+ * else its device's Id.
  */
 using System.Collections.Generic;
 using System.IO;
@@ -23,26 +24,20 @@ namespace Form.Model
         public static string FilePath => Path.Combine(Infrastructure.AppData.RootPath, "VarRanges.xml");
 
         /// <summary>
-        /// Writes the range: updates the stored one, or adds it with a new NowId, which is set on
-        /// the range passed in.
+        /// Writes the range: updates the stored one of its NowId, or adds it with a new NowId, which
+        /// is set on the range passed in.
         /// </summary>
         public static void saveVarRanges(VarRange range)
         {
             lock (Sync)
             {
                 XDocument doc = Load();
-                XElement node = range.NowId > 0
-                    ? doc.Root.Descendants("VarRange").FirstOrDefault(x => (int)x.Attribute("Id") == range.NowId)
-                    : Device(doc, range.ShebeiBiaoshi).Elements("VarRange").FirstOrDefault(x => (string)x.Attribute("Er") == range.Er);
+                XElement node = doc.Root.Descendants("VarRange").FirstOrDefault(x => (int)x.Attribute("Id") == range.NowId);
                 if (node == null)
                 {
                     range.NowId = doc.Root.Descendants("VarRange").Select(x => (int)x.Attribute("Id")).DefaultIfEmpty(0).Max() + 1;
                     node = new XElement("VarRange", new XAttribute("Id", range.NowId));
                     Device(doc, range.ShebeiBiaoshi).Add(node);
-                }
-                else if (range.NowId == 0)
-                {
-                    range.NowId = (int)node.Attribute("Id");
                 }
                 node.SetAttributeValue("Er", range.Er ?? "");
                 node.SetAttributeValue("Row", range.Row);
@@ -52,15 +47,22 @@ namespace Form.Model
             }
         }
 
-        /// <summary>One tab per stored device table, its ranges in row order.</summary>
-        public static BindableCollection<VarTabItem> loadVarTabItems()
+        /// <summary>
+        /// One tab per device of the project (the component names of the modulars on its sheets),
+        /// with its stored ranges in row order; none without a project.
+        /// </summary>
+        public static BindableCollection<VarTabItem> loadVarTabItems(FormProject project)
         {
             lock (Sync)
             {
-                return new BindableCollection<VarTabItem>(Load().Root.Elements("Device").Select(d => new VarTabItem
+                XElement root = Load().Root;
+                var devices = (project?.Sheets ?? Enumerable.Empty<Sheet>()).SelectMany(s => s.Columns).SelectMany(c => c.Modulars)
+                    .Select(m => m.ToModularAttribute().ComponentName).Where(x => !string.IsNullOrEmpty(x)).Distinct();
+                return new BindableCollection<VarTabItem>(devices.Select(id => root.Elements("Device").FirstOrDefault(d => (string)d.Attribute("Id") == id)
+                    ?? new XElement("Device", new XAttribute("Id", id))).Select(d => new VarTabItem
                 {
                     ShebeiBiaoshi = (string)d.Attribute("Id"),
-                    DevTabIdStr = (string)d.Attribute("Label") ?? "",
+                    DevTabIdStr = (string)d.Attribute("Label") ?? (string)d.Attribute("Id"),
                     Catalog = (string)d.Attribute("Label") is string label && label.Length > 0 ? label : (string)d.Attribute("Id"),
                     VarRanges = new BindableCollection<VarRange>(d.Elements("VarRange").Select(x => new VarRange
                     {
@@ -75,25 +77,29 @@ namespace Form.Model
             }
         }
 
+        /// <summary>Deletes the range and numbers the rest of its table 1..n in row order.</summary>
         public static void deleteVarRangeById(int nowId)
         {
             lock (Sync)
             {
                 XDocument doc = Load();
+                XElement device = doc.Root.Descendants("VarRange").FirstOrDefault(x => (int)x.Attribute("Id") == nowId)?.Parent;
                 doc.Root.Descendants("VarRange").Where(x => (int)x.Attribute("Id") == nowId).Remove();
+                int row = 1;
+                foreach (XElement e in (device?.Elements("VarRange") ?? Enumerable.Empty<XElement>()).OrderBy(x => (int?)x.Attribute("Row") ?? 0)) e.SetAttributeValue("Row", row++);
                 Save(doc);
             }
         }
 
         /// <summary>
-        /// The label of the device's variable table, empty when none is stored.
+        /// The label of the device's variable table, its device's Id when none is stored.
         /// </summary>
         public static string loadDevVariableTableLabel(string shebeiBiaoshi)
         {
             lock (Sync)
             {
                 return (string)Load().Root.Elements("Device")
-                    .FirstOrDefault(x => (string)x.Attribute("Id") == shebeiBiaoshi)?.Attribute("Label") ?? "";
+                    .FirstOrDefault(x => (string)x.Attribute("Id") == shebeiBiaoshi)?.Attribute("Label") ?? shebeiBiaoshi;
             }
         }
 
@@ -111,12 +117,16 @@ namespace Form.Model
             }
         }
 
+        /// <summary>Adds the item setting to the range's, unless an equal one is stored there.</summary>
         public static void saveCopyItem(CopyItem item, string shebeiBiaoshi, string er)
         {
             lock (Sync)
             {
                 XDocument doc = Load();
-                Device(doc, shebeiBiaoshi).Add(new XElement("CopyItem", new XAttribute("Er", er ?? ""), JsonConvert.SerializeObject(item)));
+                XElement device = Device(doc, shebeiBiaoshi);
+                string json = JsonConvert.SerializeObject(item);
+                if (device.Elements("CopyItem").Any(x => (string)x.Attribute("Er") == (er ?? "") && x.Value == json)) return;
+                device.Add(new XElement("CopyItem", new XAttribute("Er", er ?? ""), json));
                 Save(doc);
             }
         }

@@ -22,12 +22,12 @@ namespace Form.Tests
             XmlHelper.saveVarRanges(a);
             XmlHelper.saveCopyItem(new CopyItem { BeiZhu = "x" }, "D1", "E1");
 
-            VarTabItem tab = Assert.Single(XmlHelper.loadVarTabItems());
+            VarTabItem tab = Assert.Single(XmlHelper.loadVarTabItems(DeviceVariableTableTests.Project("D1")));
             Assert.Equal(new[] { "B", "A2" }, tab.VarRanges.Select(r => r.Name));
             Assert.Equal("x", Assert.Single(XmlHelper.loadCopyItemsS("D1", "E1")).BeiZhu);
 
             XmlHelper.deleteVarRangeById(b.NowId);
-            Assert.Equal("A2", Assert.Single(XmlHelper.loadVarTabItems()[0].VarRanges).Name);
+            Assert.Equal("A2", Assert.Single(XmlHelper.loadVarTabItems(DeviceVariableTableTests.Project("D1"))[0].VarRanges).Name);
         }
     }
 

@@ -216,7 +216,8 @@ namespace Form.Page.MainMenu
                         // The callback runs only when the dialog confirms with both fields filled.
                         // It updates the row in place, then saves a new VarRange through
                         // XmlHelper.saveVarRanges inside EplanPorts.Method. That VarRange carries
-                        // the tab's ShebeiBiaoshi, the row's Er and Row, and the new Name and No.
+                        // the tab's ShebeiBiaoshi, the row's NowId, Er and Row, and the new Name
+                        // and No.
                         // Cancelling leaves the row unchanged.
                         new ModifyNodeView(item.No, item.Name, (newNo, newName) => {
 
@@ -227,6 +228,7 @@ namespace Form.Page.MainMenu
 
                             VarRange dto = new VarRange();
                             dto.ShebeiBiaoshi = packer.VarTabItems[packer.SelectedIndex].ShebeiBiaoshi;
+                            dto.NowId = item.NowId;
                             dto.Er = item.Er;
                             dto.Row = item.Row;
                             dto.Name = newName;
@@ -263,8 +265,10 @@ namespace Form.Page.MainMenu
                         var packer = DataContext as MainMenuViewModel;
                         packer.VarTabItems[packer.SelectedIndex].VarRanges.Remove(item);
                         // Each range leaves the grid collection first and is then deleted from
-                        // storage by its NowId.
+                        // storage by its NowId; the rows left are numbered 1..n again in both.
                         XmlHelper.deleteVarRangeById(item.NowId);
+                        var VarRanges = packer.VarTabItems[packer.SelectedIndex].VarRanges;
+                        for (int i = 0; i < VarRanges.Count; i++) VarRanges[i].Row = i + 1;
                     }
                 }
             }
@@ -333,6 +337,7 @@ namespace Form.Page.MainMenu
                             // the grid.
                             VarRange dto = new VarRange();
                             dto.ShebeiBiaoshi = packer.VarTabItems[packer.SelectedIndex].ShebeiBiaoshi;
+                            dto.NowId = item.NowId;
                             dto.Er = item.Er;
                             dto.Row = item.Row;
                             dto.Name = item.Name;
@@ -341,6 +346,7 @@ namespace Form.Page.MainMenu
 
                             VarRange dto1 = new VarRange();
                             dto1.ShebeiBiaoshi = packer.VarTabItems[packer.SelectedIndex].ShebeiBiaoshi;
+                            dto1.NowId = targetItem.NowId;
                             dto1.Er = targetItem.Er;
                             dto1.Row = targetItem.Row;
                             dto1.Name = targetItem.Name;
@@ -393,6 +399,7 @@ namespace Form.Page.MainMenu
 
                             VarRange dto = new VarRange();
                             dto.ShebeiBiaoshi = packer.VarTabItems[packer.SelectedIndex].ShebeiBiaoshi;
+                            dto.NowId = item.NowId;
                             dto.Er = item.Er;
                             dto.Row = item.Row;
                             dto.Name = item.Name;
@@ -401,6 +408,7 @@ namespace Form.Page.MainMenu
 
                             VarRange dto1 = new VarRange();
                             dto1.ShebeiBiaoshi = packer.VarTabItems[packer.SelectedIndex].ShebeiBiaoshi;
+                            dto1.NowId = targetItem.NowId;
                             dto1.Er = targetItem.Er;
                             dto1.Row = targetItem.Row;
                             dto1.Name = targetItem.Name;
@@ -495,8 +503,9 @@ namespace Form.Page.MainMenu
 
                     // Item settings stored for the source range's Er under the current tab's
                     // ShebeiBiaoshi are loaded, and each is saved again as a new CopyItem under
-                    // those same two values. BiaoTouSeql and BàiáNèIsEnableds are collections
-                    // assigned by reference, so the new item shares them with the loaded one.
+                    // those same two values, unless an equal one is stored there already.
+                    // BiaoTouSeql and BàiáNèIsEnableds are collections assigned by reference, so
+                    // the new item shares them with the loaded one.
                     XmlHelper.loadCopyItemsS(packer.VarTabItems[packer.SelectedIndex].ShebeiBiaoshi, item.Er).ForEach((citem) =>
                     {
                         CopyItem copyItem = new CopyItem();

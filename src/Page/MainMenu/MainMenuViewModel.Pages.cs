@@ -33,7 +33,7 @@ namespace Form.Page.MainMenu
         public SideMenuViewModel SideMenu { get; } = new SideMenuViewModel();
 
         // 设备变量表（页签）与复制的区间、点号配置
-        public BindableCollection<VarTabItem> VarTabItems { get; set; } = XmlHelper.loadVarTabItems();
+        public BindableCollection<VarTabItem> VarTabItems { get; set; } = new BindableCollection<VarTabItem>();
         public int SelectedIndex { get; set; }
         public VarTabItem SelectedVarTabItem { get; set; }
         public BindableCollection<CopyItem> CopyItems { get; set; }
@@ -63,6 +63,7 @@ namespace Form.Page.MainMenu
             CurrentChtPath = Form.Services.ChartPaths.GetPath(FormProject?.Path);
             if (FormProject != null) GlobalVariableHelper.CurrentFormProject = FormProject;
             RebuildVarGridView();
+            VarTabItems = XmlHelper.loadVarTabItems(FormProject);
         }
 
         /// <summary>Shows a page view in the main window, with this view model, or the project page's own (made anew for another project), behind it.</summary>
