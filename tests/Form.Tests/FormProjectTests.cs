@@ -173,7 +173,7 @@ namespace Form.Tests
             ConfigFile saved = ConfigFile.Load(Form.Services.ReferencePaths.ConfigFile);
 
             Assert.Equal(("G", "3"), (saved.GetValue("GnfpPath"), saved.Common));
-            Assert.Equal("", saved.GetValue("DefaultLabel_Name_0"));
+            Assert.Equal("", saved.GetValue("DefaultLabel_Name_9"));
             File.Delete(Form.Services.ReferencePaths.ConfigFile);
         }
 

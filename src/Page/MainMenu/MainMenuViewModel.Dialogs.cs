@@ -117,7 +117,7 @@ namespace Form.Page.MainMenu
             }) { Owner = Application.Current?.MainWindow }.ShowDialog();
         }
 
-        /// <summary>封面结构：the picked structure node's number becomes the project's cover number.</summary>
+        /// <summary>封面结构：the picked top-level structure node's number becomes the project's cover number.</summary>
         public void SelectCoverNo()
         {
             if (FormProject == null) return;
@@ -126,7 +126,7 @@ namespace Form.Page.MainMenu
                 FormProject.TotalCoverNo = no;
                 PersistFormProject();
             }) { Owner = Application.Current?.MainWindow };
-            dlg.TreCode.ItemsSource = FormProject.ProjectStructure;
+            dlg.TreCode.ItemsSource = FormProject.ProjectStructure.Select(x => new ProjectStructure { No = x.No, Name = x.Name }).ToList();
             dlg.ShowDialog();
         }
 
