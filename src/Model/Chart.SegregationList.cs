@@ -39,8 +39,8 @@ namespace Form.Model
             }
 
             /// <summary>
-            /// Removes sheet and moves every later sheet one page number down; returns the sheets
-            /// whose numbers moved.
+            /// Removes sheet and moves every later sheet one page number down; returns the removed
+            /// sheet followed by the sheets whose numbers moved.
             /// </summary>
             public List<T> ReorderAfterRemove(T sheet, ConfigFile config)
             {
@@ -48,6 +48,7 @@ namespace Form.Model
                 int index = IndexOf(sheet);
                 if (index < 0) return moved;
                 RemoveAt(index);
+                moved.Add(sheet);
                 for (int i = index; i < Count; i++)
                 {
                     if (int.TryParse(this[i].SheetNo, out int no))

@@ -117,7 +117,7 @@ namespace Form.Model
         /// <summary>
         /// 页序预览：同一工程代号 Gcdh（Domain）、区域、结构与页组的页合成一段，段按 Domain 与 Zone
         /// 分道，道内按页序排列（无页序的排最后）。保留段（不生成且有页序）占用自身页序起的宽度；
-        /// 待分配段依次接在前一段之后。待分配段与同道保留段页号重叠即标记冲突。
+        /// 待分配段依次接在前一段之后，每道从 0 起（与图纸 PageSeq 同基）。待分配段与同道保留段页号重叠即标记冲突。
         /// </summary>
         public static List<PageSeqPreviewRow> Preview(IEnumerable<PageSeqItem> items)
         {
@@ -152,7 +152,7 @@ namespace Form.Model
             {
                 var laneRows = new List<PageSeqPreviewRow>();
                 var reservedRows = new List<PageSeqPreviewRow>();
-                int next = 1;
+                int next = 0;
                 // OrderBy is stable, so segments with the same page sequence keep their input order.
                 foreach (var agg in lane.Ordered.OrderBy(a => a.Seq))
                 {
@@ -183,15 +183,23 @@ namespace Form.Model
         }
 
         /// <summary>
-        /// 落段：每个待分配段的起始页号写回该段的图纸页序（功能符号、工程代号、位置代号、区域与页组相同者）。
+        /// 落段：每个待分配段从起始页号起，按页号 SheetNo 顺序给该段的图纸（功能符号、工程代号、位置代号、
+        /// 区域与页组相同者）依次写入各自的页序，每张图纸占其页数。
         /// </summary>
         public static void Apply(IEnumerable<PageSeqPreviewRow> rows, IEnumerable<Sheet> sheets)
         {
             foreach (var row in rows.Where(r => r.InScope))
+            {
+                int seq = row.StartNo;
                 foreach (var s in sheets.Where(s => (s.Gcdh ?? "") == row.Domain && s.PageGroup == row.GroupName
                     && string.Join("/", s.Gnfp, s.Gcdh, s.Wzdh) == row.Structure
-                    && (int.TryParse(s.Zone, out int zone) ? zone : (int?)null) == row.Zone))
-                    s.PageSeq = row.StartNo.ToString();
+                    && (int.TryParse(s.Zone, out int zone) ? zone : (int?)null) == row.Zone)
+                    .OrderBy(s => int.TryParse(s.SheetNo, out int no) ? no : int.MaxValue))
+                {
+                    s.PageSeq = seq.ToString();
+                    seq += Math.Max(1, s.PageCount);
+                }
+            }
         }
     }
 }

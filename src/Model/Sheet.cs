@@ -97,7 +97,7 @@ namespace Form.Model
             No = sheets.Select(x => x.No).DefaultIfEmpty(0).Max() + 1;
             SheetNo = (sheets.Select(x => int.TryParse(x.SheetNo, out int n) ? n : 0).DefaultIfEmpty(0).Max() + 1).ToString();
             PageSeq = sheets.Count.ToString();
-            SheetName = $"Page-{SheetNo}";
+            SheetName = $"Page-{No}";
             PageCount = 1;
             DrawingType = project?.DrawingType ?? templateRoot?.DrawingType;
             IOallocationMethod = templateRoot?.IOallocationMethod;

@@ -84,6 +84,19 @@ namespace Form.Tests
         }
 
         [Fact]
+        public void NewSheetNames_StayUniqueAfterASheetIsRemoved()
+        {
+            var project = new FormProject();
+            NewSheet(project, "A1-1");
+            Sheet middle = NewSheet(project, "B1-1");
+            NewSheet(project, "C1-1");
+            project.Sheets.ReorderAfterRemove(middle, null);
+            NewSheet(project, "D1-1");
+
+            Assert.Equal(3, project.Sheets.Select(s => s.SheetName).Distinct().Count());
+        }
+
+        [Fact]
         public void ToProject_TakesNameFolderTemplateAndConfig()
         {
             string folder = Path.GetDirectoryName(TempFile(""));
@@ -136,15 +149,16 @@ namespace Form.Tests
         }
 
         [Fact]
-        public void ReorderAfterRemove_MovesLaterSheetsDown()
+        public void ReorderAfterRemove_GivesTheRemovedSheetAndMovesLaterSheetsDown()
         {
             Sheet one = S("1"), two = S("2"), three = S("3");
             var list = new Chart.SegregationList<Sheet>(new[] { one, two, three });
 
-            var moved = list.ReorderAfterRemove(two, null);
-
-            Assert.Equal(new[] { three }, moved);
+            // DeleteSheet finds the removed sheet's tree node through the result, also for the
+            // last sheet, which moves nothing.
+            Assert.Equal(new[] { two, three }, list.ReorderAfterRemove(two, null));
             Assert.Equal(new[] { "1", "2" }, list.Select(s => s.SheetNo));
+            Assert.Equal(new[] { three }, list.ReorderAfterRemove(three, null));
             Assert.Empty(list.ReorderAfterRemove(S("9"), null));
         }
 

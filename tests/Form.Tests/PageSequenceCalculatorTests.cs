@@ -22,11 +22,11 @@ namespace Form.Tests
 
             var p1 = rows.Where(r => r.Domain == "P1" && r.Zone == null).ToList();
             Assert.Equal(new[] { "A", "B", "C" }, p1.Select(r => r.GroupName));
-            Assert.Equal(new[] { (1, 2), (3, 3), (4, 6) }, p1.Select(r => (r.StartNo, r.EndNo)));
+            Assert.Equal(new[] { (0, 1), (2, 2), (3, 5) }, p1.Select(r => (r.StartNo, r.EndNo)));
             Assert.Equal(2, p1[0].Pages);
             // Another project code or zone starts its own numbering.
-            Assert.Equal(1, rows.Single(r => r.Domain == "P2").StartNo);
-            Assert.Equal(1, rows.Single(r => r.Zone == 2).StartNo);
+            Assert.Equal(0, rows.Single(r => r.Domain == "P2").StartNo);
+            Assert.Equal(0, rows.Single(r => r.Zone == 2).StartNo);
             Assert.DoesNotContain(rows, r => r.HasConflict);
         }
 
@@ -35,21 +35,21 @@ namespace Form.Tests
         {
             var rows = PageSequenceCalculator.Preview(new List<PageSeqItem>
             {
-                Page("P", "Old", 3, false, width: 2),
+                Page("P", "Old", 2, false, width: 2),
                 Page("P", "New", 1, true), Page("P", "New", 1, true), Page("P", "New", 1, true),
                 Page("P", "Tail", 9, true),
             });
 
             var old = rows.Single(r => r.GroupName == "Old");
             Assert.False(old.InScope);
-            Assert.Equal((3, 4), (old.StartNo, old.EndNo));
+            Assert.Equal((2, 3), (old.StartNo, old.EndNo));
             var added = rows.Single(r => r.GroupName == "New");
             Assert.True(added.InScope);
             Assert.True(added.HasConflict);
             Assert.Contains("Old", added.ConflictNote);
             // A pending segment after the reserved one continues behind it.
             var tail = rows.Single(r => r.GroupName == "Tail");
-            Assert.Equal(5, tail.StartNo);
+            Assert.Equal(4, tail.StartNo);
             Assert.False(tail.HasConflict);
         }
 
@@ -83,9 +83,32 @@ namespace Form.Tests
             PageSequenceCalculator.Apply(PageSequenceCalculator.Preview(items), new[] { added, other, kept });
 
             Assert.Equal("3", added.PageSeq);
-            // Another zone is its own lane and starts at 1; the reserved sheet keeps its sequence.
-            Assert.Equal("1", other.PageSeq);
+            // Another zone is its own lane and starts at 0; the reserved sheet keeps its sequence.
+            Assert.Equal("0", other.PageSeq);
             Assert.Equal("1", kept.PageSeq);
+        }
+
+        [Fact]
+        public void ProgramSheets_PlanWithoutFalseConflict_CheckedSheetsGetTheirOwnSequences()
+        {
+            var project = new FormProject();
+            Sheet Add(string group)
+            {
+                Sheet s = new Sheet().New(null, null, project);
+                s.PageGroup = group;
+                project.Sheets.AddSorted(s);
+                return s;
+            }
+            Sheet a1 = Add("A"), a2 = Add("A");
+            Add("B");
+            var chosen = new List<Sheet> { a2, a1 };
+
+            // As 页序预览 joins them: the checked sheets are to be generated, the others keep theirs.
+            var rows = PageSequenceCalculator.Preview(project.Sheets.SelectMany(s => PageSequenceCalculator.FromSheets(new[] { s }, chosen.Contains(s))));
+            PageSequenceCalculator.Apply(rows, chosen);
+
+            Assert.DoesNotContain(rows, r => r.HasConflict);
+            Assert.Equal(("0", "1"), (a1.PageSeq, a2.PageSeq));
         }
     }
 }
