@@ -1,5 +1,5 @@
 /*
- * Small general helpers: GenerateUniqueId gives a fresh identifier, such as a new sheet's number.
+ * Small general helpers: GenerateUniqueId gives a fresh identifier.
  */
 using System;
 

@@ -1,7 +1,6 @@
 /*
  * Walks over trees of TreeViewItem nodes, each node with its children in Items: EachNode runs an
- * action on every node, GetCheckedItems lists the checked ones, and SelectToList finds the node
- * whose selector gives at least one item (for example the parent of a checked node).
+ * action on every node, and GetCheckedItems lists the checked ones.
  */
 using System;
 using System.Collections.Generic;
@@ -39,17 +38,6 @@ namespace Form.Model
             var result = new List<TreeViewItem>();
             nodes.EachNode(n => { if (n.IsChecked) result.Add(n); });
             return result;
-        }
-
-        /// <summary>
-        /// The first node, in tree order, for which the selector gives at least one item; null
-        /// when there is none.
-        /// </summary>
-        public static TreeViewItem SelectToList(this IEnumerable<TreeViewItem> nodes, Func<TreeViewItem, IEnumerable<TreeViewItem>> selector)
-        {
-            TreeViewItem found = null;
-            nodes.EachNode(n => { if (found == null && selector(n).Any()) found = n; });
-            return found;
         }
     }
 }

@@ -383,5 +383,15 @@ namespace Form.Page.Copy
         {
             this.Close();
         }
+
+        /// <summary>
+        /// F3 numbers the grid's selection from the start number in steps of the step box; an open
+        /// cell edit is committed first, and one that cannot be committed stops it.
+        /// </summary>
+        private void Window_KeyDown(object sender, KeyEventArgs e)
+        {
+            if (e.Key == Key.F3 && EditGrid.Grd.CommitEdit(DataGridEditingUnit.Row, true))
+                EditGrid.ApplyNumbering(TxtNum.Text, TxtStep.Text);
+        }
     }
 }

@@ -35,6 +35,7 @@ namespace Form.Page.MainMenu
         public MainMenuView()
         {
             InitializeComponent();
+            StaticData.ProjectMainWindow.Written += text => TxtNotice.Text = text;
         }
 
         private void Max(object sender, MouseButtonEventArgs e)

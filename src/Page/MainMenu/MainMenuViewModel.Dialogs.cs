@@ -32,7 +32,7 @@ namespace Form.Page.MainMenu
             new AddSheetView(sheet.SheetName, sheet.PageCount, (name, no, gnfp, gcdh, wzdh) =>
             {
                 sheet.SheetName = name;
-                // The dialog proposes a unique id; page numbers are whole numbers, so only such a number replaces the next free one.
+                // The dialog proposes the next free number; page numbers are whole numbers, so only such a number replaces it.
                 if (int.TryParse(no, out _)) sheet.SheetNo = no;
                 sheet.Gnfp = gnfp;
                 sheet.Gcdh = gcdh;
@@ -40,7 +40,7 @@ namespace Form.Page.MainMenu
                 FormProject.Sheets.AddSorted(sheet);
                 ProjectModel.AddChild(sheet);
                 SaveProject();
-            }) { Owner = Application.Current?.MainWindow }.ShowDialog();
+            }) { Owner = Application.Current?.MainWindow, TxtNo = { Text = sheet.SheetNo } }.ShowDialog();
         }
 
         /// <summary>页序预览：the checked sheets are to be generated, the others keep their sequence; a confirmed plan is written to the checked sheets.</summary>
@@ -62,7 +62,7 @@ namespace Form.Page.MainMenu
             StructureData.StructureExcel = FormProject;
             var items = new BindableCollection<CopyItem>(CheckedSheets().Select(s => new CopyItem
             {
-                Sheet = s, SourProjectName = FormProject.Name, SourL1 = s.L1, SourL2 = s.L2, SourL3 = s.L3,
+                Sheet = s, SourProjectName = FormProject.Name, SourL1 = s.L1 ?? "", SourL2 = s.L2 ?? "", SourL3 = s.L3 ?? "",
                 SourPageNo = s.Sheet1from, SourPageName = s.SheetName, HasOptions = true
             }));
             if (items.Count == 0) { handyMessageDialog("请先勾选要复制的图纸"); return; }

@@ -811,7 +811,7 @@ namespace Form.Page.MainMenu
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void DeleteSheet()
         {
-            // Deletes the sheets whose names match the checked tree items. The project is
+            // Deletes the sheets of the checked tree items. The project is
             // persisted first; each sheet is removed through ReorderAfterRemove; its chart rows
             // are dropped and the other chart rows take the new page numbers; tree items are
             // removed, numbers and sequences are rebuilt, and the project is saved. The hosted
@@ -840,7 +840,7 @@ namespace Form.Page.MainMenu
             Chart chart = File.Exists(chtPath) ? Chart.Load(chtPath) : null;
             // 从后往前删除，前面页的下标保持有效
             var selectedViews = pvm.GridView?.OfType<Sheet>()
-                .Where(s => tvis.Any(t => t.MenuName == s.SheetName))
+                .Where(s => tvis.Any(t => t.Sheet?.No == s.No))
                 .Reverse().ToList() ?? new List<Sheet>();
             foreach (Sheet view in selectedViews)
             {
@@ -854,7 +854,7 @@ namespace Form.Page.MainMenu
                 {
                     // Both the four-part and the three-part chart rows for the removed sheet's
                     // number are dropped.
-                    int sheetNo = Convert.ToInt32(cSheet.SheetNo);
+                    int sheetNo = cSheet.No;
                     chart?.FourParts.RemoveAll(x => x.SheetNo == sheetNo);
                     chart?.ThreeParts.RemoveAll(x => x.SheetNo == sheetNo);
                 }
@@ -864,7 +864,7 @@ namespace Form.Page.MainMenu
                 // order as the project.
                 foreach (Sheet item in sheets)
                 {
-                    tvi = ProjectModel.CopyModels.SelectToList(m => tvis.Where(m.Items.Contains));
+                    tvi = tvis.FirstOrDefault(t => t.Sheet?.No == cSheet.No);
                     var four = chart?.FourParts.FirstOrDefault(m => m.SheetNo == item.No);
                     if (four != null)
                     {
@@ -888,15 +888,16 @@ namespace Form.Page.MainMenu
                 AppLog.Info($"[Sheet] Remove tree item={item.MenuName} leaf={item.Items.Count(x=>x.IsLastChild)}");
                 pvm.CopyTree.Children.Remove(item);
                 // When the removed item had more than one leaf, every sibling after the first
-                // entry whose name contains the item's ParentMenuName has the leading '保留'
-                // children of its first item renamed to that item's name plus their 1-based
-                // position. Renaming stops at the first child with another name. Example: children
-                // '保留', '保留', 'X' under 'A' become 'A-1', 'A-2', 'X'.
+                // entry whose name contains the item's ParentMenuName (every sibling when none
+                // does) has the leading '保留' children of its first item, if it has one, renamed
+                // to that item's name plus their 1-based position. Renaming stops at the first
+                // child with another name. Example: children '保留', '保留', 'X' under 'A' become
+                // 'A-1', 'A-2', 'X'.
                 if(item.Items.Count(x=>x.IsLastChild)>1)
-                    for (int i = pvm.CopyTree.Children.IndexOf(pvm.CopyTree.Children.First(x=>x.MenuName.Contains(item.ParentMenuName)))+1; i < pvm.CopyTree.Children.Count; i++)
+                    for (int i = pvm.CopyTree.Children.IndexOf(pvm.CopyTree.Children.FirstOrDefault(x=>x.MenuName.Contains(item.ParentMenuName)))+1; i < pvm.CopyTree.Children.Count; i++)
                     {
                         var item1 = pvm.CopyTree.Children[i];
-                        for (int j = 0; j < item1.Items[0].Items.Count; j++)
+                        for (int j = 0; j < item1.Items.FirstOrDefault()?.Items.Count; j++)
                         {
                             if (item1.Items[0].Items[j].MenuName == "保留")
                                 item1.Items[0].Items[j].MenuName = $"{item1.Items[0].MenuName}-{j + 1}";

@@ -34,10 +34,19 @@ namespace Form.Page.Project
         {
             Main = main;
             CopyTree.AddRange(nodes.SelectMany(n => n.Items).SelectMany(n => n.Items));
+            // The tree's sheet list is this CopyTree from now on, so sheets added to or deleted from
+            // the project show here, and the listed sheets follow them.
+            foreach (TreeViewItem node in nodes.SelectMany(n => n.Items)) node.Items = CopyTree;
+            CopyTree.CollectionChanged += (s, e) => update(FormProject, null);
         }
 
-        // The page's own commands act through the main view model.
-        public void MenuClick(object sender, System.Windows.Input.MouseButtonEventArgs e) => Main.MenuClick(sender, e);
+        // The page's own commands act through the main view model; batch edit builds a new view
+        // model (GetSheet), which then goes behind this page.
+        public void MenuClick(object sender, System.Windows.Input.MouseButtonEventArgs e)
+        {
+            Main.MenuClick(sender, e);
+            Main.Bind(Main.UserControl.View.ContentHost.Child);
+        }
 
         public void DeleteSheet() => Main.DeleteSheet();
 
