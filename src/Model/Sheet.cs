@@ -85,7 +85,7 @@ namespace Form.Model
 
         // 宏文件中读出的控件（取自本页的表单控件，按宏分组）与表格几何值引用
         [JsonIgnore]
-        public List<List<MarcoControl>> MarcoList => Flatten(Controls).OfType<SaveControl>().GroupBy(sc => sc.MacroFilePath)
+        public List<List<MarcoControl>> MarcoList => FlattenGroups(Controls).OfType<SaveControl>().GroupBy(sc => sc.MacroFilePath)
             .Select(g => g.Select(sc => new MarcoControl { Name = sc.Name, Type = sc.ComponentType, Text = sc.TextValue,
                 SelectText = sc.BoundGlobalVar, SelectTag = sc.SelectTag, MacroFilePath = sc.MacroFilePath }).ToList())
             .ToList();
@@ -119,8 +119,9 @@ namespace Form.Model
             Columns.Add(new Modular.Column { Modulars = { modular } });
         }
 
-        private static IEnumerable<GroupModel> Flatten(IEnumerable<GroupModel> groups) =>
-            (groups ?? Enumerable.Empty<GroupModel>()).Where(g => g != null).SelectMany(g => new[] { g }.Concat(Flatten(g.Controls)));
+        /// <summary>The groups and every group nested in them, each before its children.</summary>
+        public static IEnumerable<GroupModel> FlattenGroups(IEnumerable<GroupModel> groups) =>
+            (groups ?? Enumerable.Empty<GroupModel>()).Where(g => g != null).SelectMany(g => new[] { g }.Concat(FlattenGroups(g.Controls)));
 
         /// <summary>Identifies this sheet within its project, also across copies.</summary>
         public string GetPageToken() => No.ToString(System.Globalization.CultureInfo.InvariantCulture);

@@ -41,10 +41,7 @@ namespace Form.Page.MainMenu
         public string VarCopyName { get; set; }
 
         /// <summary>The form controls (SaveControl entries) in the current sheet's control groups, for the variables page.</summary>
-        public List<SaveControl> CurSheetControls => FlattenGroups(CurSheet?.Controls).OfType<SaveControl>().ToList();
-
-        private static IEnumerable<GroupModel> FlattenGroups(IEnumerable<GroupModel> groups) =>
-            (groups ?? Enumerable.Empty<GroupModel>()).Where(g => g != null).SelectMany(g => new[] { g }.Concat(FlattenGroups(g.Controls)));
+        public List<SaveControl> CurSheetControls => Sheet.FlattenGroups(CurSheet?.Controls).OfType<SaveControl>().ToList();
 
         /// <summary>A named part of the main window and the view model behind it.</summary>
         public class PagePart

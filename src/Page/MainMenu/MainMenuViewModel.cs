@@ -855,13 +855,12 @@ namespace Form.Page.MainMenu
                     chart?.FourParts.RemoveAll(x => x.SheetNo == sheetNo);
                     chart?.ThreeParts.RemoveAll(x => x.SheetNo == sheetNo);
                 }
-                TreeViewItem tvi = null;
+                TreeViewItem tvi = tvis.FirstOrDefault(t => t.Sheet?.No == cSheet.No);
                 // For every sheet that ReorderAfterRemove returns, the chart rows found by the
                 // sheet's No take its new PageSeq and SheetNo, so the chart keeps the same page
                 // order as the project.
                 foreach (Sheet item in sheets)
                 {
-                    tvi = tvis.FirstOrDefault(t => t.Sheet?.No == cSheet.No);
                     var four = chart?.FourParts.FirstOrDefault(m => m.SheetNo == item.No);
                     if (four != null)
                     {

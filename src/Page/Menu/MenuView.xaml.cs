@@ -2,8 +2,8 @@
  * Side menu whose buttons switch the page shown in the main window. A click highlights the pressed
  * button and builds a view by name from the button's Tag. The main view model shows that view in
  * the page host with the page's own view model, as the side menu does, and the menu stays. It then
- * selects the view model tab whose Catalog equals the button text. Two visual-tree helpers locate
- * the Border that holds this menu and its sibling.
+ * selects the view model tab whose Catalog equals the button text. A visual-tree helper locates
+ * the Border that holds this menu; another finds an element's next sibling Border.
  */
 using System;
 using System.Diagnostics;
@@ -47,11 +47,8 @@ namespace Form.Page.Menu
                 }
                 targetButton.Background = Brushes.LightBlue;
 
-                // mainPage is the nearest Border above this menu, and rhs is the next Border
-                // beside it, the page host.
+                // mainPage is the nearest Border above this menu; it carries the main view model.
                 var mainPage = FindFirstParentBorder<Border>(this);
-                var rhs = GetNextSibling<Border>(mainPage);
-                var menuPage = rhs.Child as UserControl;
                 AssemblyName assembly = Assembly.GetExecutingAssembly().GetName();
                 var view = Activator.CreateInstance(assembly.Name, $"Form.Page.{treetype}.{treetype}View").Unwrap() as UserControl;
 

@@ -6,7 +6,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using dorsaRio.Model;
 using Form.Model;
 using Stylet;
 

@@ -166,14 +166,11 @@ namespace Form.Page.Variables
         private static IEnumerable<SaveControl> BoundControls(string name)
         {
             var sheets = GlobalVariableHelper.CurrentFormProject?.Sheets ?? Enumerable.Empty<Sheet>();
-            return sheets.SelectMany(s => Flatten(s.Controls))
+            return sheets.SelectMany(s => Sheet.FlattenGroups(s.Controls))
                 .OfType<SaveControl>()
                 .Where(sc => string.Equals(sc.BoundGlobalVar?.Trim(), name?.Trim(), StringComparison.OrdinalIgnoreCase))
                 .ToList();
         }
-
-        private static IEnumerable<GroupModel> Flatten(IEnumerable<GroupModel> groups) =>
-            (groups ?? Enumerable.Empty<GroupModel>()).Where(g => g != null).SelectMany(g => new[] { g }.Concat(Flatten(g.Controls)));
 
         private static GlobalVariable Clone(GlobalVariable gv) =>
             JsonConvert.DeserializeObject<GlobalVariable>(JsonConvert.SerializeObject(gv));
