@@ -46,13 +46,20 @@ namespace Form.Services
         /// <summary>
         /// A project's chart file, where its save syncs it: the folder layout under the root its
         /// sheets' charts point at, else the project's root, else the configuration's. A missing
-        /// file is created empty; a root that cannot be written leaves it missing.
+        /// file is created as a copy of copyFrom when that exists (the chart of the project's
+        /// previous file), else empty; a root that cannot be written leaves it missing.
         /// </summary>
-        public static string ForProject(FormProject project, string configChtRoot)
+        public static string ForProject(FormProject project, string configChtRoot, string copyFrom = null)
         {
             string path = CanonPath(0, project?.Path,
                 Form.EPLAN.EPLAN.PathTriangulation.ChtRootForLoad(project?.Sheets, project?.ChtRootPath, configChtRoot), configChtRoot);
-            if (path != null && !File.Exists(path)) try { Chart.New(true, path); } catch { }
+            if (path != null && !File.Exists(path))
+                try
+                {
+                    if (File.Exists(copyFrom)) { Directory.CreateDirectory(Path.GetDirectoryName(path)); File.Copy(copyFrom, path); }
+                    else Chart.New(true, path);
+                }
+                catch { }
             return path;
         }
 

@@ -46,5 +46,20 @@ namespace Form.Tests
 
             Assert.Equal(renamed, project.Path);
         }
+
+        [Fact]
+        public void AfterTheProjectsFileMoves_ItsChartAtTheNewPlaceStartsAsACopyOfTheCurrentOne()
+        {
+            var config = new ConfigFile { ChtRootPath = "" };
+            FormProject project = new FormProject().ToProject(null, config, "", _dir, "Line1");
+            string current = ChartPaths.ForProject(project, config.ChtRootPath);
+            Chart.Load(current).Save(current, new System.Collections.Generic.List<ImportData> { new ImportData { ComponentName = "A1-1" } });
+
+            project.Save(Path.Combine(_dir, "Moved", "Line2.ckt"));
+            string moved = ChartPaths.ForProject(project, config.ChtRootPath, current);
+
+            Assert.NotEqual(current, moved);
+            Assert.Single(Chart.Load(moved).FourParts);
+        }
     }
 }

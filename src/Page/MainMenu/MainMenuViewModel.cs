@@ -1075,13 +1075,14 @@ namespace Form.Page.MainMenu
                 ? oldMacroRoot
                 : FormProject.ChtRootPath!;
 
-            // Blank input cancels. Otherwise the trimmed text gets '.ckt' appended, so 'Line2 '
-            // becomes 'Line2.ckt'. It counts as unchanged only when it equals the stored name
-            // exactly.
-            var newName = Prompt.Show("重命名", "新的工程文件名称", oldName, "询问");
+            // The prompt shows the name without '.ckt'. Blank input cancels. Otherwise the trimmed
+            // text ends in '.ckt' once, so 'Line2 ' and 'Line2.ckt' both become 'Line2.ckt'. It
+            // counts as unchanged when it equals the stored name so written.
+            var newName = Prompt.Show("重命名", "新的工程文件名称",
+                oldName.EndsWith(".ckt", StringComparison.OrdinalIgnoreCase) ? oldName.Substring(0, oldName.Length - 4) : oldName, "询问");
             if (string.IsNullOrWhiteSpace(newName)) return false;
-            newName = newName.Trim() + ".ckt";
-            if (oldName == newName) return false;
+            newName = Form.Page.RenameProject.RenameProjectView.CktName(newName);
+            if (Form.Page.RenameProject.RenameProjectView.CktName(oldName) == newName) return false;
 
             // 弹框：名称 / 项目宏根 / 项目图表根 + 模板 / 工作目录
             var dlg = new Form.Page.RenameProject.RenameProjectView(newName, oldMacroRoot, oldChtRoot)
@@ -1091,8 +1092,9 @@ namespace Form.Page.MainMenu
             // Closing or cancelling the dialog aborts before anything is changed.
             var confirmed = dlg.ShowDialog() == true;
             if (!confirmed) return false;
-            // A null template or folder choice keeps the old value. The roots instead default to
-            // an empty string after trimming.
+            // The name confirmed in the dialog is the new name. A null template or folder choice
+            // keeps the old value. The roots instead default to an empty string after trimming.
+            newName = dlg.ChosenName;
             var newTemplate = dlg.ChosenTemplateName ?? oldTemplate;
             var newPath = dlg.ChosenWorkingDir ?? oldPath;
             var newRoot = (dlg.ChosenMacroRootPath ?? "").Trim();
@@ -1136,6 +1138,8 @@ namespace Form.Page.MainMenu
             {
                 try
                 {
+                    // The EPLAN project closed here is the one reopened after the file work.
+                    string closedElk = EPLAN.EPLAN.Project?.ProjectLinkFilePath;
                     if (reloadOfferAlreadyAnswered == true)
                     {
                         // Closes the EPLAN project and waits two seconds before the .ckt file is
@@ -1144,10 +1148,11 @@ namespace Form.Page.MainMenu
                         await Task.Delay(2000);
                     }
 
-                    // The name and template are changed and saved to newPath before any macro is
-                    // moved.
+                    // The name, template and a changed macro root are saved to newPath before any
+                    // macro is moved.
                     FormProject.Name = newName;
                     if (FormProject.TemplateRoot != null) FormProject.TemplateRoot.Name = newTemplate;
+                    if (rootChanged) FormProject.MacroRootPath = newRoot;
                     FormProject.Save(newPath);
 
                     // The digit pattern takes the first run of digits in a macro name for the
@@ -1283,7 +1288,7 @@ namespace Form.Page.MainMenu
                     {
                         await Task.Run(work);
                         await Task.Delay(7000);
-                        EPLAN.EPLAN.OpenFileName(FormProject.Path);
+                        EPLAN.EPLAN.OpenFileName(closedElk ?? FormProject.Path);
                         int dlgOpen = 0;
                         while (!await App.Current.Dispatcher.InvokeAsync(() => (MainWindow.Current as MainWindow).LoadingMask.IsMouseOver))
                         {
@@ -1302,6 +1307,9 @@ namespace Form.Page.MainMenu
                         // Without a reload the work runs directly on this pool thread.
                         work();
                     }
+                    // The chart follows the project's file (a new place starts as a copy of the
+                    // current chart), so import, deletion and save work on one chart.
+                    CurrentChtPath = Form.Services.ChartPaths.ForProject(FormProject, ConfigFile?.ChtRootPath, CurrentChtPath);
                     tcs.TrySetResult(true);
                 }
                 catch (Exception ex)
@@ -1507,13 +1515,14 @@ namespace Form.Page.MainMenu
             // Saves the project as a copy next to the current file. The config path is cleared,
             // and both the import path and the project path get '-' and a stamp in the format
             // yyyyMMddhhmmss before the extension. Example: 'D:\P\Line.ckt' becomes
-            // 'D:\P\Line-<stamp>.ckt'. The copy is saved, and then SaveProjectOrRollback runs
-            // without a rollback list.
+            // 'D:\P\Line-<stamp>.ckt'. The copy is saved, its chart starts as a copy of the
+            // current one, and then SaveProjectOrRollback runs without a rollback list.
             FormProject.ConfigPath = null;
             FormProject.ImportPath = $@"{Path.GetDirectoryName(FormProject.ImportPath ?? ".")}\{Path.GetFileNameWithoutExtension(FormProject.Path)}-{DateTime.Now:yyyyMMddhhmmss}{Path.GetExtension(FormProject.ImportPath ?? ".xlsx")}";
             FormProject.Path = $@"{Path.GetDirectoryName(FormProject.Path ?? ".")}\{Path.GetFileNameWithoutExtension(FormProject.Path)}-{DateTime.Now:yyyyMMddhhmmss}.ckt";
 
             FormProject.Save(FormProject.Path);
+            CurrentChtPath = Form.Services.ChartPaths.ForProject(FormProject, ConfigFile?.ChtRootPath, CurrentChtPath);
             SaveProjectOrRollback(null, "保存工程");
         }
         #endregion
