@@ -89,7 +89,7 @@ namespace Form.Tests
         }
 
         [Fact]
-        public void ProgramSheets_PlanWithoutFalseConflict_CheckedSheetsGetTheirOwnSequences()
+        public void ProgramSheets_PlanWithoutFalseConflict_EverySheetOfACheckedSegmentGetsItsSequence()
         {
             var project = new FormProject();
             Sheet Add(string group)
@@ -99,16 +99,16 @@ namespace Form.Tests
                 project.Sheets.AddSorted(s);
                 return s;
             }
-            Sheet a1 = Add("A"), a2 = Add("A");
-            Add("B");
-            var chosen = new List<Sheet> { a2, a1 };
+            Sheet a1 = Add("A"), a2 = Add("A"), a3 = Add("A"), a4 = Add("A"), b = Add("B");
+            var chosen = new List<Sheet> { a3 };
 
-            // As 页序预览 joins them: the checked sheets are to be generated, the others keep theirs.
+            // As 页序预览 joins them: a checked sheet puts its whole segment in scope, the other
+            // segments keep theirs, and the plan is written to the project's sheets.
             var rows = PageSequenceCalculator.Preview(project.Sheets.SelectMany(s => PageSequenceCalculator.FromSheets(new[] { s }, chosen.Contains(s))));
-            PageSequenceCalculator.Apply(rows, chosen);
+            PageSequenceCalculator.Apply(rows, project.Sheets);
 
             Assert.DoesNotContain(rows, r => r.HasConflict);
-            Assert.Equal(("0", "1"), (a1.PageSeq, a2.PageSeq));
+            Assert.Equal(new[] { "0", "1", "2", "3", "4" }, new[] { a1, a2, a3, a4, b }.Select(s => s.PageSeq));
         }
     }
 }

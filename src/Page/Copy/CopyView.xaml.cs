@@ -385,12 +385,14 @@ namespace Form.Page.Copy
         }
 
         /// <summary>
-        /// F3 numbers the grid's selection from the start number in steps of the step box; an open
-        /// cell edit is committed first, and one that cannot be committed stops it.
+        /// F3 numbers the grid's selection, or the current cell's row, from the start number in steps
+        /// of the step box; with neither nothing happens. An open cell edit is committed first, and
+        /// one that cannot be committed stops it.
         /// </summary>
         private void Window_KeyDown(object sender, KeyEventArgs e)
         {
-            if (e.Key == Key.F3 && EditGrid.Grd.CommitEdit(DataGridEditingUnit.Row, true))
+            if (e.Key == Key.F3 && (EditGrid.Grd.CurrentCell.IsValid || EditGrid.Grd.SelectedCells.Count > 0)
+                && EditGrid.Grd.CommitEdit(DataGridEditingUnit.Row, true))
                 EditGrid.ApplyNumbering(TxtNum.Text, TxtStep.Text);
         }
     }

@@ -51,7 +51,7 @@ namespace Form.Page.MainMenu
             List<PageSeqPreviewRow> rows = PageSequenceCalculator.Preview(
                 FormProject.Sheets.SelectMany(s => PageSequenceCalculator.FromSheets(new[] { s }, chosen.Contains(s))));
             if (new PageSeqPreviewView(rows) { Owner = Application.Current?.MainWindow }.ShowDialog() != true) return;
-            PageSequenceCalculator.Apply(rows, chosen);
+            PageSequenceCalculator.Apply(rows, FormProject.Sheets);
             SaveProject();
         }
 

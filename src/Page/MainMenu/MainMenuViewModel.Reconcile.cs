@@ -21,7 +21,7 @@ namespace Form.Page.MainMenu
         {
             FormProject project = FormProject;
             if (project == null) return;
-            string root = project.MacroRootPath;
+            string root = DetectMacroRootPath(project);
             bool hasLib = !string.IsNullOrWhiteSpace(root);
             MacroValueLibrary lib = new MacroValueLibrary();
             if (hasLib)

@@ -596,8 +596,9 @@ namespace Form.Page.MainMenu
                 }
 
                 // Returning here means HandleSingleStruct runs only when no tagged component
-                // exists.
+                // exists. Either way the device tabs are built anew for the imported modulars.
                 HandleMergedStruct(lli);
+                VarTabItems = Form.Model.XmlHelper.loadVarTabItems(FormProject);
                 return;
             }
 
@@ -607,6 +608,7 @@ namespace Form.Page.MainMenu
 
             // connect is still empty on this path, so the filter keeps every row.
             HandleSingleStruct(list.Where(x => !connect.Contains(x.ComponentName)).ToList());
+            VarTabItems = Form.Model.XmlHelper.loadVarTabItems(FormProject);
 
             #endregion  数据写入
         }
@@ -1348,7 +1350,7 @@ namespace Form.Page.MainMenu
         /// 推断工程当前使用的宏根 — 工程级宏根优先，回退到第一个宏路径的上两级目录。
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private static string DetectMacroRootPath(FormProject project)
+        internal static string DetectMacroRootPath(FormProject project)
         {
             // The project's own macro root wins. Otherwise the root is taken two folders up from
             // the first macro path. Example: 'D:\Lib\Tpl\m.ema' gives 'D:\Lib'; a project without

@@ -52,8 +52,9 @@ namespace Form.Page.Variables
             {
                 var defs = project.GlobalVariables.Select(Form.Page.ReconcileVariables.ReconcilePlan.ToDef).ToList();
                 App.MainViewModel.SaveProjectOrRollback(null, "保存变量", false, defs);
-                if (!string.IsNullOrWhiteSpace(project.MacroRootPath))
-                    MacroValueStore.Merge(project.MacroRootPath, null, defs);
+                string root = Form.Page.MainMenu.MainMenuViewModel.DetectMacroRootPath(project);
+                if (!string.IsNullOrWhiteSpace(root))
+                    MacroValueStore.Merge(root, null, defs);
                 project.IsProjectDirty = false;
             }
             catch (Exception ex)
