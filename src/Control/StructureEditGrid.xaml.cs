@@ -189,9 +189,10 @@ namespace Form.Control
                 var ci = items[i];
                 var fileLine = $"{ci.SourL1}.{ci.SourL2}.{ci.SourL3}";
                 // Rows with an integer page whose L3 does not start with "A" get key -1 and are
-                // never flagged; only "A" rows with an integer page reach the order check.
+                // never flagged; only "A" rows with an integer page reach the order check. A null L3
+                // counts as "".
                 var isFront = keyOf[i] >= 0
-                              && !ci.SourL3.StartsWith("A");   //是否为封面
+                              && !(ci.SourL3 ?? "").StartsWith("A");   //是否为封面
                 // Exact string match on "L1.L2.L3", so any difference in spacing or case counts as
                 // not found.
                 var pos = valid.FindIndex(s => s == fileLine);
@@ -212,10 +213,12 @@ namespace Form.Control
                 var key = isFront ? -1 : SafePageNo(fileLinePageNo.Sheet1from);
                 // The two writes run in sequence, and the second can overwrite the first. Example:
                 // line not found (pos = int.MaxValue) with key 12 sets "#N/A", then "12", because
-                // MaxValue > 12. When neither condition holds, ChangeSourSheetNo keeps whatever
-                // value it already had.
+                // MaxValue > 12. When neither condition holds, a "#N/A" left by an earlier check is
+                // cleared and any other value is kept.
                 if (pos == int.MaxValue || keyOf[i] < 0)
                     ci.ChangeSourSheetNo = "#N/A";
+                else if (ci.ChangeSourSheetNo == "#N/A")
+                    ci.ChangeSourSheetNo = null;
                 if (key >= 0 && pos > key)
                     ci.ChangeSourSheetNo = key.ToString();
                 // 变更页码不存在
@@ -234,15 +237,15 @@ namespace Form.Control
                         ci.IsChangeConflict = false; // 页码小于封面变化页码且存在于封面中
                 }
 
-                // In the final branch, key -1 makes every found row conflict, because pos is at
-                // least 0. Example: pos 3, key -1 gives 3 > -1, so the row is flagged and the row
-                // style paints it red.
+                // In the final branch, a row missing from the cover is flagged, and a found row only
+                // when key is a page that its position passes. Example: pos 3 with key 2 is flagged
+                // and the row style paints it red; pos 3 with key -1 is not.
                 if (isFront)
                     ci.HasConflict = false;       // 跳过检查
                 else if (keyOf[i] < 0)
                     ci.HasConflict = false; // 页码不存在标记返回
                 else
-                    ci.HasConflict = (pos == int.MaxValue) || (pos > key); // 不存在：比较出来    
+                    ci.HasConflict = (pos == int.MaxValue) || (key >= 0 && pos > key); // 不存在：比较出来    
             }
         }
         #region 窗口编辑模式
@@ -347,7 +350,7 @@ namespace Form.Control
             }
         }
 
-        // ---------- 拦截：编辑模式下的导航/退出/删除键（在 DataGrid 自身处理之前生效） ----------
+        // ---------- 拦截：编辑模式下的导航/退出键（在 DataGrid 自身处理之前生效） ----------
         // PreviewKeyDown 在隧道阶段先到 Grd，能在 DataGrid "无参 BeginEdit" 吃掉按键之前抢到它；
         // 杜绝 Enter/方向键退出编辑后，DataGrid 又手动 BeginEdit，导致现已跳到的新格进入编辑、
         // 使输入打到上一格的反直觉行为（用户所报的两点误差形式）。
@@ -359,9 +362,10 @@ namespace Form.Control
             // True when no modifier other than Shift or Control is down, so C, Shift+C and Ctrl+C
             // all reach the copy branch.
             bool noMod = (mods & ~(ModifierKeys.Shift | ModifierKeys.Control)) == ModifierKeys.None;
-            // This is judged only by the current cell being in a DataGridBoundColumn, which every
-            // text column here is, not by whether an editor is open.
-            bool editing = Grd.CurrentCell.IsValid && Grd.CurrentCell.Column is DataGridBoundColumn;
+            // True only while the current text cell's editor is open: the key then comes from its
+            // TextBox.
+            bool editing = Grd.CurrentCell.IsValid && Grd.CurrentCell.Column is DataGridBoundColumn
+                           && e.OriginalSource is TextBox;
 
             if (editing)
             {
@@ -378,8 +382,8 @@ namespace Form.Control
                         e.Handled = true; break;              // 不退到行/网格层
                     case Key.Delete:
                     case Key.Back:
-                        // 删除操作键，强制留给 TextBox 删文本，绝不删行
-                        e.Handled = true; break;
+                        // 删除操作键，留给 TextBox 删文本（TextBox 先处理，不会删行）
+                        break;
                 }
                 // Every other key, such as letters, Tab, Left and Right, goes on to the TextBox
                 // and the DataGrid's default handling.
@@ -425,7 +429,7 @@ namespace Form.Control
                 }
             }
         }   
-        /// <summary>把当前这一格的内容（TAB\TAB\文本）写入剪贴板
+        /// <summary>把当前这一格的内容（文本）写入剪贴板
         /// 不包含换行符</summary>
         private void CopyCurrentCell()
         {
@@ -438,10 +442,7 @@ namespace Form.Control
             if (!IsWritableTag(tag)) return;
             var value = GetCellValue(item, tag) ?? "";
             var sb = new System.Text.StringBuilder();
-            // The two leading tabs mean that when this text is pasted with PasteToSelection, it
-            // splits into "", "", value. Example: pasting at SourL1 clears SourL1 and SourL2 and
-            // puts the value into SourL3.
-            sb.Append("\t\t");
+            // Pasted with PasteToSelection, the value goes into the current cell alone.
             sb.Append(value);
 
             Clipboard.SetText(sb.ToString());

@@ -50,6 +50,8 @@ namespace Form.Page.Copy
         /// starts with.
         /// </summary>
         bool isFull = false;
+        /// <summary>The window's place and size before Max made it full, restored by the next Max.</summary>
+        Rect restoreBounds;
         /// <summary>
         /// 最大化
         /// </summary>
@@ -62,6 +64,7 @@ namespace Form.Page.Copy
             // corner, so the taskbar stays visible.
             if (isFull)
             {
+                restoreBounds = new Rect(Left, Top, Width, Height);
                 Top = 0;
                 Left = 0;
                 Width = SystemParameters.WorkArea.Width;
@@ -70,6 +73,7 @@ namespace Form.Page.Copy
             }
             else
             {
+                (Left, Top, Width, Height) = (restoreBounds.Left, restoreBounds.Top, restoreBounds.Width, restoreBounds.Height);
                 PthMax.Data = Geometry.Parse("M880 112H144c-17.7 0-32 14.3-32 32v736c0 17.7 14.3 32 32 32h736c17.7 0 32-14.3 32-32V144c0-17.7-14.3-32-32-32z m-40 728H184V184h656v656z");
             }
         }
@@ -110,10 +114,13 @@ namespace Form.Page.Copy
         /// DstL3. Any other value makes both skip every item.
         /// </summary>
         private int times = 1;
+
+        /// <summary>Held from an item's clear until its 24 is sent, so the items' labels do not mix on the printer.</summary>
+        private static readonly System.Threading.SemaphoreSlim PrintGate = new System.Threading.SemaphoreSlim(1);
         /// <summary>
-        /// TxtNum starts with placeholder text, and AutoNum reads it with int.Parse, which throws
-        /// on non-digits. Clicking the border swaps either placeholder for 1 before focusing and
-        /// leaves any other text unchanged.
+        /// TxtNum starts with placeholder text, and AutoNum numbers nothing while it is not an
+        /// integer. Clicking the border swaps either placeholder for 1 before focusing and leaves
+        /// any other text unchanged.
         /// </summary>
         private void Border_MouseDown(object sender, MouseButtonEventArgs e)
         {
@@ -142,6 +149,7 @@ namespace Form.Page.Copy
             // TryParse leaves step at 0 for blank or non-numeric text. Each case then turns 0 into
             // 1, while a negative step counts down.
             int.TryParse(TxtStep.Text, out int step);
+            if (!int.TryParse(TxtNum.Text, out int start)) return;
             for (int i = 0; i < CopyItems.Count; i++)
             {
                 switch (times)
@@ -154,9 +162,8 @@ namespace Form.Page.Copy
                         StringHelper.HasIntChars( tmp1,out string header1h,out string header1,out string last1h,out string last1,out int num1);
 
                         // Example: with TxtNum 5, step 2 and num1 0, rows 0, 1 and 2 get 5, 7 and
-                        // 9. With num1 10, row 1 would get 17. FormatException is thrown here when
-                        // TxtNum is not an integer.
-                        last1 = (num1 + (int.Parse(TxtNum.Text) + (step) * i)).ToString();
+                        // 9. With num1 10, row 1 would get 17.
+                        last1 = (num1 + (start + (step) * i)).ToString();
                         // When header1h is empty, only the bare number is kept. Otherwise the
                         // pieces are joined around the new number as header1h, header1, number,
                         // last1h.
@@ -169,7 +176,7 @@ namespace Form.Page.Copy
                         step = (step == 0 ? 1 : step);
                         var tmp2 = CopyItems[i].DstL2;
                         StringHelper.HasIntChars(tmp2, out string header2h, out string header2, out string last2h, out string last2, out int num2);
-                        last2 = (num2 + (int.Parse(TxtNum.Text) + (step) * i)).ToString();
+                        last2 = (num2 + (start + (step) * i)).ToString();
                         var s2 = string.IsNullOrEmpty(header2h) ? last2 : (header2h + header2 + last2 + last2h);
                         CopyItems[i].Num = s2;
                         CopyItems[i].DstL2 = s2;
@@ -179,7 +186,7 @@ namespace Form.Page.Copy
                         var tmp3 = CopyItems[i].DstL3;
                         StringHelper.HasIntChars(tmp3, out string header3h, out string header3, out string last3h, out string last3, out int num3);
 
-                        last3 = (num3 + (int.Parse(TxtNum.Text) + (step) * i)).ToString();
+                        last3 = (num3 + (start + (step) * i)).ToString();
                         var s3 = string.IsNullOrEmpty(header3h) ? last3 : (header3h + header3 + last3 + last3h);
                         CopyItems[i].Num = s3;
                         CopyItems[i].DstL3 = s3;
@@ -252,7 +259,8 @@ namespace Form.Page.Copy
             // printing and leaves the window open.
             Copy?.Invoke(CopyItems);
             // Because foreach gives each iteration a fresh item variable, every timer prints its
-            // own item. All timers are started in this one loop with the same interval.
+            // own item. All timers are started in this one loop with the same interval; PrintGate
+            // then lets one item's commands go out at a time, in the order the timers fire.
             foreach (var item in CopyItems)
             {
                 switch (times)
@@ -266,10 +274,11 @@ namespace Form.Page.Copy
                             {
                                 Interval = TimeSpan.FromSeconds(0.2)
                             };
-                            timer.Tick += (s1,e1) =>
+                            timer.Tick += async (s1,e1) =>
                              {
                                  // Stopping on the first tick makes the timer fire once.
                                  timer.Stop();
+                                 await PrintGate.WaitAsync();
                                  // Commands go out in a fixed order: clear, 25, the content line,
                                  // print 1, then 24 after a 2 s pause. Each send starts only after
                                  // the step before it has finished.
@@ -292,10 +301,12 @@ namespace Form.Page.Copy
                                                                                      // These continuations run on the default scheduler,
                                                                                      // so the 2 s Thread.Sleep blocks a thread-pool
                                                                                      // thread rather than the UI. print 1 is not awaited
-                                                                                     // before the pause.
-                                                                                     Dorrolio.ProtCard.SendMessageAsync("print 1");
+                                                                                     // before the pause. Once 24 is sent, failed or not,
+                                                                                     // the next item may print.
+                                                                                     Dorrolio.ProtCard.SendMessageAsync("print 1").ContinueWith(t3 => App.MainViewModel.ShowSnakebarError("打印机错误!"), TaskContinuationOptions.OnlyOnFaulted);
                                                                                      System.Threading.Thread.Sleep(2000);
-                                                                                     Dorrolio.ProtCard.SendMessageAsync("24");
+                                                                                     Dorrolio.ProtCard.SendMessageAsync("24").ContinueWith(t4 => App.MainViewModel.ShowSnakebarError("打印机错误!"), TaskContinuationOptions.OnlyOnFaulted)
+                                                                                                         .ContinueWith(r2 => PrintGate.Release());
                                                                                  });
                                                          });
 
@@ -315,9 +326,10 @@ namespace Form.Page.Copy
                             {
                                 Interval = TimeSpan.FromSeconds(0.2)
                             };
-                            timer.Tick += (s1,e1) =>
+                            timer.Tick += async (s1,e1) =>
                             {
                                 timer.Stop();
+                                await PrintGate.WaitAsync();
                                 Dorrolio.ProtCard.SendMessageAsync("clear").ContinueWith(t =>
                                 {
                                     Dorrolio.ProtCard.SendMessageAsync("25")
@@ -328,9 +340,10 @@ namespace Form.Page.Copy
                                                                                 .ContinueWith(t2 => App.MainViewModel.ShowSnakebarError("打印机错误!"), TaskContinuationOptions.OnlyOnFaulted)
                                                                                 .ContinueWith(r1 =>
                                                                                 {
-                                                                                    Dorrolio.ProtCard.SendMessageAsync("print 1");
+                                                                                    Dorrolio.ProtCard.SendMessageAsync("print 1").ContinueWith(t3 => App.MainViewModel.ShowSnakebarError("打印机错误!"), TaskContinuationOptions.OnlyOnFaulted);
                                                                                     System.Threading.Thread.Sleep(2000);
-                                                                                    Dorrolio.ProtCard.SendMessageAsync("24");
+                                                                                    Dorrolio.ProtCard.SendMessageAsync("24").ContinueWith(t4 => App.MainViewModel.ShowSnakebarError("打印机错误!"), TaskContinuationOptions.OnlyOnFaulted)
+                                                                                                        .ContinueWith(r2 => PrintGate.Release());
                                                                                 });
                                                         });
 
@@ -348,9 +361,10 @@ namespace Form.Page.Copy
                             {
                                 Interval = TimeSpan.FromSeconds(0.2)
                             };
-                            timer.Tick += (s1,e1) =>
+                            timer.Tick += async (s1,e1) =>
                             {
                                 timer.Stop();
+                                await PrintGate.WaitAsync();
                                 Dorrolio.ProtCard.SendMessageAsync("clear").ContinueWith(t =>
                                 {
                                     Dorrolio.ProtCard.SendMessageAsync("25")
@@ -361,9 +375,10 @@ namespace Form.Page.Copy
                                                                                 .ContinueWith(t2 => App.MainViewModel.ShowSnakebarError("打印机错误!"), TaskContinuationOptions.OnlyOnFaulted)
                                                                                 .ContinueWith(r1 =>
                                                                                 {
-                                                                                    Dorrolio.ProtCard.SendMessageAsync("print 1");
+                                                                                    Dorrolio.ProtCard.SendMessageAsync("print 1").ContinueWith(t3 => App.MainViewModel.ShowSnakebarError("打印机错误!"), TaskContinuationOptions.OnlyOnFaulted);
                                                                                     System.Threading.Thread.Sleep(2000);
-                                                                                    Dorrolio.ProtCard.SendMessageAsync("24");
+                                                                                    Dorrolio.ProtCard.SendMessageAsync("24").ContinueWith(t4 => App.MainViewModel.ShowSnakebarError("打印机错误!"), TaskContinuationOptions.OnlyOnFaulted)
+                                                                                                        .ContinueWith(r2 => PrintGate.Release());
                                                                                 });
                                                         });
 
