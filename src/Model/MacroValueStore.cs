@@ -95,8 +95,8 @@ namespace Form.Model
         public static MacroValueLibrary Load(string libraryRoot) => Load(libraryRoot, out _);
 
         /// <summary>
-        /// readFailed becomes true only when the file as a whole cannot be read or parsed; a
-        /// missing file or one bad section leaves it false.
+        /// readFailed becomes true when the file cannot be read or parsed, or when one of its
+        /// sections cannot; a missing file leaves it false.
         /// </summary>
         public static MacroValueLibrary Load(string libraryRoot, out bool readFailed)
         {
@@ -129,8 +129,9 @@ namespace Form.Model
                     }
                     catch (Exception ex)
                     {
-                        // readFailed stays false here, so callers, Merge included, go on with this
-                        // section empty.
+                        // The section is empty here but still on disk, so Merge must not write
+                        // over it.
+                        readFailed = true;
                         lib.Macros = new Dictionary<string, MacroValueEntry>();
                         MarcoOperation.AppendDebugLog($"MacroValueStore.Load：Macros 解析失败 '{path}' - {ex.Message}");
                     }
@@ -149,6 +150,7 @@ namespace Form.Model
                     }
                     catch (Exception ex)
                     {
+                        readFailed = true;
                         lib.GlobalVariables = new List<GlobalVariableDef>();
                         MarcoOperation.AppendDebugLog($"MacroValueStore.Load：GlobalVariableUi 解析失败 '{path}' - {ex.Message}");
                     }

@@ -39,19 +39,24 @@ namespace Form.Tests
             Assert.True(failed);
 
             lib = LoadText("{\"Macros\": 5, \"GlobalVariableUi\": [{\"Name\": \"Len\"}]}", out failed);
-            Assert.False(failed);
+            Assert.True(failed);
             Assert.Empty(lib.Macros);
             Assert.Equal("Len", Assert.Single(lib.GlobalVariables).Name);
         }
 
+        // Fault: a Macros section that failed to parse left readFailed false, so Merge wrote the
+        // file back without the stored macro snapshots.
         [Fact]
-        public void Merge_RefusesToWriteOverAnUnreadableFile()
+        public void Merge_RefusesToWriteOverAnUnreadableFileOrSection()
         {
-            File.WriteAllText(FilePath, "[broken");
+            foreach (string text in new[] { "[broken", "{\"Macros\": {\"m1\": {\"Controls\": [{\"SelectValue\": \"x\"}]}}}" })
+            {
+                File.WriteAllText(FilePath, text);
 
-            Assert.Throws<InvalidOperationException>(() => MacroValueStore.Merge(_root, null,
-                new List<GlobalVariableDef> { new GlobalVariableDef { Name = "A" } }));
-            Assert.Equal("[broken", File.ReadAllText(FilePath));
+                Assert.Throws<InvalidOperationException>(() => MacroValueStore.Merge(_root, null,
+                    new List<GlobalVariableDef> { new GlobalVariableDef { Name = "A" } }));
+                Assert.Equal(text, File.ReadAllText(FilePath));
+            }
         }
 
         [Fact]
