@@ -1,7 +1,7 @@
 /*
  * A group of point titles sharing one name suffix, used when copying point configurations: Name is
- * the suffix (such as "-X1"), Sheets hold each title without it and its placeholder, and
- * IsByPeiZhi marks a group built from the configuration.
+ * the suffix after the dash (such as "X1"), Sheets hold each title without the dash and suffix and
+ * its placeholder, and IsByPeiZhi marks a group built from the configuration.
  */
 using PropertyChanged;
 using Stylet;

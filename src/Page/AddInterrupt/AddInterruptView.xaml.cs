@@ -23,7 +23,7 @@ public partial class AddInterruptView : Window
 
     private void Window_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
     {
-        DragMove();
+        try { DragMove(); } catch { }
     }
 
     private void Close(object sender, MouseButtonEventArgs e)
@@ -85,7 +85,7 @@ public partial class AddInterruptView : Window
     private void cbbPostivelbl_SelectionChanged(object sender, SelectionChangedEventArgs e)
     {
         ConfigFile configFile = ConfigFile.Instance;
-        if (cbbPostivelbl.Text == "无")
+        if (cbbPostivelbl.SelectedIndex <= 0)
             TxtPostiveIdentifier.Text = "";
         else
             TxtPostiveIdentifier.Text = configFile.GetValue($"DefaultLabel_Name_{cbbPostivelbl.SelectedIndex - 1}");
@@ -97,7 +97,7 @@ public partial class AddInterruptView : Window
     private void cbbNegativelbl_SelectionChanged(object sender, SelectionChangedEventArgs e)
     {
         ConfigFile configFile = ConfigFile.Instance;
-        if (cbbNegativelbl.Text == "无")
+        if (cbbNegativelbl.SelectedIndex <= 0)
             TxtnegativeIdentifier.Text = "";
         else
             TxtnegativeIdentifier.Text = configFile.GetValue($"DefaultLabel_Name_{cbbNegativelbl.SelectedIndex - 1}");

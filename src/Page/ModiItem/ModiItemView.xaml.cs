@@ -94,8 +94,7 @@ namespace Form.Page.ModiItem
                 }
                 catch
                 {
-                    // Any exception here ends the process immediately.
-                    System.Diagnostics.Process.GetCurrentProcess().Kill();
+                    // A failed drag is skipped.
                 }
             }
         }
@@ -112,8 +111,7 @@ namespace Form.Page.ModiItem
         {
             try
             {
-                // Non-numeric input throws before anything changes, and the empty catch ignores
-                // it.
+                // Non-numeric input throws before anything changes, and the catch reports it.
                 int num = int.Parse(TxtNum.Text.Trim());
                 int step = int.Parse(TxtStep.Text.Trim());
 
@@ -130,11 +128,12 @@ namespace Form.Page.ModiItem
                     int n = CopyItems.Count;
 
                     // Each row's Bià becomes the first row's Bià plus (n - 1) * step, with n
-                    // counting down from the row count to 1. CopyItems[0].Bià is re-read on every
-                    // pass, including after the first pass has rewritten it.
+                    // counting down from the row count to 1. The first row's Bià is read once,
+                    // before the first pass rewrites it.
+                    int baseBia = int.Parse(CopyItems[0].Bià);
                     foreach (var item in CopyItems)
                     {
-                        item.Bià = (int.Parse(CopyItems[0].Bià) + (n - 1) * step).ToString();
+                        item.Bià = (baseBia + (n - 1) * step).ToString();
                         n--;
                     }
 
@@ -189,9 +188,9 @@ namespace Form.Page.ModiItem
                     }
                 }
             }
-            catch
+            catch (Exception ex)
             {
-
+                Message.PushAsync("自动编号失败：" + ex.Message);
             }
 
         }
@@ -252,14 +251,15 @@ namespace Form.Page.ModiItem
                         if (!string.IsNullOrEmpty(openDialog.FileName))
                         {
                             FileInfo fileInfo = new FileInfo(openDialog.FileName);
-                            ExcelPackage package = new ExcelPackage(fileInfo);
+                            using ExcelPackage package = new ExcelPackage(fileInfo);
 
 
 
 
 
                             // The name lookup gives null when no worksheet has this name, and the
-                            // Dimension access below then throws into the catch.
+                            // Dimension access below then throws into the catch; the package is
+                            // disposed on the way out either way.
                             var appendixTypeSheet = package.Workbook.Worksheets["点号配置"];
 
                             BindableCollection<Sheet> records = new BindableCollection<Sheet>();
@@ -331,9 +331,6 @@ namespace Form.Page.ModiItem
                             IsImportExcel = true;
 
                             HandyControl.Controls.MessageBox.Show("导入成功", "提示");
-
-                            package.Dispose();
-                            package = null;
                         }
                     }
                 }

@@ -45,8 +45,7 @@ namespace Form.Page.ModifyNode
             }
             catch
             {
-                // A failure while clearing focus or dragging ends the process.
-                System.Diagnostics.Process.GetCurrentProcess().Kill();
+                // A failed drag is skipped.
             }
         }
 

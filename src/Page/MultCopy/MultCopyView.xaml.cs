@@ -84,9 +84,7 @@ namespace Form.Page.MultCopy
                 }
                 catch
                 {
-                    // Any exception from clearing focus, toggling the state or DragMove ends the
-                    // whole process at once.
-                    System.Diagnostics.Process.GetCurrentProcess().Kill();
+                    // A failed drag is skipped.
                 }
             }
         }
@@ -103,7 +101,7 @@ namespace Form.Page.MultCopy
         {
             try
             {
-                // A non-numeric count or step throws here, and the empty catch returns before any
+                // A non-numeric count or step throws here, and the catch reports it before any
                 // group has changed.
                 int num = int.Parse(TxtNum.Text.Trim());
                 int step = int.Parse(TxtStep.Text.Trim());
@@ -123,10 +121,11 @@ namespace Form.Page.MultCopy
 
                     // Each group's first item gets the first group's first Bià plus (n - 1) *
                     // step, with n counting down from the group count to 1. CopyItems[0][0].Bià is
-                    // re-read on every pass, including after the first pass has set it.
+                    // read once, before the first pass sets it.
+                    int baseBia = int.Parse(CopyItems[0][0].Bià);
                     foreach (var item in CopyItems)
                     {
-                        item[0].Bià = (int.Parse(CopyItems[0][0].Bià) + (n - 1) * step).ToString();
+                        item[0].Bià = (baseBia + (n - 1) * step).ToString();
                         n--;
                     }
 
@@ -137,12 +136,12 @@ namespace Form.Page.MultCopy
                         for (int i = CopyItems.Count; i < num; i++)
                         {
                             // The previous group's first BàiáNè is split at its first "-":
-                            // beforeStr is the text before it, and idStr keeps the dash and
-                            // everything after. Without a "-", IndexOf gives -1, Substring throws,
-                            // and the catch stops the loop with the groups added so far kept.
+                            // beforeStr is the text before it, and idStr everything after it.
+                            // Without a "-", IndexOf gives -1, Substring throws, and the catch
+                            // stops the loop with the groups added so far kept.
                             var index = CopyItems[i - 1][0].BàiáNè.IndexOf("-");
                             var beforeStr = CopyItems[i - 1][0].BàiáNè.Substring(0, index);
-                            var idStr = CopyItems[i - 1][0].BàiáNè.Substring(index, CopyItems[i - 1][0].BàiáNè.Length - index);
+                            var idStr = CopyItems[i - 1][0].BàiáNè.Substring(index + 1);
 
 
                             ItemPinlian itemPinlian = new ItemPinlian
@@ -233,9 +232,9 @@ namespace Form.Page.MultCopy
                     }
                 }
             }
-            catch
+            catch (Exception ex)
             {
-
+                Message.PushAsync("自动编号失败：" + ex.Message);
             }
         }
 

@@ -39,7 +39,7 @@ namespace Form.Page.SelectCode
 
         private void Window_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
         {
-            this.DragMove();
+            try { this.DragMove(); } catch { }
         }
 
 
@@ -63,7 +63,8 @@ namespace Form.Page.SelectCode
         /// <summary>
         /// Consumes items from the front. For the path A,B,C it finds child A of structure, removes
         /// A, and recurses with B,C; it then finds B under A and finally returns the child named C
-        /// under B, or null. The caller's list is left holding only its last element.
+        /// under B, or null, also when A or B has no match. When every name matches, the caller's
+        /// list is left holding only its last element.
         /// </summary>
         public ProjectStructure GetSelectNode(ProjectStructure structure, List<ProjectStructure> items)
         {
@@ -76,7 +77,7 @@ namespace Form.Page.SelectCode
                 string name = items[0].Name;
                 var node = structure.Items.FirstOrDefault(x => x.Name == name);
                 items.RemoveAt(0);
-                return this.GetSelectNode(node, items);
+                return node == null ? null : this.GetSelectNode(node, items);
             }
         }
 
