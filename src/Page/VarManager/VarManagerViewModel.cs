@@ -233,9 +233,10 @@ namespace Form.Page.VarManager
         // ============================================================
         public void RefreshCmd()
         {
-            // Reloads only the rows, the maps and UnusedCount; it does not call BuildTree or
-            // RefreshView.
+            // Reloads the rows, the maps and UnusedCount, then the tree and the filtered view.
             RefreshAll();
+            BuildTree();
+            RefreshView();
         }
 
         public void SaveVars()
@@ -304,7 +305,7 @@ namespace Form.Page.VarManager
         // ============================================================
         public void OnActivated()
         {
-            // Reloads only the rows and the maps, as RefreshCmd does.
+            // Reloads only the rows and the maps.
             RefreshAll();
         }
 
@@ -521,13 +522,13 @@ namespace Form.Page.VarManager
                     // Label starts as the full path and is shortened after the loop.
                     var node = new StructNode { Label = key, Key = key, Level = lvl };
 
-                    // At level 0 the parent key is empty. A node is then inserted into the root
-                    // list at index min(1, Count), directly after "all".
+                    // At level 0 the parent key is empty, and the node is appended to the root
+                    // list, so top nodes follow "all" in key order.
                     var par = FindNode(p);  // 第 0 级的 p 为空，直接挂到根列表
                     if (par != null)
                         par.Children.Add(node);
                     else
-                        StructureTree.Insert(Math.Min(lvl, StructureTree.Count), node);
+                        StructureTree.Add(node);
                 }
 
                 // 跳过已没有更深层级的情况
