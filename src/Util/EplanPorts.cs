@@ -1,7 +1,7 @@
 /*
  * Changes made for EPLAN run inside one safety point, so EPLAN can undo them as one step. Method
- * runs an action that way. CopyVarRow writes a pasted range that has taken the key (Er) of its
- * source range, so that it shares the source's item settings.
+ * runs an action that way. CopyVarRow writes a range pasted into the table it was copied from;
+ * the range keeps its own key (Er), so its item settings are its own.
  */
 using System;
 using Eplan.EplApi.Base;

@@ -191,8 +191,7 @@ namespace Form.Page.MainMenu
                 }
                 catch
                 {
-                    // Any exception here ends the process immediately.
-                    System.Diagnostics.Process.GetCurrentProcess().Kill();
+                    // A drag that cannot start (the button already released) is skipped.
                 }
             }
         }
@@ -490,24 +489,23 @@ namespace Form.Page.MainMenu
                         XmlHelper.saveVarRanges(dto);
                     });
 
-                    // When the copy label matches the target tab's DevTabIdStr, Er is set back to
-                    // the source range's value before EplanPorts.CopyVarRow. The grid then holds
-                    // the dto with that Er.
+                    // When the copy label matches the target tab's DevTabIdStr, the range is also
+                    // written through EplanPorts.CopyVarRow. It keeps its own Er, so editing it
+                    // leaves the source range's data alone.
                     if (packer.VarCopyName == packer.VarTabItems[packer.SelectedIndex].DevTabIdStr)
                     {
-                        dto.Er = item.Er;
                         EplanPorts.CopyVarRow(dto);
                     }
 
                     VarRanges.Add(dto);
 
 
-                    // Item settings stored for the source range's Er under the current tab's
-                    // ShebeiBiaoshi are loaded, and each is saved again as a new CopyItem under
-                    // those same two values, unless an equal one is stored there already.
-                    // BiaoTouSeql and BàiáNèIsEnableds are collections assigned by reference, so
-                    // the new item shares them with the loaded one.
-                    XmlHelper.loadCopyItemsS(packer.VarTabItems[packer.SelectedIndex].ShebeiBiaoshi, item.Er).ForEach((citem) =>
+                    // Item settings stored for the source range (its own ShebeiBiaoshi and Er)
+                    // are loaded, and each is saved as a new CopyItem for the pasted range (the
+                    // current tab's ShebeiBiaoshi and the new Er), unless an equal one is stored
+                    // there already. BiaoTouSeql and BàiáNèIsEnableds are collections assigned by
+                    // reference, so the new item shares them with the loaded one.
+                    XmlHelper.loadCopyItemsS(item.ShebeiBiaoshi, item.Er).ForEach((citem) =>
                     {
                         CopyItem copyItem = new CopyItem();
                         copyItem.Bià = citem.Bià;
@@ -547,7 +545,7 @@ namespace Form.Page.MainMenu
 
                         copyItem.BingExports = citem.BingExports;
 
-                        XmlHelper.saveCopyItem(copyItem, packer.VarTabItems[packer.SelectedIndex].ShebeiBiaoshi, item.Er);
+                        XmlHelper.saveCopyItem(copyItem, packer.VarTabItems[packer.SelectedIndex].ShebeiBiaoshi, dto.Er);
                     });
 
                 }
