@@ -529,8 +529,8 @@ namespace Form.Page.MainMenu
 
                 // Row and column indexes are offsets from the start of the used range, so data
                 // that begins below or to the right of A1 is still read from its first used cell.
-                // Row 1 is added like any other row but skips the name check.
-                for (int i = 1; i <= rangeUsed.Rows; i++)
+                // Row 1 is the header and is not imported.
+                for (int i = 2; i <= rangeUsed.Rows; i++)
                 {
                     list.Add(new ImportData());
                     for (int j = 1; j <= rangeUsed.Columns; j++)
@@ -1061,6 +1061,7 @@ namespace Form.Page.MainMenu
             string oldName = FormProject.Name ?? "";
             string oldTemplate = TemplateRoot?.Name ?? FormProject.TemplateRoot?.Name;
             string oldPath = FormProject.Path;
+            string oldMacroRootPath = FormProject.MacroRootPath, oldTemplateName = FormProject.TemplateRoot?.Name;
 
             // 项目宏根 + 项目图表根的默认值
             string oldMacroRoot = string.IsNullOrWhiteSpace(FormProject.MacroRootPath)
@@ -1183,8 +1184,8 @@ namespace Form.Page.MainMenu
                             // Macros move only when the macro root changed. They are grouped by
                             // the path segment equal to the old template name, together with the
                             // first digit run of the macro name. Each target is built from newRoot
-                            // and the macro path with that template segment swapped for the new
-                            // name's last one or two path segments.
+                            // and the macro's path below the old root, with that template segment
+                            // swapped for the new name's last one or two path segments.
                             if (rootChanged && allMacros.Count > 0)
                             {
                                 Func<MacroModel, string> tplOf = m =>
@@ -1204,12 +1205,13 @@ namespace Form.Page.MainMenu
                                     string newTpl = tpl;
                                     // Example: a new name 'A\B\C.ckt' gives 'B\C.ckt' as the
                                     // replacement segment; a name without separators is used as it
-                                    // is.
-                                    string[] ns = newName.Split(_sep, StringSplitOptions.RemoveEmptyEntries);
+                                    // is. A macro outside any template folder keeps its path
+                                    // below the root.
+                                    string[] ns = tpl.Length > 0 ? newName.Split(_sep, StringSplitOptions.RemoveEmptyEntries) : new string[0];
                                     if (ns.Length >= 2) newTpl = Path.Combine(ns[ns.Length - 2], ns[ns.Length - 1]);
                                     else if (ns.Length >= 1) newTpl = ns[0];
                                     var grpList = grp.ToList();
-                                    var wp = grpList.Select(m => (m, Target: Path.Combine(newRoot, m.AbsolutePath.Replace(tpl + Path.DirectorySeparatorChar, newTpl + Path.DirectorySeparatorChar))))
+                                    var wp = grpList.Select(m => (m, Target: Path.Combine(newRoot, Path.GetRelativePath(oldMacroRoot, m.AbsolutePath).Replace(tpl + Path.DirectorySeparatorChar, newTpl + Path.DirectorySeparatorChar))))
                                                     .ToList();
                                     foreach (var t in wp)
                                     {
@@ -1316,9 +1318,12 @@ namespace Form.Page.MainMenu
                 }
                 catch (Exception ex)
                 {
-                    // A failure is logged, the project is saved to its old path, and the task
-                    // completes with false.
+                    // A failure is logged, the old name, template and macro root are put back,
+                    // the project is saved to its old path, and the task completes with false.
                     AppLog.Error($"重命名工程异常: {oldName}", ex);
+                    FormProject.Name = oldName;
+                    if (FormProject.TemplateRoot != null) FormProject.TemplateRoot.Name = oldTemplateName;
+                    FormProject.MacroRootPath = oldMacroRootPath;
                     FormProject.Save(oldPath);
                     tcs.TrySetResult(false);
                 }
@@ -2122,21 +2127,13 @@ namespace Form.Page.MainMenu
             {
                 ConfigFile loadedConfig = null;
                 string xmlErr = null;
-                try { loadedConfig = ConfigFile.Load(ReferencePaths.ConfigFileReference); }
+                try { loadedConfig = JsonConvert.DeserializeObject<ConfigFile>(File.ReadAllText(ReferencePaths.ConfigFileReference)); }
                 catch (Exception ex) { xmlErr = ex.Message; AppLog.Error("[Config] 引崧 config.xml 异常: " + ex); }
 
-                // When the reference file loads, it replaces the config chosen above. When it
-                // fails, the error is logged and shown, and the earlier config stays in use.
-                if (loadedConfig != null)
-                {
-                    try
-                    {
-                        ConfigFile = loadedConfig;
-                        GroupModels = ConfigFile.GroupModels;
-                    }
-                    catch (Exception riseEx) { AppLog.Error("[Config] 载入 config.xml 后异常: " + riseEx); }
-                }
-                else
+                // The reference file is only checked here: the config chosen above (the
+                // project's, the user's or the reference) and its sorted groups stay in use, as
+                // does ConfigFile.Instance. When the check fails, the error is logged and shown.
+                if (loadedConfig == null)
                 {
                     AppLog.Error("[Config] 不堆 config.xml 捕底 + SchemaAutoFixer 兼容修正后加载异常: " + (xmlErr ?? "绑定约束检查失败") + "。");
                     HandyControl.Controls.MessageBox.Show(
@@ -2271,9 +2268,12 @@ namespace Form.Page.MainMenu
                 });
             loading.Show();
             // 在后台线程异步加载工程文件
-            FormProject = await Task.Run(() => FormProject.Load(path));
+            FormProject loaded = await Task.Run(() => FormProject.Load(path));
             //  关闭弹窗后再跳转界面 以免出现黑屏
             loading.Close();
+            // A file that does not load leaves the open project as it was.
+            if (loaded == null) return;
+            FormProject = loaded;
 
             if (FormProject != null)
             {
@@ -2305,10 +2305,14 @@ namespace Form.Page.MainMenu
         [MethodImpl(MethodImplOptions.NoInlining)]
         public bool SaveProjectOrRollback(List<Sheet> beforeSheets, string what, bool forceBatchConfirm, IEnumerable<GlobalVariableDef> craftVariableDefs)
         {
-            // On failure the sheet list is restored from beforeSheets when one is given, a warning
-            // is shown, and false is returned. forceBatchConfirm adds a completion message after a
-            // successful save.
-            if (!SaveProject(beforeSheets, craftVariableDefs))
+            // On failure (SaveProject throwing or returning false) the sheet list is restored from
+            // beforeSheets when one is given, a warning is shown, and false is returned.
+            // forceBatchConfirm adds a completion message after a successful save. The snapshot
+            // is no batch of new sheets, so the save itself is a plain one.
+            bool saved;
+            try { saved = SaveProject(null, craftVariableDefs); }
+            catch (Exception ex) { AppLog.Error("[Save] " + what, ex); saved = false; }
+            if (!saved)
             {
                 if (FormProject != null && beforeSheets != null) FormProject.Sheets = beforeSheets;
                 HandyControl.Controls.MessageBox.Show("保存过程中发生异常，已回滚到保存前状态", "保存异常",

@@ -51,7 +51,7 @@ namespace Form.Page.Variables
             try
             {
                 var defs = project.GlobalVariables.Select(Form.Page.ReconcileVariables.ReconcilePlan.ToDef).ToList();
-                App.MainViewModel.SaveProjectOrRollback(null, "保存变量", false, defs);
+                if (!App.MainViewModel.SaveProjectOrRollback(null, "保存变量", false, defs)) return;
                 string root = Form.Page.MainMenu.MainMenuViewModel.DetectMacroRootPath(project);
                 if (!string.IsNullOrWhiteSpace(root))
                     MacroValueStore.Merge(root, null, defs);
