@@ -94,14 +94,14 @@ namespace Form.Model
 		{
 			get
 			{
-				int num = 0;
+				int level = 0;
 				TreeViewItem parent = ParentItem;
 				while (parent != null)
 				{
 					parent = parent.ParentItem;
-					num++;
+					level++;
 				}
-				return num;
+				return level;
 			}
 		}
 
@@ -180,7 +180,7 @@ namespace Form.Model
 		/// </summary>
 		public static bool DirectoryAccessible(string directory, int timeoutMs = 3000)
 		{
-			System.Threading.Tasks.Task<bool> t = System.Threading.Tasks.Task.Factory.StartNew(delegate
+			System.Threading.Tasks.Task<bool> accessCheck = System.Threading.Tasks.Task.Factory.StartNew(delegate
 			{
 				try
 				{
@@ -199,9 +199,9 @@ namespace Form.Model
 			// A negative timeout is clamped to zero, so -5 waits not at all and returns false
 			// unless the task has already finished; on timeout the task keeps running in the
 			// background.
-			if (t.Wait(Math.Max(timeoutMs, 0)))
+			if (accessCheck.Wait(Math.Max(timeoutMs, 0)))
 			{
-				return t.Result;
+				return accessCheck.Result;
 			}
 			return false;
 		}
@@ -220,36 +220,36 @@ namespace Form.Model
 			try
 			{
 				string[] directories = Directory.GetDirectories(directory);
-				foreach (string text in directories)
+				foreach (string subfolderPath in directories)
 				{
-					if (text.StartsWith("."))
+					if (subfolderPath.StartsWith("."))
 					{
 						continue;
 					}
-					DirectoryInfo directoryInfo = new DirectoryInfo(text);
+					DirectoryInfo directoryInfo = new DirectoryInfo(subfolderPath);
 					if (!directoryInfo.Attributes.HasFlag(FileAttributes.System) && !directoryInfo.Attributes.HasFlag(FileAttributes.Hidden))
 					{
-						DirectoryInfo[] directories2 = directoryInfo.GetDirectories();
-						IOrderedEnumerable<DirectoryInfo> source = from d in directories2
+						DirectoryInfo[] childFolders = directoryInfo.GetDirectories();
+						IOrderedEnumerable<DirectoryInfo> sortedChildFolders = from d in childFolders
 							orderby d.Name
 							select d;
 						// Only files whose attributes equal Directory, Normal or Archive exactly
 						// are counted; a read-only archived file (ReadOnly | Archive) fails all
 						// three tests.
-						IEnumerable<FileInfo> source2 = (from f in directoryInfo.GetFiles()
+						IEnumerable<FileInfo> listedFiles = (from f in directoryInfo.GetFiles()
 							orderby f.Name
 							select f).Where((FileInfo file) => file.Attributes == FileAttributes.Directory || file.Attributes == FileAttributes.Normal || file.Attributes == FileAttributes.Archive);
-						int num = source.Count();
-						int num2 = source2.Count();
-						string name = directoryInfo.Name;
+						int childFolderCount = sortedChildFolders.Count();
+						int listedFileCount = listedFiles.Count();
+						string folderName = directoryInfo.Name;
 						// A marker folder always shows an expand arrow; any other folder hides it
 						// when it has no subfolders, even if it holds files.
-						TreeViewItem treeViewItem = new TreeViewItem
+						TreeViewItem folderNode = new TreeViewItem
 						{
 							Path = directoryInfo.FullName,
-							Label = name,
+							Label = folderName,
 							ParentItem = node,
-							IsArrowHidden = (!directoryInfo.FullName.Contains("项目目录") && num <= 0),
+							IsArrowHidden = (!directoryInfo.FullName.Contains("项目目录") && childFolderCount <= 0),
 							ImageUri = (directoryInfo.FullName.Contains("项目目录") ? "/DrawAuto;component/assets/images/TreeView/projectdir.ico" : "/DrawAuto;component/assets/images/TreeView/dir.ico")
 						};
 						// The non-hidden, non-system subfolders of a marker folder become
@@ -257,163 +257,162 @@ namespace Form.Model
 						// .edb file.
 						if (directoryInfo.FullName.Contains("项目目录"))
 						{
-							string[] directories3 = Directory.GetDirectories(directoryInfo.FullName);
-							for (int j = 0; j < directories3.Length; j++)
+							string[] childFolderPaths = Directory.GetDirectories(directoryInfo.FullName);
+							for (int j = 0; j < childFolderPaths.Length; j++)
 							{
-								if (directories3[j].StartsWith("."))
+								if (childFolderPaths[j].StartsWith("."))
 								{
 									continue;
 								}
-								DirectoryInfo directoryInfo2 = new DirectoryInfo(directories3[j]);
-								if (directoryInfo2.Attributes.HasFlag(FileAttributes.System) || directoryInfo2.Attributes.HasFlag(FileAttributes.Hidden))
+								DirectoryInfo childFolder = new DirectoryInfo(childFolderPaths[j]);
+								if (childFolder.Attributes.HasFlag(FileAttributes.System) || childFolder.Attributes.HasFlag(FileAttributes.Hidden))
 								{
 									continue;
 								}
-								string text2 = directories3[j];
-								// directories3[j] is already a full path, so Path.Combine returns
+								string childFolderPath = childFolderPaths[j];
+								// childFolderPaths[j] is already a full path, so Path.Combine returns
 								// it unchanged.
-								string path = System.IO.Path.Combine(directory, text2);
+								string path = System.IO.Path.Combine(directory, childFolderPath);
 								if (!Directory.Exists(path))
 								{
 									continue;
 								}
-								string[] files = Directory.GetFiles(path);
-								if (files.Any((string file) => file.EndsWith(".edb")))
+								string[] childFiles = Directory.GetFiles(path);
+								if (childFiles.Any((string file) => file.EndsWith(".edb")))
 								{
 									continue;
 								}
-								string name2 = directoryInfo2.Name;
-								TreeViewItem treeViewItem2 = new TreeViewItem
+								string childName = childFolder.Name;
+								TreeViewItem childNode = new TreeViewItem
 								{
-									Path = directoryInfo2.FullName,
-									Label = name2,
-									ParentItem = treeViewItem,
-									IsArrowHidden = (!directoryInfo2.FullName.Contains("项目目录") && num > 0),
-									ImageUri = (directoryInfo2.FullName.Contains("项目目录") ? "/DrawAuto;component/assets/images/TreeView/projectdir.ico" : "/DrawAuto;component/assets/images/TreeView/dir.ico")
+									Path = childFolder.FullName,
+									Label = childName,
+									ParentItem = folderNode,
+									IsArrowHidden = (!childFolder.FullName.Contains("项目目录") && childFolderCount > 0),
+									ImageUri = (childFolder.FullName.Contains("项目目录") ? "/DrawAuto;component/assets/images/TreeView/projectdir.ico" : "/DrawAuto;component/assets/images/TreeView/dir.ico")
 								};
-								treeViewItem.ChildItems.Add(treeViewItem2);
+								folderNode.ChildItems.Add(childNode);
 							}
 						}
 						else
 						{
-							int num3 = num + num2;
+							int entryCount = childFolderCount + listedFileCount;
 							// A folder that is empty by these counts, inside a listed directory
 							// whose path contains the marker, is shown as a project folder with an
 							// arrow.
-							if (directory.Contains("项目目录") && num3 <= 0)
+							if (directory.Contains("项目目录") && entryCount <= 0)
 							{
-								treeViewItem.IsArrowHidden = false;
-								treeViewItem.ImageUri = "/DrawAuto;component/assets/images/TreeView/projectdir.ico";
+								folderNode.IsArrowHidden = false;
+								folderNode.ImageUri = "/DrawAuto;component/assets/images/TreeView/projectdir.ico";
 							}
-							string[] directories4 = Directory.GetDirectories(directoryInfo.FullName);
-							// text3 ends as the name of the last .edb file found directly in
+							string[] childFolderPaths = Directory.GetDirectories(directoryInfo.FullName);
+							// edbFileName ends as the name of the last .edb file found directly in
 							// directory, in enumeration order, or stays empty.
-							string text3 = "";
-							string[] files2 = Directory.GetFiles(directory);
-							for (int k = 0; k < files2.Length; k++)
+							string edbFileName = "";
+							string[] directoryFiles = Directory.GetFiles(directory);
+							for (int k = 0; k < directoryFiles.Length; k++)
 							{
-								FileInfo fileInfo = new FileInfo(files2[k]);
+								FileInfo fileInfo = new FileInfo(directoryFiles[k]);
 								if (fileInfo.Extension == ".edb")
 								{
-									text3 = System.IO.Path.GetFileName(fileInfo.FullName.ToString());
+									edbFileName = System.IO.Path.GetFileName(fileInfo.FullName);
 								}
 							}
-							string[] array = directories4;
-							for (int l = 0; l < array.Length; l++)
+							for (int l = 0; l < childFolderPaths.Length; l++)
 							{
-								if (array[l].StartsWith("."))
+								if (childFolderPaths[l].StartsWith("."))
 								{
 									continue;
 								}
-								DirectoryInfo directoryInfo3 = new DirectoryInfo(array[l]);
-								if (directoryInfo3.Attributes.HasFlag(FileAttributes.System) || directoryInfo3.Attributes.HasFlag(FileAttributes.Hidden))
+								DirectoryInfo childFolder = new DirectoryInfo(childFolderPaths[l]);
+								if (childFolder.Attributes.HasFlag(FileAttributes.System) || childFolder.Attributes.HasFlag(FileAttributes.Hidden))
 								{
 									continue;
 								}
-								string text4 = treeViewItem.Path.Split(System.IO.Path.DirectorySeparatorChar).Last();
-								string name3 = directoryInfo3.Name;
-								TreeViewItem treeViewItem3 = new TreeViewItem
+								string folderPathLastPart = folderNode.Path.Split(System.IO.Path.DirectorySeparatorChar).Last();
+								string childName = childFolder.Name;
+								TreeViewItem childNode = new TreeViewItem
 								{
-									Label = (text4.Equals(name3) ? (name3 + " " + text3) : ((!text4.Equals(text3)) ? name3 : (name3 + " " + text3))),
-									Path = directoryInfo3.FullName,
-									ParentItem = treeViewItem,
+									Label = (folderPathLastPart.Equals(childName) ? (childName + " " + edbFileName) : ((!folderPathLastPart.Equals(edbFileName)) ? childName : (childName + " " + edbFileName))),
+									Path = childFolder.FullName,
+									ParentItem = folderNode,
 									ChildItems = new BindableCollection<TreeViewItem>(),
-									IsArrowHidden = (!directoryInfo3.FullName.Contains("项目目录") && num > 0),
-									ImageUri = (directoryInfo3.FullName.Contains("项目目录") ? "/DrawAuto;component/assets/images/TreeView/projectdir.ico" : "/DrawAuto;component/assets/images/TreeView/dir.ico")
+									IsArrowHidden = (!childFolder.FullName.Contains("项目目录") && childFolderCount > 0),
+									ImageUri = (childFolder.FullName.Contains("项目目录") ? "/DrawAuto;component/assets/images/TreeView/projectdir.ico" : "/DrawAuto;component/assets/images/TreeView/dir.ico")
 								};
 								// Only subfolders whose path contains the marker and that hold no
 								// .edb file are added; any other subfolder's node is discarded.
-								if (directoryInfo3.FullName.Contains("项目目录"))
+								if (childFolder.FullName.Contains("项目目录"))
 								{
-									string path2 = System.IO.Path.Combine(directory, array[l]);
-									if (Directory.Exists(path2))
+									string path = System.IO.Path.Combine(directory, childFolderPaths[l]);
+									if (Directory.Exists(path))
 									{
-										string[] files3 = Directory.GetFiles(path2);
-										if (files3.Any((string file) => file.EndsWith(".edb")))
+										string[] childFiles = Directory.GetFiles(path);
+										if (childFiles.Any((string file) => file.EndsWith(".edb")))
 										{
 											continue;
 										}
 									}
-									treeViewItem.ChildItems.Add(treeViewItem3);
+									folderNode.ChildItems.Add(childNode);
 								}
 							}
 						}
-						node.ChildItems.Add(treeViewItem);
+						node.ChildItems.Add(folderNode);
 					}
 					else
 					{
 						// System or hidden folders are still listed, with no icon and a visible
 						// arrow, since IsArrowHidden defaults to false.
-						TreeViewItem parentItem = new TreeViewItem
+						TreeViewItem hiddenFolderNode = new TreeViewItem
 						{
 							Path = directoryInfo.FullName,
 							Label = directoryInfo.Name,
 							ParentItem = node
 						};
-						node.ChildItems.Add(parentItem);
+						node.ChildItems.Add(hiddenFolderNode);
 					}
 				}
-				string[] files4 = Directory.GetFiles(directory);
-				foreach (string text5 in files4)
+				string[] files = Directory.GetFiles(directory);
+				foreach (string filePath in files)
 				{
-					FileInfo fileInfo2 = new FileInfo(text5);
-					TreeViewItem treeViewItem4 = new TreeViewItem
+					FileInfo fileInfo = new FileInfo(filePath);
+					TreeViewItem fileNode = new TreeViewItem
 					{
-						Label = System.IO.Path.GetFileName(fileInfo2.FullName.ToString()),
-						Path = fileInfo2.FullName.ToString(),
+						Label = System.IO.Path.GetFileName(fileInfo.FullName),
+						Path = fileInfo.FullName,
 						Type = "",
-						ImageUri = GetFileIconPath(fileInfo2.Extension),
+						ImageUri = GetFileIconPath(fileInfo.Extension),
 						ParentItem = node,
 						IsRightDown = false
 					};
 					// The match is case-sensitive, so ".XLSX" falls to default. Only these four
 					// types are added to node; the rest are built but never added.
-					switch (fileInfo2.Extension.TrimStart('.'))
+					switch (fileInfo.Extension.TrimStart('.'))
 					{
 					case "edb":
-						treeViewItem4.Type = "edb";
-						node.ChildItems.Add(treeViewItem4);
+						fileNode.Type = "edb";
+						node.ChildItems.Add(fileNode);
 						break;
 					case "edz":
-						treeViewItem4.Type = "edz";
-						node.ChildItems.Add(treeViewItem4);
+						fileNode.Type = "edz";
+						node.ChildItems.Add(fileNode);
 						break;
 					case "pptx":
-						treeViewItem4.Type = "pptx";
-						node.ChildItems.Add(treeViewItem4);
+						fileNode.Type = "pptx";
+						node.ChildItems.Add(fileNode);
 						break;
 					case "xlsx":
-						treeViewItem4.Type = "xlsx";
-						node.ChildItems.Add(treeViewItem4);
+						fileNode.Type = "xlsx";
+						node.ChildItems.Add(fileNode);
 						break;
 					case "ico":
-						treeViewItem4.IsArrowHidden = false;
+						fileNode.IsArrowHidden = false;
 						break;
 					case "pdf":
-						treeViewItem4.IsArrowHidden = false;
+						fileNode.IsArrowHidden = false;
 						break;
 					default:
-						treeViewItem4.IsArrowHidden = false;
+						fileNode.IsArrowHidden = false;
 						break;
 					}
 				}
