@@ -208,10 +208,10 @@ namespace Form.Config
                 // so callers can report where the search looked.
                 probedPaths.Add(candidate);
 
-                var supp = Path.Combine(candidate, "Eplan.EplApi.W3U.OpenAction.Q7.Supp7.dll");
-                var base7 = Path.Combine(candidate, "Eplan.EplApi.Base7.dll");
+                var supplementDll = Path.Combine(candidate, "Eplan.EplApi.W3U.OpenAction.Q7.Supp7.dll");
+                var baseDll = Path.Combine(candidate, "Eplan.EplApi.Base7.dll");
                 // A folder matches only if both assemblies are present, and the first match wins.
-                if (File.Exists(supp) && File.Exists(base7))
+                if (File.Exists(supplementDll) && File.Exists(baseDll))
                 {
                     folder = candidate;
                     break;
@@ -250,9 +250,9 @@ namespace Form.Config
         /// </summary>
         public static EplanInstall LoadPreference()
         {
-            var prefs = GetInstalled();
+            var installs = GetInstalled();
             // With no installs the saved file is not read at all.
-            if (prefs.Count == 0) return null;
+            if (installs.Count == 0) return null;
 
             try
             {
@@ -264,7 +264,7 @@ namespace Form.Config
                     // installed; the match is exact and case-sensitive.
                     if (pref != null && pref.DontAsk && !string.IsNullOrEmpty(pref.Version))
                     {
-                        var found = prefs.FirstOrDefault(p => p.Version == pref.Version);
+                        var found = installs.FirstOrDefault(p => p.Version == pref.Version);
                         if (found != null) return found;
                     }
                 }
@@ -272,7 +272,7 @@ namespace Form.Config
             catch { }
 
             // No preference: return the single install if only one exists; otherwise null → show picker.
-            return prefs.Count == 1 ? prefs[0] : null;
+            return installs.Count == 1 ? installs[0] : null;
         }
 
         /// <summary>Save the user's install choice for future silent loads.</summary>
