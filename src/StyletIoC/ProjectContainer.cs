@@ -22,7 +22,7 @@ namespace StyletIoC
         /// <summary>T 的已登记实例；没有时为 null。</summary>
         public T Get<T>() where T : class
         {
-            lock (_singletons) return _singletons.TryGetValue(typeof(T), out var o) ? (T)o : null;
+            lock (_singletons) return _singletons.TryGetValue(typeof(T), out var instance) ? (T)instance : null;
         }
 
         public void Unregister<T>() where T : class
