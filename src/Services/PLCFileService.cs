@@ -50,8 +50,8 @@ namespace Form.Services
         {
             XDocument doc = XDocument.Load(path);
             bool chosen(XElement m) => (string)m.Attribute("PLCModeName") == mode.PLCModeName && (string)m.Attribute("PLCModeValue") == mode.PLCModeValue;
-            foreach (XElement e in doc.Root.Descendants().Where(x => x.Name == "PLCInfo" || x.Name == "PLCSeriesInfo" || x.Name == "PLCMode").ToList())
-                e.SetAttributeValue("PlcFlag", e.DescendantsAndSelf("PLCMode").Any(chosen) ? "1" : "0");
+            foreach (XElement element in doc.Root.Descendants().Where(x => x.Name == "PLCInfo" || x.Name == "PLCSeriesInfo" || x.Name == "PLCMode").ToList())
+                element.SetAttributeValue("PlcFlag", element.DescendantsAndSelf("PLCMode").Any(chosen) ? "1" : "0");
             doc.Save(path);
         }
 
