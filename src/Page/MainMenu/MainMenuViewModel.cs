@@ -37,7 +37,6 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.IO;
 using System.Linq;
-using System.Runtime.CompilerServices;
 using System.Security.Cryptography;
 using System.Text;
 using System.Text.RegularExpressions;
@@ -135,7 +134,6 @@ namespace Form.Page.MainMenu
         /// <summary>
         /// 全部展开
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public void ExpandAllCurrent()
         {
             AppLog.Info("[ProjectTree] 全部展开");
@@ -145,7 +143,6 @@ namespace Form.Page.MainMenu
         /// <summary>
         /// 全部折叠
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public void CollapseAllCurrent()
         {
             AppLog.Info("[ProjectTree] 全部折叠");
@@ -158,7 +155,6 @@ namespace Form.Page.MainMenu
         /// view model is a ProjectViewModel. While it walks the groups, the first checked group of
         /// each sheet, if there is one, has all its child nodes unchecked.
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void SetAllExpandedCurrent(bool expanded)
         {
             if (FormProject == null || UserControl == null) return;
@@ -284,7 +280,6 @@ namespace Form.Page.MainMenu
         /// </summary>
         /// <param name="sender"></param>
         /// <param name="e"></param>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public void ChangeTab(object sender, System.Windows.Input.MouseButtonEventArgs e)
         {
             // Tab items carry their target page name in Tag. A blank tag on a TabItem falls
@@ -306,7 +301,6 @@ namespace Form.Page.MainMenu
         /// 根据标识符替换页面布局
         /// </summary>
         /// <param name="tab">点击切换的工作簿显示页面</param>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private async void SwitchTab(string tab)
         {
             // Tab is stored before any early return, so even the close marker and the EPLAN-switch
@@ -403,7 +397,6 @@ namespace Form.Page.MainMenu
         /// <summary>
         /// 加载二级菜单
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public void Load()
         {
             // Rebuilds the sheet assignment from the checked tree items, then chooses CurSheet. It
@@ -451,7 +444,6 @@ namespace Form.Page.MainMenu
         /// <summary>
         /// 回退至系统关闭工程页面
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public void Back()
         {
             // Clears the open project, invalidates the seq slot owner index and resets the tree
@@ -470,7 +462,6 @@ namespace Form.Page.MainMenu
         /// 加载PLC文件（统一入口由 PLCFileService 提供）
         /// </summary>
         /// <param name="name">工程中的 PLC 文件</param>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public PLCData LoadPLCData(string name)
         {
             // Resolves the name against the static EPLAN Project. It returns null when no absolute
@@ -485,7 +476,6 @@ namespace Form.Page.MainMenu
         /// </summary>
         /// <param name="sender"></param>
         /// <param name="e"></param>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public void MenuClick(object sender, System.Windows.Input.MouseButtonEventArgs e)
         {
             // Only a left click on a GridProject does anything. After the checked state is
@@ -505,7 +495,6 @@ namespace Form.Page.MainMenu
         /// <summary>
         /// 加载Excel表格
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void LoadExcel()
         {
             // Reads the first worksheet of a chosen workbook over its used range. Columns 1 to 4
@@ -616,7 +605,6 @@ namespace Form.Page.MainMenu
         /// <summary>
         /// 处理单一结构数据
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void HandleSingleStruct(List<ImportData> single)
         {
             // Rows are ranked by a score. A Desc starting with 'PRIMARY' scores 10; component
@@ -756,7 +744,6 @@ namespace Form.Page.MainMenu
         /// <summary>
         /// 处理组合结构
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void HandleMergedStruct(List<List<ImportData>> lli)
         {
             // Writes each tagged component onto a single sheet. It chooses the target, clears it
@@ -810,7 +797,6 @@ namespace Form.Page.MainMenu
         /// <summary>
         /// 删除表格
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public void DeleteSheet()
         {
             // Deletes the sheets of the checked tree items. The project is
@@ -935,7 +921,6 @@ namespace Form.Page.MainMenu
         /// <summary>
         /// 图纸分配
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public void GetSheet(BindableCollection<TreeViewItem> selectedNodes, BindableCollection<TreeViewItem> selectedSheets)
         {
             // Builds a new ProjectViewModel for the hosted control and fills its tree. Every node
@@ -1047,7 +1032,6 @@ namespace Form.Page.MainMenu
         /// <summary>
         /// 重命名工程
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public async Task<bool> RenameProject()
         {
             // Renames the project and can move its macros and its chart root. It derives the
@@ -1335,7 +1319,6 @@ namespace Form.Page.MainMenu
         /// 枚举工程中所有宏（调用前必须先取 UI 线程快照）
         /// </summary>
         /// <param name="project">工程文件</param>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private static IEnumerable<MacroModel> EnumerateMacros(FormProject project)
         {
             // Lazily yields every non-null macro of every node in every group of every sheet; a
@@ -1354,7 +1337,6 @@ namespace Form.Page.MainMenu
         /// <summary>
         /// 推断工程当前使用的宏根 — 工程级宏根优先，回退到第一个宏路径的上两级目录。
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         internal static string DetectMacroRootPath(FormProject project)
         {
             // The project's own macro root wins. Otherwise the root is taken two folders up from
@@ -1372,7 +1354,6 @@ namespace Form.Page.MainMenu
         /// returned unchanged. Example: ' D:\Macros\\ ' becomes 'D:\Macros', and 'C:\' becomes
         /// 'C:'.
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private static string NormalizeMacroRoot(string root)
         {
             if (string.IsNullOrWhiteSpace(root)) return root;
@@ -1386,7 +1367,6 @@ namespace Form.Page.MainMenu
         /// <summary>
         /// 收集工程中所有的宏绝对路径（在 UI 线程取快照）。
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private static List<System.ValueTuple<string, string>> CollectMacroAbsolutePaths(FormProject project)
         {
             // Returns pairs of component name and macro absolute path for every PLC found
@@ -1414,7 +1394,6 @@ namespace Form.Page.MainMenu
         /// <summary>
         /// 并行检查路径是否存在；返回与输入一一对应的结果。
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private static bool[] ParallelFileExists(IReadOnlyList<string> paths, int maxDegree = 16)
         {
             // Each index writes only its own slot, so no lock is needed. Blank paths stay false,
@@ -1430,7 +1409,6 @@ namespace Form.Page.MainMenu
         /// <summary>
         /// 校验工程中所有路径是否存在（模板 + 所有宏）。
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private static List<string> ValidateProjectPaths(FormProject project)
         {
             // Returns readable error lines. One comes for each sheet whose SelectedTemplate has no
@@ -1483,7 +1461,6 @@ namespace Form.Page.MainMenu
         /// <summary>
         /// 创建工程文件
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public void CreateProject()
         {
             // Clears the open project and, when a config is loaded, copies its page type, drawing
@@ -1516,7 +1493,6 @@ namespace Form.Page.MainMenu
         /// <summary>
         /// 修改工程文件：另存为带时间戳的新工程与导入文件路径
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public void Update()
         {
             // Saves the project as a copy next to the current file. The config path is cleared,
@@ -1540,7 +1516,6 @@ namespace Form.Page.MainMenu
         /// <summary>
         /// 静默保存工程（不弹框）
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void PersistProjectQuiet()
         {
             // Points the helper's current project at FormProject only when the helper already
@@ -1560,7 +1535,6 @@ namespace Form.Page.MainMenu
         /// <summary>
         /// 添加全局变量 - 打开变量管理弹窗
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public void AddGlobalVariable(object sender, RoutedEventArgs e)
         {
             AppLog.Info("[Var] Add variable");
@@ -1568,7 +1542,6 @@ namespace Form.Page.MainMenu
         }
 
         /// <summary>打开/刷新变量总览。</summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public void OpenVarManager()
         {
             // Both opening and refreshing go through the shared Current instance of the variables
@@ -1578,7 +1551,6 @@ namespace Form.Page.MainMenu
         }
 
         /// <summary>保存变量列表。</summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public void SaveVariables()
         {
             AppLog.Info("[Var] Save variables to reference folder");
@@ -1586,28 +1558,20 @@ namespace Form.Page.MainMenu
         }
 
         /// <summary>移动，上移一位。</summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public void MoveGlobalVariableUp(GlobalVariable gv) => GlobalVariablesViewModel.Current.MoveGlobalVariableUp(gv);
         /// <summary>移动，下移一位。</summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public void MoveGlobalVariableDown(GlobalVariable gv) => GlobalVariablesViewModel.Current.MoveGlobalVariableDown(gv);
         /// <summary>拷贝变量。</summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public void CopyGlobalVariable(GlobalVariable gv) => GlobalVariablesViewModel.Current.CopyGlobalVariable(gv);
         /// <summary>粘贴变量（独立项）。</summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public void PasteGlobalVariable() => GlobalVariablesViewModel.Current.PasteGlobalVariable();
         /// <summary>编辑当前全局变量。</summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public void EditGlobalVariable(GlobalVariable gv) => GlobalVariablesViewModel.Current.EditGlobalVariable(gv);
         /// <summary>删除当前全局变量。</summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public void DeleteGlobalVariable(GlobalVariable gv) => GlobalVariablesViewModel.Current.DeleteGlobalVariable(gv);
         /// <summary>批量删除（DataGrid 右键 / 两处删除按钮）。</summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public int DeleteGlobalVariablesBulk(IReadOnlyList<GlobalVariable> gvs) => GlobalVariablesViewModel.Current.DeleteGlobalVariablesBulk(gvs);
         /// <summary>刷新绑定到该变量的控件。</summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public void SyncControlsBoundTo(GlobalVariable gv) => GlobalVariablesViewModel.Current.SyncControlsBoundTo(gv);
 
         // ---- 变量引用预览 --------------------------------------------
@@ -1616,7 +1580,6 @@ namespace Form.Page.MainMenu
         private VarRefPreviewViewModel _varRefVm;
 
         /// <summary>预览一个变量被哪些控件引用。</summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public void ShowVarRefPreview(string varName)
         {
             // Needs a current sheet. It collects and groups the references to the variable, closes
@@ -1649,7 +1612,6 @@ namespace Form.Page.MainMenu
         // ---- 变量自动生成 ------------------------------------------
 
         /// <summary>文字框：文字文本非空 → 新建 string 变量</summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public void AutoCreateVarFromTextControl(SaveControl sc)
         {
             // A blank or reserved control name is rejected with a message. Otherwise the method
@@ -1678,7 +1640,6 @@ namespace Form.Page.MainMenu
         }
 
         /// <summary>下拉框：有下拉选项 → 新建 list 变量</summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public void AutoCreateVarFromDropdownControl(SaveControl sc)
         {
             // Works like the text-control variant but needs a non-empty option list and builds a
@@ -1708,14 +1669,12 @@ namespace Form.Page.MainMenu
         }
 
         /// <summary>两份列表的选项内容（Name）是否一致。</summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private static bool OptionsSetEqual(BindableCollection<SaveControlItem> a,
                                             BindableCollection<SaveControlItem> b)
             => string.Join("\n", (a ?? Enumerable.Empty<SaveControlItem>()).Select(it => it?.Name ?? ""))
             == string.Join("\n", (b ?? Enumerable.Empty<SaveControlItem>()).Select(it => it?.Name ?? ""));
 
         /// <summary>选项列表摘要（逗号分隔，前 12 项）。</summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private static string OptionsPreview(BindableCollection<SaveControlItem> items)
             => string.Join(", ", items.Select(it => it.Name).Take(12)) + (items.Count > 12 ? " …" : "");
 
@@ -1723,7 +1682,6 @@ namespace Form.Page.MainMenu
         /// Only a MANUAL control is unbound: it returns to AUTO with no bound name. Otherwise a
         /// message says nothing is bound. The variable itself stays in the project.
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public void UnbindDropdownControl(SaveControl sc)
         {
             if (sc == null) return;
@@ -1738,7 +1696,6 @@ namespace Form.Page.MainMenu
         }
 
         // 由控件名推导变量名与描述
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void DeriveVarNameDesc(string ctlName, out string name, out string desc)
         {
             // Reserved names come back unchanged with no description, and '出图令' maps to itself for
@@ -1759,7 +1716,6 @@ namespace Form.Page.MainMenu
         }
 
         // 名称与已有变量重复时追加序号
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private string EnsureUniqueName(string name)
         {
             // Loops while any project variable already has the candidate name, appending '-' (or
@@ -1776,7 +1732,6 @@ namespace Form.Page.MainMenu
         }
 
         /// <summary>取下一个四位序号：基于最后一个变量名的序号加一。</summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private string NextNumberedName(string baseName)
         {
             // Reads the last variable in the project list, not one related to baseName. Its name
@@ -1793,7 +1748,6 @@ namespace Form.Page.MainMenu
         /// The Id is a GUID in format N, 32 hex digits without dashes. Array starts as an empty
         /// two-row rectangular string array.
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private GlobalVariable NewStringVar(string name, string desc)
         {
             var gv = new GlobalVariable
@@ -1815,7 +1769,6 @@ namespace Form.Page.MainMenu
         /// ListItems takes each option's Name. Array holds one two-element [KeyName, Name] array
         /// per option, with nulls replaced by empty strings. A null SelectList gives empty lists.
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private GlobalVariable NewListVar(string name, string desc, SaveControl sc)
         {
             var gv = new GlobalVariable
@@ -1839,7 +1792,6 @@ namespace Form.Page.MainMenu
         #region 加载显示
 
         /// <summary>抽取控件公式里的变量标识符（[A-Za-z_][A-Za-z0-9_]*，去重）。</summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private static IEnumerable<string> ExtractFormulaIdentifiers(string formula)
         {
             // Scans left to right. A letter or underscore starts an identifier that runs on over
@@ -1881,7 +1833,6 @@ namespace Form.Page.MainMenu
         /// in a case-insensitive set for each variable. An unchecked group is skipped together with
         /// all its children.
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void CollectVarRefs(
             IEnumerable<GroupModel> controls,
             Dictionary<string, List<System.ValueTuple<SaveControl, string, Sheet>>> refMap,
@@ -1960,7 +1911,6 @@ namespace Form.Page.MainMenu
         }
 
         /// <summary>Mark every non-duplicate pair as reconciled, skipping the rename/merge/keep prompt.</summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void MarkAllPairsReconciled(IEnumerable<GroupModel> controls)
         {
             if (controls == null) return;
@@ -1996,7 +1946,6 @@ namespace Form.Page.MainMenu
         /// returns true, the method stops here and the action passed to it holds the follow-up
         /// steps.
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public async void OpenProject()
         {
             string path = OpenChoose(".ckt");
@@ -2069,7 +2018,6 @@ namespace Form.Page.MainMenu
         #endregion
         #endregion
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         private void ExportToJson()
         {
             string path = OpenChoose(".json");
@@ -2080,7 +2028,6 @@ namespace Form.Page.MainMenu
         /// <summary>
         /// 加载配置参数
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public void LoadConfigFile()
         {
             // Loads the project's embedded ConfigData when present; otherwise it loads the user
@@ -2184,7 +2131,6 @@ namespace Form.Page.MainMenu
         /// <summary>
         /// 保存配置参数
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public void SaveConfigFile()
         {
             // Starts from the reference config on disk, not the in-memory ConfigFile, so every
@@ -2209,7 +2155,6 @@ namespace Form.Page.MainMenu
         /// <param name="save">保存路径</param>
         /// <param name="template">图纸模板</param>
         /// <param name="project">EPlan 工程</param>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public void CreateFile(string name, string save, string template, Eplan.EplApi.DataModel.Project project)
         {
             // Builds a FormProject from the EPLAN project, the config, the template source, the
@@ -2254,7 +2199,6 @@ namespace Form.Page.MainMenu
         /// <summary>
         /// 加载工程文件
         /// </summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public async void LoadProject()
         {
             // A cancelled file choice returns at once here. The file is loaded on a pool thread
@@ -2297,12 +2241,10 @@ namespace Form.Page.MainMenu
         #region 修改和保存工程文件
         /// <summary>保存工程：失败时回滚并弹框。</summary>
         /// <returns>false 表示保存过程中发生异常，已自动回滚到保存前状态；调用方需据此中断后续操作</returns>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public bool SaveProjectOrRollback(List<Sheet> beforeSheets, string what, bool forceBatchConfirm = false)
             => SaveProjectOrRollback(beforeSheets, what, forceBatchConfirm, null);
 
         /// <summary>保存工程，同时写入给定的变量定义。</summary>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public bool SaveProjectOrRollback(List<Sheet> beforeSheets, string what, bool forceBatchConfirm, IEnumerable<GlobalVariableDef> craftVariableDefs)
         {
             // On failure (SaveProject throwing or returning false) the sheet list is restored from
@@ -2326,14 +2268,12 @@ namespace Form.Page.MainMenu
 
         /// <summary>保存FormProject到文件并同步chart文件</summary>
         /// <param name="batchNewSheets">批量新建的图纸；null 表示普通保存。</param>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public bool SaveProject(List<Sheet> batchNewSheets = null)
             => SaveProject(batchNewSheets, null);
 
         /// <summary>保存FormProject，并在保存前写入给定的变量定义。</summary>
         /// <param name="batchNewSheets">批量新建的图纸；null 表示普通保存。</param>
         /// <param name="craftVariableDefs">需写入参数文件的变量定义。</param>
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public bool SaveProject(List<Sheet> batchNewSheets, IEnumerable<GlobalVariableDef> craftVariableDefs)
         {
             // Saves in a fixed order: the optional parameter file from the given definitions, the
