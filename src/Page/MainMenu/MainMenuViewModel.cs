@@ -284,10 +284,10 @@ namespace Form.Page.MainMenu
         {
             // Tab items carry their target page name in Tag. A blank tag on a TabItem falls
             // through to the Border check; a Border's string Tag is used even when it is blank.
-            if (sender is System.Windows.Controls.TabItem ti && ti.Tag is string tab6 && !string.IsNullOrWhiteSpace(tab6))
+            if (sender is System.Windows.Controls.TabItem tabItem && tabItem.Tag is string itemTab && !string.IsNullOrWhiteSpace(itemTab))
             {
-                AppLog.Info($"[Nav] SideMenu -> {tab6}");
-                SwitchTab(tab6);
+                AppLog.Info($"[Nav] SideMenu -> {itemTab}");
+                SwitchTab(itemTab);
                 return;
             }
             if (sender is Border border && border.Tag is string tab)
@@ -413,8 +413,8 @@ namespace Form.Page.MainMenu
                 int maxSeq = -1;
                 foreach (Form.Model.Sheet s in FormProject.Sheets)
                 {
-                    int v;
-                    if (int.TryParse((s.PageSeq ?? "").Trim(), out v) && v > maxSeq) maxSeq = v;
+                    int seq;
+                    if (int.TryParse((s.PageSeq ?? "").Trim(), out seq) && seq > maxSeq) maxSeq = seq;
                 }
                 Sheet sheet = null;
                 if (maxSeq >= 0)
@@ -422,7 +422,7 @@ namespace Form.Page.MainMenu
                     // The same trim and parse are applied again, so the sheet that produced maxSeq
                     // matches. If several sheets share that sequence, the first in list order
                     // wins.
-                    sheet = FormProject.Sheets.FirstOrDefault(x => int.TryParse((x.PageSeq ?? "").Trim(), out int v2) && v2 == maxSeq);
+                    sheet = FormProject.Sheets.FirstOrDefault(x => int.TryParse((x.PageSeq ?? "").Trim(), out int seq) && seq == maxSeq);
                 }
                 else
                 {
@@ -574,19 +574,19 @@ namespace Form.Page.MainMenu
             List<string> connect = new List<string>();
             if (result.Any())
             {
-                List<List<ImportData>> lli = new List<List<ImportData>>();
+                List<List<ImportData>> componentGroups = new List<List<ImportData>>();
                 foreach (ImportData item in result)
                 {
                     if (connect.Contains(item.ComponentName)) continue;
                     // Collects every row of that component, tagged or not, so the whole component
                     // is written as one unit.
-                    lli.Add(list.Where(m => m.ComponentName == item.ComponentName).ToList());
+                    componentGroups.Add(list.Where(m => m.ComponentName == item.ComponentName).ToList());
                     connect.Add(item.ComponentName);
                 }
 
                 // Returning here means HandleSingleStruct runs only when no tagged component
                 // exists. Either way the device tabs are built anew for the imported modulars.
-                HandleMergedStruct(lli);
+                HandleMergedStruct(componentGroups);
                 VarTabItems = Form.Model.XmlHelper.loadVarTabItems(FormProject);
                 return;
             }
@@ -626,8 +626,8 @@ namespace Form.Page.MainMenu
                 int pageNo = 0;
                 {
                     // 按组落到目标图纸；找不到则使用空白页，再找不到才新建
-                    Sheet item = (!string.IsNullOrWhiteSpace(group.First().Page) && int.TryParse(group.First().Page, out int _pno))
-                        ? (FormProject.Sheets.FirstOrDefault(x => int.TryParse(x.SheetNo, out int s) && s == _pno)
+                    Sheet sheet = (!string.IsNullOrWhiteSpace(group.First().Page) && int.TryParse(group.First().Page, out int targetNo))
+                        ? (FormProject.Sheets.FirstOrDefault(x => int.TryParse(x.SheetNo, out int s) && s == targetNo)
                            ?? FormProject.Sheets.FirstOrDefault(a => a.Columns.Count == 0 && a.VerticalLines.Count == 0 && a.Modulars.Count == 0)
                            ?? new Sheet().New(TemplateRoot, ConfigFile, FormProject))
                         : (FormProject.Sheets.FirstOrDefault(a => a.Columns.Count == 0 && a.VerticalLines.Count == 0 && a.Modulars.Count == 0)
@@ -635,47 +635,47 @@ namespace Form.Page.MainMenu
                     // pageNo becomes the chosen sheet's number. An empty sheet is one with no
                     // columns, vertical lines or modulars. Convert.ToInt32 throws if SheetNo is
                     // not numeric.
-                    pageNo = Convert.ToInt32(item.SheetNo);
+                    pageNo = Convert.ToInt32(sheet.SheetNo);
 
                     // The target sheet is wiped before it is filled, so reusing a numbered sheet
                     // replaces its earlier content rather than adding to it.
-                    item.Columns.Clear();
-                    item.VerticalLines.Clear();
-                    item.Modulars.Clear();
-                    item.FourPartColors.Clear();
-                    item.ThreePartColors.Clear();
+                    sheet.Columns.Clear();
+                    sheet.VerticalLines.Clear();
+                    sheet.Modulars.Clear();
+                    sheet.FourPartColors.Clear();
+                    sheet.ThreePartColors.Clear();
                     // Index 0 of both name arrays receives the group's component and parts names,
                     // so the arrays must already have at least one slot.
-                    item.FourPartNames[0] = group[0].ComponentName;
-                    item.ThreePartNames[0] = group[0].PartsName;
-                    item.FourPartIsShow = FormProject.IsShowAttributes;
-                    item.ThreePartIsShow = FormProject.IsShowAttributes;
+                    sheet.FourPartNames[0] = group[0].ComponentName;
+                    sheet.ThreePartNames[0] = group[0].PartsName;
+                    sheet.FourPartIsShow = FormProject.IsShowAttributes;
+                    sheet.ThreePartIsShow = FormProject.IsShowAttributes;
                     // The installation location is shown only when InstalltionAttributes shifted
                     // right by two is zero, which for non-negative values means below 4. Example:
                     // 3 >> 2 is 0, so it is shown; 5 >> 2 is 1, so it is hidden.
-                    item.InstallationLocationIsShow = FormProject.InstalltionAttributes >> 2 == 0;
-                    item.ArrangementCab = FormProject.GroupCabinetArrangement;
+                    sheet.InstallationLocationIsShow = FormProject.InstalltionAttributes >> 2 == 0;
+                    sheet.ArrangementCab = FormProject.GroupCabinetArrangement;
 
                     // Every row of the group becomes a modular on this one sheet.
-                    foreach (ImportData i2 in group) item.AddModular(i2);
-                    item.DrawingType = FormProject.DrawingType;
+                    foreach (ImportData row in group) sheet.AddModular(row);
+                    sheet.DrawingType = FormProject.DrawingType;
                     // An allocation method of 0 is replaced by 1; any other value is copied from
                     // the project.
-                    item.AllocationMethod = string.IsNullOrWhiteSpace(FormProject.IOallocationMethod.ToString()) || FormProject.IOallocationMethod == 0 ? 1 : FormProject.IOallocationMethod;
+                    sheet.AllocationMethod = string.IsNullOrWhiteSpace(FormProject.IOallocationMethod.ToString()) || FormProject.IOallocationMethod == 0 ? 1 : FormProject.IOallocationMethod;
                     // For sheet numbers below 100, the template is the Id of the first tree level
                     // whose name, without its first character, equals the page number. With no
                     // match it stays null. Example: page 7 matches a level named 'P7'.
-                    if (pageNo < 100) item.TemplateSelected = TemplateRoot.Tree.SelectMany(
+                    if (pageNo < 100) sheet.TemplateSelected = TemplateRoot.Tree.SelectMany(
                         x => x.Levels.Where(y => y.Name is { Length: > 0 } level && level.Substring(1) == pageNo.ToString()).Select(y => y.Id)).FirstOrDefault();
                     {
                         // Sheets are matched by No. An existing entry is replaced in place;
                         // otherwise the sheet is inserted in sorted position, which is how a sheet
                         // made by Sheet.New enters the project.
-                        Sheet existing = FormProject.Sheets.FirstOrDefault(x => x.No == item.No);
-                        if (existing != null) FormProject.Sheets.Replace(existing, item);
-                        else FormProject.Sheets.AddSorted(item);
+                        Sheet existing = FormProject.Sheets.FirstOrDefault(x => x.No == sheet.No);
+                        if (existing != null) FormProject.Sheets.Replace(existing, sheet);
+                        else FormProject.Sheets.AddSorted(sheet);
                     }
-                    ProjectModel.AddChild(item);
+                    ProjectModel.AddChild(sheet);
                     // The chart file is changed only when CurrentChtPath names an existing file.
                     // It is loaded and saved once for every sheet written.
                     if (File.Exists(CurrentChtPath)) Chart.Load(CurrentChtPath).Save(CurrentChtPath, group);
@@ -687,50 +687,50 @@ namespace Form.Page.MainMenu
                 // it uses an empty sheet or a new one.
                 for (int j = 0; j < group.Count - 1;)
                 {
-                    ImportData item = group[j];
+                    ImportData row = group[j];
                     // This copy lets the lambda capture the page number from the start of this
                     // pass, because pageNo is reassigned below.
-                    int pageNo2 = pageNo;
+                    int prevPageNo = pageNo;
                     {
                         // next is null when no row names the following page. The conditional then
                         // takes the empty-sheet or new-sheet branch.
-                        ImportData next = order.Where(x => x.ComponentName == item.ComponentName && x.End == item.End)
-                                          .Where(x => int.TryParse(x.Page, out int parsedPage) && parsedPage == pageNo2 + 1).FirstOrDefault();
-                        Sheet item3 = !string.IsNullOrWhiteSpace(next?.Page) && int.TryParse(next.Page, out int _pno)
-                            ? (FormProject.Sheets.FirstOrDefault(x => int.TryParse(x.SheetNo, out int s) && s == _pno)
+                        ImportData next = order.Where(x => x.ComponentName == row.ComponentName && x.End == row.End)
+                                          .Where(x => int.TryParse(x.Page, out int parsedPage) && parsedPage == prevPageNo + 1).FirstOrDefault();
+                        Sheet sheet = !string.IsNullOrWhiteSpace(next?.Page) && int.TryParse(next.Page, out int targetNo)
+                            ? (FormProject.Sheets.FirstOrDefault(x => int.TryParse(x.SheetNo, out int s) && s == targetNo)
                                ?? FormProject.Sheets.FirstOrDefault(a => a.Columns.Count == 0 && a.VerticalLines.Count == 0 && a.Modulars.Count == 0)
                                ?? new Sheet().New(TemplateRoot, ConfigFile, FormProject))
                             : (FormProject.Sheets.FirstOrDefault(a => a.Columns.Count == 0 && a.VerticalLines.Count == 0 && a.Modulars.Count == 0)
                                ?? new Sheet().New(TemplateRoot, ConfigFile, FormProject));
                         // pageNo follows the chosen sheet, so the next row looks one page further
                         // on from here.
-                        pageNo = Convert.ToInt32(item3.SheetNo);
+                        pageNo = Convert.ToInt32(sheet.SheetNo);
 
-                        item3.Columns.Clear();
-                        item3.VerticalLines.Clear();
-                        item3.Modulars.Clear();
-                        item3.FourPartColors.Clear();
-                        item3.ThreePartColors.Clear();
-                        item3.FourPartNames[0] = item.ComponentName;
-                        item3.ThreePartNames[0] = item.PartsName;
-                        item3.FourPartIsShow = FormProject.IsShowAttributes;
-                        item3.ThreePartIsShow = FormProject.IsShowAttributes;
-                        item3.InstallationLocationIsShow = FormProject.InstalltionAttributes >> 2 == 0;
-                        item3.ArrangementCab = FormProject.GroupCabinetArrangement;
+                        sheet.Columns.Clear();
+                        sheet.VerticalLines.Clear();
+                        sheet.Modulars.Clear();
+                        sheet.FourPartColors.Clear();
+                        sheet.ThreePartColors.Clear();
+                        sheet.FourPartNames[0] = row.ComponentName;
+                        sheet.ThreePartNames[0] = row.PartsName;
+                        sheet.FourPartIsShow = FormProject.IsShowAttributes;
+                        sheet.ThreePartIsShow = FormProject.IsShowAttributes;
+                        sheet.InstallationLocationIsShow = FormProject.InstalltionAttributes >> 2 == 0;
+                        sheet.ArrangementCab = FormProject.GroupCabinetArrangement;
 
                         // j advances only here, one row for each sheet, and this ends the inner
                         // loop.
-                        item3.AddModular(group[j++]);
-                        item3.DrawingType = FormProject.DrawingType;
-                        item3.AllocationMethod = string.IsNullOrWhiteSpace(FormProject.IOallocationMethod.ToString()) || FormProject.IOallocationMethod == 0 ? 1 : FormProject.IOallocationMethod;
+                        sheet.AddModular(group[j++]);
+                        sheet.DrawingType = FormProject.DrawingType;
+                        sheet.AllocationMethod = string.IsNullOrWhiteSpace(FormProject.IOallocationMethod.ToString()) || FormProject.IOallocationMethod == 0 ? 1 : FormProject.IOallocationMethod;
                         {
-                            Sheet existing = FormProject.Sheets.FirstOrDefault(x => x.No == item3.No);
-                            if (existing != null) FormProject.Sheets.Replace(existing, item3);
-                            else FormProject.Sheets.AddSorted(item3);
+                            Sheet existing = FormProject.Sheets.FirstOrDefault(x => x.No == sheet.No);
+                            if (existing != null) FormProject.Sheets.Replace(existing, sheet);
+                            else FormProject.Sheets.AddSorted(sheet);
                         }
-                        if (pageNo < 100) item3.TemplateSelected = TemplateRoot.Tree.SelectMany(
+                        if (pageNo < 100) sheet.TemplateSelected = TemplateRoot.Tree.SelectMany(
                             x => x.Levels.Where(y => y.Name is { Length: > 0 } level && level.Substring(1) == pageNo.ToString()).Select(y => y.Id)).FirstOrDefault();
-                        ProjectModel.AddChild(item3);
+                        ProjectModel.AddChild(sheet);
                         if (File.Exists(CurrentChtPath)) Chart.Load(CurrentChtPath).Save(CurrentChtPath, group);
                     }
                 };
@@ -744,48 +744,48 @@ namespace Form.Page.MainMenu
         /// <summary>
         /// 处理组合结构
         /// </summary>
-        private void HandleMergedStruct(List<List<ImportData>> lli)
+        private void HandleMergedStruct(List<List<ImportData>> componentGroups)
         {
             // Writes each tagged component onto a single sheet. It chooses the target, clears it
             // and copies the project settings in the same way as the first step of
             // HandleSingleStruct, then adds all the component's rows as modulars and updates the
             // chart file with that list.
-            foreach (List<ImportData> list in lli)
+            foreach (List<ImportData> group in componentGroups)
             {
                 int pageNo = 0;
                 {
-                    Sheet item = (!string.IsNullOrWhiteSpace(list.First().Page) && int.TryParse(list.First().Page, out int _pno))
-                        ? (FormProject.Sheets.FirstOrDefault(x => int.TryParse(x.SheetNo, out int s) && s == _pno)
+                    Sheet sheet = (!string.IsNullOrWhiteSpace(group.First().Page) && int.TryParse(group.First().Page, out int targetNo))
+                        ? (FormProject.Sheets.FirstOrDefault(x => int.TryParse(x.SheetNo, out int s) && s == targetNo)
                            ?? FormProject.Sheets.FirstOrDefault(a => a.Columns.Count == 0 && a.VerticalLines.Count == 0 && a.Modulars.Count == 0)
                            ?? new Sheet().New(TemplateRoot, ConfigFile, FormProject))
                         : (FormProject.Sheets.FirstOrDefault(a => a.Columns.Count == 0 && a.VerticalLines.Count == 0 && a.Modulars.Count == 0)
                            ?? new Sheet().New(TemplateRoot, ConfigFile, FormProject));
-                    pageNo = Convert.ToInt32(item.SheetNo);
+                    pageNo = Convert.ToInt32(sheet.SheetNo);
 
-                    item.Columns.Clear();
-                    item.VerticalLines.Clear();
-                    item.Modulars.Clear();
-                    item.FourPartColors.Clear();
-                    item.ThreePartColors.Clear();
-                    item.FourPartNames[0] = list[0].ComponentName;
-                    item.ThreePartNames[0] = list[0].PartsName;
-                    item.FourPartIsShow = FormProject.IsShowAttributes;
-                    item.ThreePartIsShow = FormProject.IsShowAttributes;
-                    item.InstallationLocationIsShow = FormProject.InstalltionAttributes >> 2 == 0;
-                    item.ArrangementCab = FormProject.GroupCabinetArrangement;
+                    sheet.Columns.Clear();
+                    sheet.VerticalLines.Clear();
+                    sheet.Modulars.Clear();
+                    sheet.FourPartColors.Clear();
+                    sheet.ThreePartColors.Clear();
+                    sheet.FourPartNames[0] = group[0].ComponentName;
+                    sheet.ThreePartNames[0] = group[0].PartsName;
+                    sheet.FourPartIsShow = FormProject.IsShowAttributes;
+                    sheet.ThreePartIsShow = FormProject.IsShowAttributes;
+                    sheet.InstallationLocationIsShow = FormProject.InstalltionAttributes >> 2 == 0;
+                    sheet.ArrangementCab = FormProject.GroupCabinetArrangement;
 
-                    foreach (ImportData i2 in list) item.AddModular(i2);
-                    item.DrawingType = FormProject.DrawingType;
-                    item.AllocationMethod = string.IsNullOrWhiteSpace(FormProject.IOallocationMethod.ToString()) || FormProject.IOallocationMethod == 0 ? 1 : FormProject.IOallocationMethod;
-                    if (pageNo < 100) item.TemplateSelected = TemplateRoot.Tree.SelectMany(
+                    foreach (ImportData row in group) sheet.AddModular(row);
+                    sheet.DrawingType = FormProject.DrawingType;
+                    sheet.AllocationMethod = string.IsNullOrWhiteSpace(FormProject.IOallocationMethod.ToString()) || FormProject.IOallocationMethod == 0 ? 1 : FormProject.IOallocationMethod;
+                    if (pageNo < 100) sheet.TemplateSelected = TemplateRoot.Tree.SelectMany(
                         x => x.Levels.Where(y => y.Name is { Length: > 0 } level && level.Substring(1) == pageNo.ToString()).Select(y => y.Id)).FirstOrDefault();
                     {
-                        Sheet existing = FormProject.Sheets.FirstOrDefault(x => x.No == item.No);
-                        if (existing != null) FormProject.Sheets.Replace(existing, item);
-                        else FormProject.Sheets.AddSorted(item);
+                        Sheet existing = FormProject.Sheets.FirstOrDefault(x => x.No == sheet.No);
+                        if (existing != null) FormProject.Sheets.Replace(existing, sheet);
+                        else FormProject.Sheets.AddSorted(sheet);
                     }
-                    ProjectModel.AddChild(item);
-                    if (File.Exists(CurrentChtPath)) Chart.Load(CurrentChtPath).Save(CurrentChtPath, list);
+                    ProjectModel.AddChild(sheet);
+                    if (File.Exists(CurrentChtPath)) Chart.Load(CurrentChtPath).Save(CurrentChtPath, group);
                 }
                 pageNo++;
             }
@@ -880,11 +880,11 @@ namespace Form.Page.MainMenu
                 if(item.Items.Count(x=>x.IsLastChild)>1)
                     for (int i = pvm.CopyTree.Children.IndexOf(pvm.CopyTree.Children.FirstOrDefault(x=>x.MenuName.Contains(item.ParentMenuName)))+1; i < pvm.CopyTree.Children.Count; i++)
                     {
-                        var item1 = pvm.CopyTree.Children[i];
-                        for (int j = 0; j < item1.Items.FirstOrDefault()?.Items.Count; j++)
+                        var sibling = pvm.CopyTree.Children[i];
+                        for (int j = 0; j < sibling.Items.FirstOrDefault()?.Items.Count; j++)
                         {
-                            if (item1.Items[0].Items[j].MenuName == "保留")
-                                item1.Items[0].Items[j].MenuName = $"{item1.Items[0].MenuName}-{j + 1}";
+                            if (sibling.Items[0].Items[j].MenuName == "保留")
+                                sibling.Items[0].Items[j].MenuName = $"{sibling.Items[0].MenuName}-{j + 1}";
                             else break;
                         }
                     }
@@ -1007,10 +1007,10 @@ namespace Form.Page.MainMenu
                             var srcRight = (UserControl.Parent as MainMenuViewModel)?.ProjectModel;
                             if (srcRight != null)
                             {
-                                foreach (var item2 in srcRight.Items)
+                                foreach (var rightItem in srcRight.Items)
                                 {
-                                    if (item2.Type == TreeViewItemType.RightCopy)
-                                        pvmRight.ProjectTree.Items.Add(item2);
+                                    if (rightItem.Type == TreeViewItemType.RightCopy)
+                                        pvmRight.ProjectTree.Items.Add(rightItem);
                                 }
                             }
                             pvmRight.FormProject = FormProject;
@@ -1145,7 +1145,7 @@ namespace Form.Page.MainMenu
                     // The digit pattern takes the first run of digits in a macro name for the
                     // grouping key below.
                     var digitRegRename = new System.Text.RegularExpressions.Regex(@"\d+");
-                    string[] _sep = new[] { $"{Path.DirectorySeparatorChar}" };
+                    string[] pathSeparator = new[] { $"{Path.DirectorySeparatorChar}" };
 
                     // Runs with the current directory set to the project's folder and restores it
                     // in finally. The current directory belongs to the whole process, so other
@@ -1174,30 +1174,30 @@ namespace Form.Page.MainMenu
                             {
                                 Func<MacroModel, string> tplOf = m =>
                                 {
-                                    var arr = m.AbsolutePath.Split(_sep, StringSplitOptions.None);
-                                    return arr.FirstOrDefault(x => string.Equals(x, oldTemplate, StringComparison.OrdinalIgnoreCase)) ?? "";
+                                    var segments = m.AbsolutePath.Split(pathSeparator, StringSplitOptions.None);
+                                    return segments.FirstOrDefault(x => string.Equals(x, oldTemplate, StringComparison.OrdinalIgnoreCase)) ?? "";
                                 };
                                 foreach (var grp in allMacros.GroupBy(m =>
                                  {
                                      var tpl = tplOf(m);
-                                     var nn = digitRegRename.Match(m.Name ?? "").Value;
-                                     return tpl + "\t" + nn;
+                                     var digits = digitRegRename.Match(m.Name ?? "").Value;
+                                     return tpl + "\t" + digits;
                                  }))
                                 {
-                                    string tpl = grp.First().AbsolutePath.Split(_sep, StringSplitOptions.None)
+                                    string tpl = grp.First().AbsolutePath.Split(pathSeparator, StringSplitOptions.None)
                                                     .FirstOrDefault(x => string.Equals(x, oldTemplate, StringComparison.OrdinalIgnoreCase)) ?? "";
                                     string newTpl = tpl;
                                     // Example: a new name 'A\B\C.ckt' gives 'B\C.ckt' as the
                                     // replacement segment; a name without separators is used as it
                                     // is. A macro outside any template folder keeps its path
                                     // below the root.
-                                    string[] ns = tpl.Length > 0 ? newName.Split(_sep, StringSplitOptions.RemoveEmptyEntries) : new string[0];
-                                    if (ns.Length >= 2) newTpl = Path.Combine(ns[ns.Length - 2], ns[ns.Length - 1]);
-                                    else if (ns.Length >= 1) newTpl = ns[0];
+                                    string[] nameSegments = tpl.Length > 0 ? newName.Split(pathSeparator, StringSplitOptions.RemoveEmptyEntries) : new string[0];
+                                    if (nameSegments.Length >= 2) newTpl = Path.Combine(nameSegments[nameSegments.Length - 2], nameSegments[nameSegments.Length - 1]);
+                                    else if (nameSegments.Length >= 1) newTpl = nameSegments[0];
                                     var grpList = grp.ToList();
-                                    var wp = grpList.Select(m => (m, Target: Path.Combine(newRoot, Path.GetRelativePath(oldMacroRoot, m.AbsolutePath).Replace(tpl + Path.DirectorySeparatorChar, newTpl + Path.DirectorySeparatorChar))))
+                                    var macroTargets = grpList.Select(m => (m, Target: Path.Combine(newRoot, Path.GetRelativePath(oldMacroRoot, m.AbsolutePath).Replace(tpl + Path.DirectorySeparatorChar, newTpl + Path.DirectorySeparatorChar))))
                                                     .ToList();
-                                    foreach (var t in wp)
+                                    foreach (var t in macroTargets)
                                     {
                                         // A macro is copied only when DatabaseFiles.AccessDB of
                                         // its current path differs from the target and the target
@@ -1627,13 +1627,13 @@ namespace Form.Page.MainMenu
                 return;
             }
             if (sc.VarSource != VarSourceMode.AUTO) return;
-            string v = (sc.TextValue ?? "").Trim();
-            if (string.IsNullOrWhiteSpace(v)) return;
+            string text = (sc.TextValue ?? "").Trim();
+            if (string.IsNullOrWhiteSpace(text)) return;
             DeriveVarNameDesc(src, out string name, out string desc);
             // 预检查重名
             name = EnsureUniqueName(name);
             var gv = NewStringVar(name, desc);
-            if (!handyShowDialog(gv, v)) return;
+            if (!handyShowDialog(gv, text)) return;
             sc.VarSource = VarSourceMode.MANUAL;
             sc.BoundGlobalVar = gv.Name;
             FillDescriptionFromBinding(sc);
@@ -1738,10 +1738,10 @@ namespace Form.Page.MainMenu
             // is split on '_' (English) or '-', and the second part is parsed and increased by
             // one, in four digits. Example: a last name of 'Temp-0007' gives '0008'. No variables,
             // or no numeric second part, gives '0001'.
-            var counter = FormProject?.GlobalVariables.LastOrDefault();
-            if (counter == null) return "0001";
-            string[] parts = (counter.Name ?? "").Split(LocaleHelper.IsEnglish ? '_' : '-');
-            return ((parts.Length > 1 && int.TryParse(parts[1], out int _result) ? _result + 1 : 1).ToString("D4"));
+            var lastVar = FormProject?.GlobalVariables.LastOrDefault();
+            if (lastVar == null) return "0001";
+            string[] parts = (lastVar.Name ?? "").Split(LocaleHelper.IsEnglish ? '_' : '-');
+            return ((parts.Length > 1 && int.TryParse(parts[1], out int lastNo) ? lastNo + 1 : 1).ToString("D4"));
         }
 
         /// <summary>
@@ -2177,14 +2177,14 @@ namespace Form.Page.MainMenu
             Load();
             Bind(ReflectionHelper.CreateInstance(Tab, "Form.Page"));
 
-                var userControl = UserControl.Get("SideMenu").Model as Form.Page.SideMenu.SideMenuViewModel;
+                var sideMenu = UserControl.Get("SideMenu").Model as Form.Page.SideMenu.SideMenuViewModel;
                 var lastPageType = ConfigFile?.CabinetSheets;
                 var projectPageType = FormProject?.PageType;
                 if (!string.IsNullOrWhiteSpace(lastPageType))
                 {
                     var menuPageType = ResolvePageTypeFromProject(projectPageType, ConfigFile);
                     if (menuPageType >= 0)
-                        userControl.SetPage(menuPageType);
+                        sideMenu.SetPage(menuPageType);
                 }
             }
             catch (Exception ex)
@@ -2300,27 +2300,27 @@ namespace Form.Page.MainMenu
                 try
                 {
                     // 写文件前先规范化公式中的标识符
-                    var _canonDefs = ((Func<IEnumerable<GlobalVariableDef>, IEnumerable<GlobalVariableDef>>)(src =>
+                    var canonDefs = ((Func<IEnumerable<GlobalVariableDef>, IEnumerable<GlobalVariableDef>>)(src =>
                     {
                         return src?.Where(v => v != null).Select(v => new GlobalVariableDef
                         {
                             Name = v.Name,
                             Description = v.Description,
                             Type = v.Type,
-                            Value = v.Value is string s0
-                                ? (CanonicalizeFormula(s0) is string c0 && !string.Equals(c0, s0, StringComparison.Ordinal) ? c0 : v.Value)
+                            Value = v.Value is string text
+                                ? (CanonicalizeFormula(text) is string canon && !string.Equals(canon, text, StringComparison.Ordinal) ? canon : v.Value)
                                 : v.Value,
-                            Items = v.Items?.Select(it => it is string s1
-                                ? CanonicalizeFormula(s1)
+                            Items = v.Items?.Select(it => it is string itemText
+                                ? CanonicalizeFormula(itemText)
                                 : it).ToList()
                         });
                     }))(craftVariableDefs);
                     // A null baseline path skips writing the parameter file.
-                    string _paramPath = ParameterImportPaths.BaselineFile;
-                    if (_paramPath != null)
+                    string paramPath = ParameterImportPaths.BaselineFile;
+                    if (paramPath != null)
                     {
                         var loader = new ParameterDefinitionFile();
-                        var text = loader.WriteParameterText(_paramPath, _canonDefs);
+                        var text = loader.WriteParameterText(paramPath, canonDefs);
                         var targetDir = Path.GetDirectoryName(ReferencePaths.EplanParameterFile);
                         if (!string.IsNullOrWhiteSpace(targetDir) && !Directory.Exists(targetDir)) Directory.CreateDirectory(targetDir);
                         File.WriteAllText(ReferencePaths.EplanParameterFile, text, new System.Text.UTF8Encoding(true));
@@ -2404,7 +2404,7 @@ namespace Form.Page.MainMenu
                         var cht = File.Exists(chtFilePath) ? (string.IsNullOrWhiteSpace(Chart.Load(chtFilePath).Path) ? Chart.New(true, chtFilePath) : Chart.Load(chtFilePath)) : Chart.New(true, chtFilePath);
                         cht.SyncWithSheets(base2, batchNewSheets != null, FormProject.Path);
 
-                        var _bindWB = 0;
+                        var bindablePlcCount = 0;
                         {
                             // Collects the distinct trimmed PLCNumber values. Binding runs only
                             // when some modular has a PLCNumber, a bind source exists (the chart's
@@ -2414,20 +2414,20 @@ namespace Form.Page.MainMenu
                                 .SelectMany(c => c.Modulars ?? Enumerable.Empty<Modular>())
                                 .Select(m => m.PLCNumber ?? "").Where(p => !string.IsNullOrWhiteSpace(p))
                                 .Select(p => p.Trim()).Distinct().ToList();
-                            var _bindPath = File.Exists(cht.Path) ? cht.Path
+                            var bindPath = File.Exists(cht.Path) ? cht.Path
                                 : (!string.IsNullOrWhiteSpace(FormProject.ConfigPath) && File.Exists(FormProject.ConfigPath) ? FormProject.ConfigPath : null);
-                            AppLog.Info($"[Bind] baseSheets={base2.Count}, newNames={newNames.Count}, bindPath={_bindPath}");
-                            foreach (var outer in base2 ?? new System.Collections.Generic.List<Form.Model.Sheet>())
-                            foreach (var col in outer?.Columns ?? new System.Collections.Generic.List<Modular.Column>())
-                            foreach (var mm in col?.Modulars ?? new System.Collections.Generic.List<Modular>())
+                            AppLog.Info($"[Bind] baseSheets={base2.Count}, newNames={newNames.Count}, bindPath={bindPath}");
+                            foreach (var sheet in base2 ?? new System.Collections.Generic.List<Form.Model.Sheet>())
+                            foreach (var col in sheet?.Columns ?? new System.Collections.Generic.List<Modular.Column>())
+                            foreach (var modular in col?.Modulars ?? new System.Collections.Generic.List<Modular>())
                             {
-                                if (string.IsNullOrWhiteSpace(mm.PLCNumber)) continue;
-                                _bindWB++;
+                                if (string.IsNullOrWhiteSpace(modular.PLCNumber)) continue;
+                                bindablePlcCount++;
                             }
-                            AppLog.Info($"[Bind] 可绑定 PLC 总数={_bindWB}");
-                            if (_bindWB > 0 && _bindPath != null && File.Exists(_bindPath) && newNames.Count > 0)
+                            AppLog.Info($"[Bind] 可绑定 PLC 总数={bindablePlcCount}");
+                            if (bindablePlcCount > 0 && bindPath != null && File.Exists(bindPath) && newNames.Count > 0)
                             {
-                                cht.BindMarkedDDPositions(_bindPath, newNames);
+                                cht.BindMarkedDDPositions(bindPath, newNames);
                                 cht.Save(chtFilePath, new List<dorsaRio.Model.ImportData>
                                 {
                                     new dorsaRio.Model.ImportData { Desc = "Save - Bind PLC positions" }
@@ -2435,7 +2435,7 @@ namespace Form.Page.MainMenu
                             }
                             else
                             {
-                                AppLog.Warn($"[Bind] 未绑P：count={_bindWB}, bindPath={_bindPath}, exists={_bindPath != null && File.Exists(_bindPath)}, names={newNames.Count}");
+                                AppLog.Warn($"[Bind] 未绑P：count={bindablePlcCount}, bindPath={bindPath}, exists={bindPath != null && File.Exists(bindPath)}, names={newNames.Count}");
                             }
                         }
 
@@ -2444,24 +2444,24 @@ namespace Form.Page.MainMenu
                         // FilePath equals the file's FunctionText, and whose file's
                         // ManagingProject is that .elk file name, gives its modular the file's
                         // base name as PLCNumber. A failure on one file is ignored.
-                        var _projectDir = Path.GetDirectoryName(elkPath);
-                        var _projPath = Directory.GetFiles(_projectDir ?? "", "*.elk").FirstOrDefault();
-                        if (!string.IsNullOrEmpty(_projPath) && File.Exists(_projPath))
+                        var projectDir = Path.GetDirectoryName(elkPath);
+                        var elkFile = Directory.GetFiles(projectDir ?? "", "*.elk").FirstOrDefault();
+                        if (!string.IsNullOrEmpty(elkFile) && File.Exists(elkFile))
                         {
-                            Parallel.ForEach(Directory.GetFiles(_projectDir ?? "", "*tb.xml", SearchOption.AllDirectories),
+                            Parallel.ForEach(Directory.GetFiles(projectDir ?? "", "*tb.xml", SearchOption.AllDirectories),
                                                new ParallelOptions { MaxDegreeOfParallelism = PreferencesProvider.GetOrDefault().HalfCpuWorkerCount }, filePath =>
                                                {
                                                    try
                                                    {
-                                                       var pd = PLCFileService.ReadAsPLCData(filePath);
+                                                       var plcData = PLCFileService.ReadAsPLCData(filePath);
                                                        foreach (var sheet in base2)
                                                            foreach (var col in sheet.Columns)
-                                                               foreach (var mm in col.Modulars)
-                                                                   mm.EachPLCs(p =>
+                                                               foreach (var modular in col.Modulars)
+                                                                   modular.EachPLCs(p =>
                                                                    {
-                                                                       if (pd.FunctionText == p.ToPLCAttribute().FilePath?.AbsolutePath
-                                                                        && pd.ManagingProject == Path.GetFileName(_projPath))
-                                                                           mm.ToModularAttribute().PLCNumber = Path.GetFileNameWithoutExtension(filePath);
+                                                                       if (plcData.FunctionText == p.ToPLCAttribute().FilePath?.AbsolutePath
+                                                                        && plcData.ManagingProject == Path.GetFileName(elkFile))
+                                                                           modular.ToModularAttribute().PLCNumber = Path.GetFileNameWithoutExtension(filePath);
                                                                    });
                                                    }
                                                    catch
