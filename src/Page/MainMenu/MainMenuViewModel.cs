@@ -1278,13 +1278,13 @@ namespace Form.Page.MainMenu
                         await Task.Delay(7000);
                         EPLAN.EPLAN.OpenFileName(closedElk ?? FormProject.Path);
                         int dlgOpen = 0;
-                        while (!await App.Current.Dispatcher.InvokeAsync(() => (MainWindow.Current as MainWindow).LoadingMask.IsMouseOver))
+                        while (!await App.Current.Dispatcher.InvokeAsync(() => MainWindow.Current.LoadingMask.IsMouseOver))
                         {
                             if (++dlgOpen > 100) throw new Exception("程序关闭 ⏰ Zeit出");
                             await Task.Delay(500);
                         }
                         int dlgVisible = 0;
-                        while (await App.Current.Dispatcher.InvokeAsync(() => MainWindow.Current.Cast<MainWindow>().Visibility != Visibility.Visible))
+                        while (await App.Current.Dispatcher.InvokeAsync(() => MainWindow.Current.Visibility != Visibility.Visible))
                         {
                             if (++dlgVisible > 100) throw new Exception("程序启动 ⏰ Zeit出");
                             await Task.Delay(500);
@@ -2394,15 +2394,13 @@ namespace Form.Page.MainMenu
                 {
                     try
                     {
-                        var base2 = prevSheetsClone;
-
-                        AppLog.Info($"[Cht] 同步 = {chtFilePath}, 业务县 = {base2.Count}");
+                        AppLog.Info($"[Cht] 同步 = {chtFilePath}, 业务县 = {prevSheetsClone.Count}");
                         // An existing chart whose loaded Path is blank is replaced by a new chart
                         // at that path; otherwise the loaded chart is used. SyncWithSheets
                         // receives the snapshot taken before the save and whether this is a batch
                         // creation.
                         var cht = File.Exists(chtFilePath) ? (string.IsNullOrWhiteSpace(Chart.Load(chtFilePath).Path) ? Chart.New(true, chtFilePath) : Chart.Load(chtFilePath)) : Chart.New(true, chtFilePath);
-                        cht.SyncWithSheets(base2, batchNewSheets != null, FormProject.Path);
+                        cht.SyncWithSheets(prevSheetsClone, batchNewSheets != null, FormProject.Path);
 
                         var bindablePlcCount = 0;
                         {
@@ -2410,14 +2408,14 @@ namespace Form.Page.MainMenu
                             // when some modular has a PLCNumber, a bind source exists (the chart's
                             // own file, or else the project's ConfigPath), and the list is not
                             // empty. The chart is then saved with a single marker ImportData.
-                            var newNames = base2.SelectMany(s => s.Columns ?? Enumerable.Empty<Modular.Column>())
+                            var newNames = prevSheetsClone.SelectMany(s => s.Columns ?? Enumerable.Empty<Modular.Column>())
                                 .SelectMany(c => c.Modulars ?? Enumerable.Empty<Modular>())
                                 .Select(m => m.PLCNumber ?? "").Where(p => !string.IsNullOrWhiteSpace(p))
                                 .Select(p => p.Trim()).Distinct().ToList();
                             var bindPath = File.Exists(cht.Path) ? cht.Path
                                 : (!string.IsNullOrWhiteSpace(FormProject.ConfigPath) && File.Exists(FormProject.ConfigPath) ? FormProject.ConfigPath : null);
-                            AppLog.Info($"[Bind] baseSheets={base2.Count}, newNames={newNames.Count}, bindPath={bindPath}");
-                            foreach (var sheet in base2 ?? new System.Collections.Generic.List<Form.Model.Sheet>())
+                            AppLog.Info($"[Bind] baseSheets={prevSheetsClone.Count}, newNames={newNames.Count}, bindPath={bindPath}");
+                            foreach (var sheet in prevSheetsClone ?? new System.Collections.Generic.List<Form.Model.Sheet>())
                             foreach (var col in sheet?.Columns ?? new System.Collections.Generic.List<Modular.Column>())
                             foreach (var modular in col?.Modulars ?? new System.Collections.Generic.List<Modular>())
                             {
@@ -2454,7 +2452,7 @@ namespace Form.Page.MainMenu
                                                    try
                                                    {
                                                        var plcData = PLCFileService.ReadAsPLCData(filePath);
-                                                       foreach (var sheet in base2)
+                                                       foreach (var sheet in prevSheetsClone)
                                                            foreach (var col in sheet.Columns)
                                                                foreach (var modular in col.Modulars)
                                                                    modular.EachPLCs(p =>
