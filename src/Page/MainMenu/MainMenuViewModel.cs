@@ -466,9 +466,9 @@ namespace Form.Page.MainMenu
         {
             // Resolves the name against the static EPLAN Project. It returns null when no absolute
             // path comes back, so callers must handle a PLC file that cannot be found.
-            var r = Form.Services.PLCFileService.Resolve(Project, name);
-            if (string.IsNullOrWhiteSpace(r.AbsolutePath)) return null;
-            return Form.Services.PLCFileService.ReadAsPLCData(r.AbsolutePath);
+            var resolved = Form.Services.PLCFileService.Resolve(Project, name);
+            if (string.IsNullOrWhiteSpace(resolved.AbsolutePath)) return null;
+            return Form.Services.PLCFileService.ReadAsPLCData(resolved.AbsolutePath);
         }
 
         /// <summary>
@@ -832,18 +832,18 @@ namespace Form.Page.MainMenu
                 AppLog.Info($"[Sheet] Delete page={view.SheetNo} token={view.GetPageToken()}");
                 // The grid row is mapped to the project's own sheet through its page token before
                 // removal.
-                Sheet cSheet = FormProject.GetByToken(view.GetPageToken());
+                Sheet projectSheet = FormProject.GetByToken(view.GetPageToken());
 
                 // 工程与 cht 共用 ReorderAfterRemove 的结果，保证两侧页序一致
-                var sheets = FormProject.Sheets.ReorderAfterRemove(cSheet, ConfigFile);
+                var sheets = FormProject.Sheets.ReorderAfterRemove(projectSheet, ConfigFile);
                 {
                     // Both the four-part and the three-part chart rows for the removed sheet's
                     // number are dropped.
-                    int sheetNo = cSheet.No;
+                    int sheetNo = projectSheet.No;
                     chart?.FourParts.RemoveAll(x => x.SheetNo == sheetNo);
                     chart?.ThreeParts.RemoveAll(x => x.SheetNo == sheetNo);
                 }
-                TreeViewItem tvi = tvis.FirstOrDefault(t => t.Sheet?.No == cSheet.No);
+                TreeViewItem tvi = tvis.FirstOrDefault(t => t.Sheet?.No == projectSheet.No);
                 // For every sheet that ReorderAfterRemove returns, the chart rows found by the
                 // sheet's No take its new PageSeq and SheetNo, so the chart keeps the same page
                 // order as the project.
@@ -1277,16 +1277,16 @@ namespace Form.Page.MainMenu
                         await Task.Run(work);
                         await Task.Delay(7000);
                         EPLAN.EPLAN.OpenFileName(closedElk ?? FormProject.Path);
-                        int dlgOpen = 0;
+                        int maskPolls = 0;
                         while (!await App.Current.Dispatcher.InvokeAsync(() => MainWindow.Current.LoadingMask.IsMouseOver))
                         {
-                            if (++dlgOpen > 100) throw new Exception("程序关闭 ⏰ Zeit出");
+                            if (++maskPolls > 100) throw new Exception("程序关闭 ⏰ Zeit出");
                             await Task.Delay(500);
                         }
-                        int dlgVisible = 0;
+                        int visiblePolls = 0;
                         while (await App.Current.Dispatcher.InvokeAsync(() => MainWindow.Current.Visibility != Visibility.Visible))
                         {
-                            if (++dlgVisible > 100) throw new Exception("程序启动 ⏰ Zeit出");
+                            if (++visiblePolls > 100) throw new Exception("程序启动 ⏰ Zeit出");
                             await Task.Delay(500);
                         }
                     }
