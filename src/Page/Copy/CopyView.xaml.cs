@@ -104,7 +104,7 @@ namespace Form.Page.Copy
                     DragMove();
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
             }
         }
@@ -113,7 +113,7 @@ namespace Form.Page.Copy
         /// Chooses the level that AutoNum and Confrim work on: 1 is DstL1, 2 is DstL2 and 3 is
         /// DstL3. Any other value makes both skip every item.
         /// </summary>
-        private int times = 1;
+        private int level = 1;
 
         /// <summary>Held from an item's clear until its 24 is sent, so the items' labels do not mix on the printer.</summary>
         private static readonly System.Threading.SemaphoreSlim PrintGate = new System.Threading.SemaphoreSlim(1);
@@ -152,44 +152,41 @@ namespace Form.Page.Copy
             if (!int.TryParse(TxtNum.Text, out int start)) return;
             for (int i = 0; i < CopyItems.Count; i++)
             {
-                switch (times)
+                switch (level)
                 {
                     case 1:
                         step = (step == 0 ? 1 : step);
-                        var tmp1 = CopyItems[i].DstL1;
-                        // Only num1, header1h, header1 and last1h from this call are used
-                        // afterwards; last1 is overwritten on the next line.
-                        StringHelper.HasIntChars( tmp1,out string header1h,out string header1,out string last1h,out string last1,out int num1);
+                        // Only foundNum1, prefix1, zeros1 and tail1 from this call are used
+                        // afterwards; digits1 is overwritten on the next line.
+                        StringHelper.HasIntChars( CopyItems[i].DstL1,out string prefix1,out string zeros1,out string tail1,out string digits1,out int foundNum1);
 
-                        // Example: with TxtNum 5, step 2 and num1 0, rows 0, 1 and 2 get 5, 7 and
-                        // 9. With num1 10, row 1 would get 17.
-                        last1 = (num1 + (start + (step) * i)).ToString();
-                        // When header1h is empty, only the bare number is kept. Otherwise the
-                        // pieces are joined around the new number as header1h, header1, number,
-                        // last1h.
-                        var s1 = string.IsNullOrEmpty(header1h) ? last1 : ( header1h + header1 + last1 + last1h);
-                        CopyItems[i].Num = s1;
-                        CopyItems[i].DstL1 = s1;
+                        // Example: with TxtNum 5, step 2 and foundNum1 0, rows 0, 1 and 2 get 5, 7 and
+                        // 9. With foundNum1 10, row 1 would get 17.
+                        digits1 = (foundNum1 + (start + (step) * i)).ToString();
+                        // When prefix1 is empty, only the bare number is kept. Otherwise the
+                        // pieces are joined around the new number as prefix1, zeros1, number,
+                        // tail1.
+                        var numbered1 = string.IsNullOrEmpty(prefix1) ? digits1 : ( prefix1 + zeros1 + digits1 + tail1);
+                        CopyItems[i].Num = numbered1;
+                        CopyItems[i].DstL1 = numbered1;
                         break;
                     // Same steps as case 1, applied to DstL2; case 3 does the same for DstL3.
                     case 2:
                         step = (step == 0 ? 1 : step);
-                        var tmp2 = CopyItems[i].DstL2;
-                        StringHelper.HasIntChars(tmp2, out string header2h, out string header2, out string last2h, out string last2, out int num2);
-                        last2 = (num2 + (start + (step) * i)).ToString();
-                        var s2 = string.IsNullOrEmpty(header2h) ? last2 : (header2h + header2 + last2 + last2h);
-                        CopyItems[i].Num = s2;
-                        CopyItems[i].DstL2 = s2;
+                        StringHelper.HasIntChars(CopyItems[i].DstL2, out string prefix2, out string zeros2, out string tail2, out string digits2, out int foundNum2);
+                        digits2 = (foundNum2 + (start + (step) * i)).ToString();
+                        var numbered2 = string.IsNullOrEmpty(prefix2) ? digits2 : (prefix2 + zeros2 + digits2 + tail2);
+                        CopyItems[i].Num = numbered2;
+                        CopyItems[i].DstL2 = numbered2;
                         break;
                     case 3:
                         step = (step == 0 ? 1 : step);
-                        var tmp3 = CopyItems[i].DstL3;
-                        StringHelper.HasIntChars(tmp3, out string header3h, out string header3, out string last3h, out string last3, out int num3);
+                        StringHelper.HasIntChars(CopyItems[i].DstL3, out string prefix3, out string zeros3, out string tail3, out string digits3, out int foundNum3);
 
-                        last3 = (num3 + (start + (step) * i)).ToString();
-                        var s3 = string.IsNullOrEmpty(header3h) ? last3 : (header3h + header3 + last3 + last3h);
-                        CopyItems[i].Num = s3;
-                        CopyItems[i].DstL3 = s3;
+                        digits3 = (foundNum3 + (start + (step) * i)).ToString();
+                        var numbered3 = string.IsNullOrEmpty(prefix3) ? digits3 : (prefix3 + zeros3 + digits3 + tail3);
+                        CopyItems[i].Num = numbered3;
+                        CopyItems[i].DstL3 = numbered3;
                         break;
                 }
             }
@@ -263,7 +260,7 @@ namespace Form.Page.Copy
             // then lets one item's commands go out at a time, in the order the timers fire.
             foreach (var item in CopyItems)
             {
-                switch (times)
+                switch (level)
                 {
                     case 1:
                         if (!Form.Model.ConfigFile.Instance.ManualNum)
@@ -274,7 +271,7 @@ namespace Form.Page.Copy
                             {
                                 Interval = TimeSpan.FromSeconds(0.2)
                             };
-                            timer.Tick += async (s1,e1) =>
+                            timer.Tick += async (_, _) =>
                              {
                                  // Stopping on the first tick makes the timer fire once.
                                  timer.Stop();
@@ -282,31 +279,31 @@ namespace Form.Page.Copy
                                  // Commands go out in a fixed order: clear, 25, the content line,
                                  // print 1, then 24 after a 2 s pause. Each send starts only after
                                  // the step before it has finished.
-                                 Dorrolio.ProtCard.SendMessageAsync("clear").ContinueWith(t =>
+                                 Dorrolio.ProtCard.SendMessageAsync("clear").ContinueWith(clearSent =>
                                  {
                                      // A faulted send shows 打印机错误! through ShowSnakebarError. The
                                      // next ContinueWith hangs off that error handler, which
                                      // completes or is cancelled in either case, so the next
                                      // command is sent whether or not this one failed.
                                      Dorrolio.ProtCard.SendMessageAsync("25")
-                                                         .ContinueWith(t1 => App.MainViewModel.ShowSnakebarError("打印机错误!"), TaskContinuationOptions.OnlyOnFaulted)
-                                                         .ContinueWith(r =>
+                                                         .ContinueWith(failed25 => App.MainViewModel.ShowSnakebarError("打印机错误!"), TaskContinuationOptions.OnlyOnFaulted)
+                                                         .ContinueWith(after25 =>
                                                          {
                                                              // The item's DstL1 value is wrapped in double quotes
                                                              // and followed by a space and a carriage return.
                                                              Dorrolio.ProtCard.SendMessageAsync("set_print_content:1:\"" + item.DstL1 + "\" \r")
-                                                                                 .ContinueWith(t2 => App.MainViewModel.ShowSnakebarError("打印机错误!"), TaskContinuationOptions.OnlyOnFaulted)
-                                                                                 .ContinueWith(r1 =>
+                                                                                 .ContinueWith(failedContent => App.MainViewModel.ShowSnakebarError("打印机错误!"), TaskContinuationOptions.OnlyOnFaulted)
+                                                                                 .ContinueWith(afterContent =>
                                                                                  {
                                                                                      // These continuations run on the default scheduler,
                                                                                      // so the 2 s Thread.Sleep blocks a thread-pool
                                                                                      // thread rather than the UI. print 1 is not awaited
                                                                                      // before the pause. Once 24 is sent, failed or not,
                                                                                      // the next item may print.
-                                                                                     Dorrolio.ProtCard.SendMessageAsync("print 1").ContinueWith(t3 => App.MainViewModel.ShowSnakebarError("打印机错误!"), TaskContinuationOptions.OnlyOnFaulted);
+                                                                                     Dorrolio.ProtCard.SendMessageAsync("print 1").ContinueWith(failedPrint => App.MainViewModel.ShowSnakebarError("打印机错误!"), TaskContinuationOptions.OnlyOnFaulted);
                                                                                      System.Threading.Thread.Sleep(2000);
-                                                                                     Dorrolio.ProtCard.SendMessageAsync("24").ContinueWith(t4 => App.MainViewModel.ShowSnakebarError("打印机错误!"), TaskContinuationOptions.OnlyOnFaulted)
-                                                                                                         .ContinueWith(r2 => PrintGate.Release());
+                                                                                     Dorrolio.ProtCard.SendMessageAsync("24").ContinueWith(failed24 => App.MainViewModel.ShowSnakebarError("打印机错误!"), TaskContinuationOptions.OnlyOnFaulted)
+                                                                                                         .ContinueWith(after24 => PrintGate.Release());
                                                                                  });
                                                          });
 
@@ -326,24 +323,24 @@ namespace Form.Page.Copy
                             {
                                 Interval = TimeSpan.FromSeconds(0.2)
                             };
-                            timer.Tick += async (s1,e1) =>
+                            timer.Tick += async (_, _) =>
                             {
                                 timer.Stop();
                                 await PrintGate.WaitAsync();
-                                Dorrolio.ProtCard.SendMessageAsync("clear").ContinueWith(t =>
+                                Dorrolio.ProtCard.SendMessageAsync("clear").ContinueWith(clearSent =>
                                 {
                                     Dorrolio.ProtCard.SendMessageAsync("25")
-                                                        .ContinueWith(t1 => App.MainViewModel.ShowSnakebarError("打印机错误!"), TaskContinuationOptions.OnlyOnFaulted)
-                                                        .ContinueWith(r =>
+                                                        .ContinueWith(failed25 => App.MainViewModel.ShowSnakebarError("打印机错误!"), TaskContinuationOptions.OnlyOnFaulted)
+                                                        .ContinueWith(after25 =>
                                                         {
                                                             Dorrolio.ProtCard.SendMessageAsync("set_print_content:1:\"" + item.DstL2 + "\" \r")
-                                                                                .ContinueWith(t2 => App.MainViewModel.ShowSnakebarError("打印机错误!"), TaskContinuationOptions.OnlyOnFaulted)
-                                                                                .ContinueWith(r1 =>
+                                                                                .ContinueWith(failedContent => App.MainViewModel.ShowSnakebarError("打印机错误!"), TaskContinuationOptions.OnlyOnFaulted)
+                                                                                .ContinueWith(afterContent =>
                                                                                 {
-                                                                                    Dorrolio.ProtCard.SendMessageAsync("print 1").ContinueWith(t3 => App.MainViewModel.ShowSnakebarError("打印机错误!"), TaskContinuationOptions.OnlyOnFaulted);
+                                                                                    Dorrolio.ProtCard.SendMessageAsync("print 1").ContinueWith(failedPrint => App.MainViewModel.ShowSnakebarError("打印机错误!"), TaskContinuationOptions.OnlyOnFaulted);
                                                                                     System.Threading.Thread.Sleep(2000);
-                                                                                    Dorrolio.ProtCard.SendMessageAsync("24").ContinueWith(t4 => App.MainViewModel.ShowSnakebarError("打印机错误!"), TaskContinuationOptions.OnlyOnFaulted)
-                                                                                                        .ContinueWith(r2 => PrintGate.Release());
+                                                                                    Dorrolio.ProtCard.SendMessageAsync("24").ContinueWith(failed24 => App.MainViewModel.ShowSnakebarError("打印机错误!"), TaskContinuationOptions.OnlyOnFaulted)
+                                                                                                        .ContinueWith(after24 => PrintGate.Release());
                                                                                 });
                                                         });
 
@@ -361,24 +358,24 @@ namespace Form.Page.Copy
                             {
                                 Interval = TimeSpan.FromSeconds(0.2)
                             };
-                            timer.Tick += async (s1,e1) =>
+                            timer.Tick += async (_, _) =>
                             {
                                 timer.Stop();
                                 await PrintGate.WaitAsync();
-                                Dorrolio.ProtCard.SendMessageAsync("clear").ContinueWith(t =>
+                                Dorrolio.ProtCard.SendMessageAsync("clear").ContinueWith(clearSent =>
                                 {
                                     Dorrolio.ProtCard.SendMessageAsync("25")
-                                                        .ContinueWith(t1 => App.MainViewModel.ShowSnakebarError("打印机错误!"), TaskContinuationOptions.OnlyOnFaulted)
-                                                        .ContinueWith(r =>
+                                                        .ContinueWith(failed25 => App.MainViewModel.ShowSnakebarError("打印机错误!"), TaskContinuationOptions.OnlyOnFaulted)
+                                                        .ContinueWith(after25 =>
                                                         {
                                                             Dorrolio.ProtCard.SendMessageAsync("set_print_content:1:\"" + item.DstL3 + "\" \r")
-                                                                                .ContinueWith(t2 => App.MainViewModel.ShowSnakebarError("打印机错误!"), TaskContinuationOptions.OnlyOnFaulted)
-                                                                                .ContinueWith(r1 =>
+                                                                                .ContinueWith(failedContent => App.MainViewModel.ShowSnakebarError("打印机错误!"), TaskContinuationOptions.OnlyOnFaulted)
+                                                                                .ContinueWith(afterContent =>
                                                                                 {
-                                                                                    Dorrolio.ProtCard.SendMessageAsync("print 1").ContinueWith(t3 => App.MainViewModel.ShowSnakebarError("打印机错误!"), TaskContinuationOptions.OnlyOnFaulted);
+                                                                                    Dorrolio.ProtCard.SendMessageAsync("print 1").ContinueWith(failedPrint => App.MainViewModel.ShowSnakebarError("打印机错误!"), TaskContinuationOptions.OnlyOnFaulted);
                                                                                     System.Threading.Thread.Sleep(2000);
-                                                                                    Dorrolio.ProtCard.SendMessageAsync("24").ContinueWith(t4 => App.MainViewModel.ShowSnakebarError("打印机错误!"), TaskContinuationOptions.OnlyOnFaulted)
-                                                                                                        .ContinueWith(r2 => PrintGate.Release());
+                                                                                    Dorrolio.ProtCard.SendMessageAsync("24").ContinueWith(failed24 => App.MainViewModel.ShowSnakebarError("打印机错误!"), TaskContinuationOptions.OnlyOnFaulted)
+                                                                                                        .ContinueWith(after24 => PrintGate.Release());
                                                                                 });
                                                         });
 
