@@ -197,20 +197,20 @@ namespace Form.Control
                 // not found.
                 var pos = valid.FindIndex(s => s == fileLine);
                 if (pos < 0) pos = int.MaxValue;                 // 不存在按末尾
-                var fileLinePageNo = new Sheet();
+                var matchedSheet = new Sheet();
                 // Rows without options keep an empty Sheet, and their IsChangeConflict is never
                 // touched.
                 if (ci.HasOptions)
                 {
                     // 根据目录号、图线、图纸号查找存在图纸数组中的数据
-                    fileLinePageNo = fp.Sheets.FirstOrDefault(s => 
+                    matchedSheet = fp.Sheets.FirstOrDefault(s => 
                             s.L1 == ci.SourL1 
                             && s.L2 == ci.SourL2 
                             && s.L3 == ci.SourL3) ?? new Sheet();
                 }
                 // key is the matched sheet's Sheet1from as an integer, or -1 when that text is not
                 // an integer.
-                var key = isFront ? -1 : SafePageNo(fileLinePageNo.Sheet1from);
+                var key = isFront ? -1 : SafePageNo(matchedSheet.Sheet1from);
                 // The two writes run in sequence, and the second can overwrite the first. Example:
                 // line not found (pos = int.MaxValue) with key 12 sets "#N/A", then "12", because
                 // MaxValue > 12. When neither condition holds, a "#N/A" left by an earlier check is
@@ -619,27 +619,27 @@ namespace Form.Control
                 cells = Grd.SelectedCells;
             }
 
-            var dict = new Dictionary<DataGridColumn, SortedSet<CopyItem>>();
+            var rowsByColumn = new Dictionary<DataGridColumn, SortedSet<CopyItem>>();
             foreach (var c in cells)
             {
                 if (!IsWritableTag(TagOf(c.Column))) continue;
                 // Ordering by collection index numbers rows top to bottom whatever order they were
                 // selected in, and the same row selected twice is kept only once.
-                if (!dict.ContainsKey(c.Column)) dict[c.Column] = new SortedSet<CopyItem>(
+                if (!rowsByColumn.ContainsKey(c.Column)) rowsByColumn[c.Column] = new SortedSet<CopyItem>(
                     Comparer<CopyItem>.Create(
                         (a,b) => ItemsSource.IndexOf(a).CompareTo(ItemsSource.IndexOf(b))));
-                dict[c.Column].Add(c.Item as CopyItem);
+                rowsByColumn[c.Column].Add(c.Item as CopyItem);
             }
 
-            foreach (var kv in dict)
+            foreach (var kv in rowsByColumn)
             {
                 // Bad start or step text makes the method return before it writes anything, since
                 // the first column fails the same parse.
-                if (!int.TryParse(startText, out int v) || !int.TryParse(stepText, out int d)) return;
+                if (!int.TryParse(startText, out int next) || !int.TryParse(stepText, out int step)) return;
                 var tag = TagOf(kv.Key);
                 // Each column restarts from the start value. Example: start "10", step "5" over
                 // rows 3, 4 and 7 gives "10", "15", "20".
-                foreach (var r in kv.Value) { SetCellValue(r, tag, v.ToString()); v += d; }
+                foreach (var r in kv.Value) { SetCellValue(r, tag, next.ToString()); next += step; }
             }
             // Refresh redraws the cells from the values written straight into the items.
             Grd.Items.Refresh();
