@@ -41,19 +41,19 @@ namespace Form.Page.MainMenu
         private void Max(object sender, MouseButtonEventArgs e)
         {
             // Every click starts its own 0.5 second timer. Only exactly two clicks before the
-            // first timer fires toggle maximize; three give no change, and later timers find times
+            // first timer fires toggle maximize; three give no change, and later timers find maxClicks
             // already 0.
-            times += 1;
+            maxClicks += 1;
             DispatcherTimer timer = new DispatcherTimer();
             timer.Interval = TimeSpan.FromSeconds(0.5); // 延迟0.5秒
-            timer.Tick += (s, e1) =>
+            timer.Tick += (_, _) =>
             {
                 timer.Stop();
-                if (times == 2)
+                if (maxClicks == 2)
                 {
                     this.WindowState = this.WindowState == WindowState.Maximized ? WindowState.Normal : WindowState.Maximized;
                 }
-                times = 0;
+                maxClicks = 0;
             };
             timer.Start();
         }
@@ -163,10 +163,10 @@ namespace Form.Page.MainMenu
 
         private bool isFull = false;
         /// <summary>
-        /// times is shared by every timer Max creates. _exitStarted stays true once an exit begins
+        /// maxClicks is shared by every timer Max creates. _exitStarted stays true once an exit begins
         /// unless RestartToVersionSelect clears it.
         /// </summary>
-        private int times = 0;
+        private int maxClicks = 0;
         private bool _exitStarted;
         private void Min(object sender, MouseButtonEventArgs e)
         {
@@ -221,21 +221,21 @@ namespace Form.Page.MainMenu
                         // Cancelling leaves the row unchanged.
                         new ModifyNodeView(item.No, item.Name, (newNo, newName) => {
 
-                            var packer = DataContext as MainMenuViewModel;
+                            var viewModel = DataContext as MainMenuViewModel;
 
                             item.No = newNo;
                             item.Name = newName;
 
-                            VarRange dto = new VarRange();
-                            dto.ShebeiBiaoshi = packer.VarTabItems[packer.SelectedIndex].ShebeiBiaoshi;
-                            dto.NowId = item.NowId;
-                            dto.Er = item.Er;
-                            dto.Row = item.Row;
-                            dto.Name = newName;
-                            dto.No = newNo;
+                            VarRange editedRange = new VarRange();
+                            editedRange.ShebeiBiaoshi = viewModel.VarTabItems[viewModel.SelectedIndex].ShebeiBiaoshi;
+                            editedRange.NowId = item.NowId;
+                            editedRange.Er = item.Er;
+                            editedRange.Row = item.Row;
+                            editedRange.Name = newName;
+                            editedRange.No = newNo;
                             EplanPorts.Method(transaction =>
                             {
-                                XmlHelper.saveVarRanges(dto);
+                                XmlHelper.saveVarRanges(editedRange);
                             });
                         }).ShowDialog();
 
@@ -243,7 +243,7 @@ namespace Form.Page.MainMenu
                     }
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
 
             }
@@ -262,17 +262,17 @@ namespace Form.Page.MainMenu
                     // drops them from SelectedItems, which would break a live enumeration.
                     foreach (VarRange item in VarGrid.SelectedItems.Cast<VarRange>().ToList())
                     {
-                        var packer = DataContext as MainMenuViewModel;
-                        packer.VarTabItems[packer.SelectedIndex].VarRanges.Remove(item);
+                        var viewModel = DataContext as MainMenuViewModel;
+                        viewModel.VarTabItems[viewModel.SelectedIndex].VarRanges.Remove(item);
                         // Each range leaves the grid collection first and is then deleted from
                         // storage by its NowId; the rows left are numbered 1..n again in both.
                         XmlHelper.deleteVarRangeById(item.NowId);
-                        var VarRanges = packer.VarTabItems[packer.SelectedIndex].VarRanges;
-                        for (int i = 0; i < VarRanges.Count; i++) VarRanges[i].Row = i + 1;
+                        var ranges = viewModel.VarTabItems[viewModel.SelectedIndex].VarRanges;
+                        for (int i = 0; i < ranges.Count; i++) ranges[i].Row = i + 1;
                     }
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
 
             }
@@ -293,10 +293,10 @@ namespace Form.Page.MainMenu
         {
             try
             {
-                var packer = DataContext as MainMenuViewModel;
+                var viewModel = DataContext as MainMenuViewModel;
                 // The view model's CopyItems is pointed at the selected tab's own collection, not
                 // a copy, so edits through it change that tab's data.
-                packer.CopyItems = packer.VarTabItems[packer.SelectedIndex].CopyItems;
+                viewModel.CopyItems = viewModel.VarTabItems[viewModel.SelectedIndex].CopyItems;
             }
             catch
             {
@@ -321,13 +321,13 @@ namespace Form.Page.MainMenu
                         {
                             BtnVarUp.IsEnabled = false;
 
-                            var packer = DataContext as MainMenuViewModel;
-                            var VarRanges = packer.VarTabItems[packer.SelectedIndex].VarRanges;
+                            var viewModel = DataContext as MainMenuViewModel;
+                            var ranges = viewModel.VarTabItems[viewModel.SelectedIndex].VarRanges;
 
 
                             // The swap expects exactly one range to hold Row - 1. For example,
                             // moving Row 3 gives it 2, and the range that had 2 gets 3.
-                            var targetItem = VarRanges.FirstOrDefault(x => x.Row == item.Row - 1);
+                            var targetItem = ranges.FirstOrDefault(x => x.Row == item.Row - 1);
 
                             item.Row -= 1;
                             targetItem.Row += 1;
@@ -335,26 +335,26 @@ namespace Form.Page.MainMenu
 
                             // Both ranges are saved with their new Row values so storage matches
                             // the grid.
-                            VarRange dto = new VarRange();
-                            dto.ShebeiBiaoshi = packer.VarTabItems[packer.SelectedIndex].ShebeiBiaoshi;
-                            dto.NowId = item.NowId;
-                            dto.Er = item.Er;
-                            dto.Row = item.Row;
-                            dto.Name = item.Name;
-                            dto.No = item.No;
-                            XmlHelper.saveVarRanges(dto);
+                            VarRange itemRecord = new VarRange();
+                            itemRecord.ShebeiBiaoshi = viewModel.VarTabItems[viewModel.SelectedIndex].ShebeiBiaoshi;
+                            itemRecord.NowId = item.NowId;
+                            itemRecord.Er = item.Er;
+                            itemRecord.Row = item.Row;
+                            itemRecord.Name = item.Name;
+                            itemRecord.No = item.No;
+                            XmlHelper.saveVarRanges(itemRecord);
 
-                            VarRange dto1 = new VarRange();
-                            dto1.ShebeiBiaoshi = packer.VarTabItems[packer.SelectedIndex].ShebeiBiaoshi;
-                            dto1.NowId = targetItem.NowId;
-                            dto1.Er = targetItem.Er;
-                            dto1.Row = targetItem.Row;
-                            dto1.Name = targetItem.Name;
-                            dto1.No = targetItem.No;
-                            XmlHelper.saveVarRanges(dto1);
+                            VarRange targetRecord = new VarRange();
+                            targetRecord.ShebeiBiaoshi = viewModel.VarTabItems[viewModel.SelectedIndex].ShebeiBiaoshi;
+                            targetRecord.NowId = targetItem.NowId;
+                            targetRecord.Er = targetItem.Er;
+                            targetRecord.Row = targetItem.Row;
+                            targetRecord.Name = targetItem.Name;
+                            targetRecord.No = targetItem.No;
+                            XmlHelper.saveVarRanges(targetRecord);
 
                             // Sorting by Row puts the two swapped rows into display order.
-                            VarRanges.Sort(x => x.Row);
+                            ranges.Sort(x => x.Row);
                             break;
                         }
                     }
@@ -380,42 +380,42 @@ namespace Form.Page.MainMenu
                 {
                     foreach (VarRange item in VarGrid.SelectedItems)
                     {
-                        var packer = DataContext as MainMenuViewModel;
-                        var VarRanges = packer.VarTabItems[packer.SelectedIndex].VarRanges;
+                        var viewModel = DataContext as MainMenuViewModel;
+                        var ranges = viewModel.VarTabItems[viewModel.SelectedIndex].VarRanges;
                         // Moving down needs Row + 1 to be at most the range count, so the last row
                         // stays put; with 4 ranges, Row 4 cannot move.
-                        if (item.Row + 1 <= VarRanges.Count)
+                        if (item.Row + 1 <= ranges.Count)
                         {
                             BtnVarDown.IsEnabled = false;
 
                             // This is the same swap as MoveVarUp in the other direction: Row 2
                             // becomes 3 and the former 3 becomes 2. Both rows are saved, then the
                             // list is sorted.
-                            var targetItem = VarRanges.FirstOrDefault(x => x.Row == item.Row + 1);
+                            var targetItem = ranges.FirstOrDefault(x => x.Row == item.Row + 1);
 
                             item.Row += 1;
                             targetItem.Row -= 1;
 
 
-                            VarRange dto = new VarRange();
-                            dto.ShebeiBiaoshi = packer.VarTabItems[packer.SelectedIndex].ShebeiBiaoshi;
-                            dto.NowId = item.NowId;
-                            dto.Er = item.Er;
-                            dto.Row = item.Row;
-                            dto.Name = item.Name;
-                            dto.No = item.No;
-                            XmlHelper.saveVarRanges(dto);
+                            VarRange itemRecord = new VarRange();
+                            itemRecord.ShebeiBiaoshi = viewModel.VarTabItems[viewModel.SelectedIndex].ShebeiBiaoshi;
+                            itemRecord.NowId = item.NowId;
+                            itemRecord.Er = item.Er;
+                            itemRecord.Row = item.Row;
+                            itemRecord.Name = item.Name;
+                            itemRecord.No = item.No;
+                            XmlHelper.saveVarRanges(itemRecord);
 
-                            VarRange dto1 = new VarRange();
-                            dto1.ShebeiBiaoshi = packer.VarTabItems[packer.SelectedIndex].ShebeiBiaoshi;
-                            dto1.NowId = targetItem.NowId;
-                            dto1.Er = targetItem.Er;
-                            dto1.Row = targetItem.Row;
-                            dto1.Name = targetItem.Name;
-                            dto1.No = targetItem.No;
-                            XmlHelper.saveVarRanges(dto1);
+                            VarRange targetRecord = new VarRange();
+                            targetRecord.ShebeiBiaoshi = viewModel.VarTabItems[viewModel.SelectedIndex].ShebeiBiaoshi;
+                            targetRecord.NowId = targetItem.NowId;
+                            targetRecord.Er = targetItem.Er;
+                            targetRecord.Row = targetItem.Row;
+                            targetRecord.Name = targetItem.Name;
+                            targetRecord.No = targetItem.No;
+                            XmlHelper.saveVarRanges(targetRecord);
 
-                            VarRanges.Sort(x => x.Row);
+                            ranges.Sort(x => x.Row);
                             break;
                         }
 
@@ -439,24 +439,24 @@ namespace Form.Page.MainMenu
             {
                 if (VarGrid.SelectedItems != null)
                 {
-                    var packer = DataContext as MainMenuViewModel;
+                    var viewModel = DataContext as MainMenuViewModel;
 
                     // Each copy replaces the previous copied set.
-                    packer.VarCopyItems.Clear();
+                    viewModel.VarCopyItems.Clear();
 
                     // PasteVarRow compares this label with the target tab's DevTabIdStr to decide
                     // on the extra EplanPorts.CopyVarRow step.
-                    packer.VarCopyName = XmlHelper.loadDevVariableTableLabel(packer.VarTabItems[packer.SelectedIndex].ShebeiBiaoshi);
+                    viewModel.VarCopyName = XmlHelper.loadDevVariableTableLabel(viewModel.VarTabItems[viewModel.SelectedIndex].ShebeiBiaoshi);
 
                     foreach (VarRange item in VarGrid.SelectedItems)
                     {
                         // The stored items are the same VarRange objects shown in the grid, so
                         // later edits to those rows change what gets pasted.
-                        packer.VarCopyItems.Add(item);
+                        viewModel.VarCopyItems.Add(item);
                     }
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
 
             }
@@ -469,35 +469,35 @@ namespace Form.Page.MainMenu
         {
             try
             {
-                var packer = DataContext as MainMenuViewModel;
-                var VarRanges = packer.VarTabItems[packer.SelectedIndex].VarRanges;
+                var viewModel = DataContext as MainMenuViewModel;
+                var ranges = viewModel.VarTabItems[viewModel.SelectedIndex].VarRanges;
 
-                foreach (var item in packer.VarCopyItems)
+                foreach (var item in viewModel.VarCopyItems)
                 {
-                    VarRange dto = new VarRange();
-                    dto.ShebeiBiaoshi = packer.VarTabItems[packer.SelectedIndex].ShebeiBiaoshi;
+                    VarRange newRange = new VarRange();
+                    newRange.ShebeiBiaoshi = viewModel.VarTabItems[viewModel.SelectedIndex].ShebeiBiaoshi;
                     // Every pasted range gets a new Guid as Er and goes after the current last
                     // row. Count grows with each Add, so three ranges pasted onto 5 get Rows 6, 7
                     // and 8.
-                    dto.Er = Guid.NewGuid().ToString();
-                    dto.Row = VarRanges.Count + 1;
-                    dto.Name = item.Name;
-                    dto.No = item.No;
+                    newRange.Er = Guid.NewGuid().ToString();
+                    newRange.Row = ranges.Count + 1;
+                    newRange.Name = item.Name;
+                    newRange.No = item.No;
 
                     EplanPorts.Method(transaction =>
                     {
-                        XmlHelper.saveVarRanges(dto);
+                        XmlHelper.saveVarRanges(newRange);
                     });
 
                     // When the copy label matches the target tab's DevTabIdStr, the range is also
                     // written through EplanPorts.CopyVarRow. It keeps its own Er, so editing it
                     // leaves the source range's data alone.
-                    if (packer.VarCopyName == packer.VarTabItems[packer.SelectedIndex].DevTabIdStr)
+                    if (viewModel.VarCopyName == viewModel.VarTabItems[viewModel.SelectedIndex].DevTabIdStr)
                     {
-                        EplanPorts.CopyVarRow(dto);
+                        EplanPorts.CopyVarRow(newRange);
                     }
 
-                    VarRanges.Add(dto);
+                    ranges.Add(newRange);
 
 
                     // Item settings stored for the source range (its own ShebeiBiaoshi and Er)
@@ -505,47 +505,47 @@ namespace Form.Page.MainMenu
                     // current tab's ShebeiBiaoshi and the new Er), unless an equal one is stored
                     // there already. BiaoTouSeql and BàiáNèIsEnableds are collections assigned by
                     // reference, so the new item shares them with the loaded one.
-                    XmlHelper.loadCopyItemsS(item.ShebeiBiaoshi, item.Er).ForEach((citem) =>
+                    XmlHelper.loadCopyItemsS(item.ShebeiBiaoshi, item.Er).ForEach((sourceItem) =>
                     {
                         CopyItem copyItem = new CopyItem();
-                        copyItem.Bià = citem.Bià;
-                        copyItem.BàiáNè = citem.BàiáNè;
-                        copyItem.ZhanWèi = citem.ZhanWèi;
-                        copyItem.IsEnabled = citem.IsEnabled;
-                        copyItem.WeizhiHanshu = citem.WeizhiHanshu;
-                        copyItem.Dàibì = citem.Dàibì;
-                        copyItem.Row = citem.Row;
-                        copyItem.Len = citem.Len;
-                        copyItem.BeiZhu = citem.BeiZhu;
-                        copyItem.BiaoTouPreviw = citem.BiaoTouPreviw;
-                        copyItem.BiaoTouName = citem.BiaoTouName;
-                        copyItem.BiaoTouSeql = citem.BiaoTouSeql;
-                        copyItem.GenBiaoTou = citem.GenBiaoTou;
-                        copyItem.ChuLi = citem.ChuLi;
+                        copyItem.Bià = sourceItem.Bià;
+                        copyItem.BàiáNè = sourceItem.BàiáNè;
+                        copyItem.ZhanWèi = sourceItem.ZhanWèi;
+                        copyItem.IsEnabled = sourceItem.IsEnabled;
+                        copyItem.WeizhiHanshu = sourceItem.WeizhiHanshu;
+                        copyItem.Dàibì = sourceItem.Dàibì;
+                        copyItem.Row = sourceItem.Row;
+                        copyItem.Len = sourceItem.Len;
+                        copyItem.BeiZhu = sourceItem.BeiZhu;
+                        copyItem.BiaoTouPreviw = sourceItem.BiaoTouPreviw;
+                        copyItem.BiaoTouName = sourceItem.BiaoTouName;
+                        copyItem.BiaoTouSeql = sourceItem.BiaoTouSeql;
+                        copyItem.GenBiaoTou = sourceItem.GenBiaoTou;
+                        copyItem.ChuLi = sourceItem.ChuLi;
 
-                        copyItem.PinLiControl = citem.PinLiControl;
-                        copyItem.PinFa = citem.PinFa;
-                        copyItem.Merge = citem.Merge;
-                        copyItem.BiZhong = citem.BiZhong;
-                        copyItem.Color = citem.Color;
+                        copyItem.PinLiControl = sourceItem.PinLiControl;
+                        copyItem.PinFa = sourceItem.PinFa;
+                        copyItem.Merge = sourceItem.Merge;
+                        copyItem.BiZhong = sourceItem.BiZhong;
+                        copyItem.Color = sourceItem.Color;
 
-                        copyItem.IsNew = citem.IsNew;
-                        copyItem.YouXiao = citem.YouXiao;
+                        copyItem.IsNew = sourceItem.IsNew;
+                        copyItem.YouXiao = sourceItem.YouXiao;
 
-                        copyItem.BàiáNèIsEnableds = citem.BàiáNèIsEnableds;
-                        copyItem.SelectedChuLi = citem.SelectedChuLi;
-                        copyItem.SelectedDataFrom = citem.SelectedDataFrom;
+                        copyItem.BàiáNèIsEnableds = sourceItem.BàiáNèIsEnableds;
+                        copyItem.SelectedChuLi = sourceItem.SelectedChuLi;
+                        copyItem.SelectedDataFrom = sourceItem.SelectedDataFrom;
 
-                        copyItem.JieDian = citem.JieDian;
-                        copyItem.BiaoSelectedIndex = citem.BiaoSelectedIndex;
+                        copyItem.JieDian = sourceItem.JieDian;
+                        copyItem.BiaoSelectedIndex = sourceItem.BiaoSelectedIndex;
 
 
-                        copyItem.IsSingle = citem.IsSingle;
-                        copyItem.BindingType = citem.BindingType;
+                        copyItem.IsSingle = sourceItem.IsSingle;
+                        copyItem.BindingType = sourceItem.BindingType;
 
-                        copyItem.BingExports = citem.BingExports;
+                        copyItem.BingExports = sourceItem.BingExports;
 
-                        XmlHelper.saveCopyItem(copyItem, packer.VarTabItems[packer.SelectedIndex].ShebeiBiaoshi, dto.Er);
+                        XmlHelper.saveCopyItem(copyItem, viewModel.VarTabItems[viewModel.SelectedIndex].ShebeiBiaoshi, newRange.Er);
                     });
 
                 }
@@ -561,11 +561,11 @@ namespace Form.Page.MainMenu
         {
             try
             {
-                var msg = VarGrid.SelectedItems.Count;
+                var selectedCount = VarGrid.SelectedItems.Count;
                 // The context menu opens only when at least one row is selected.
-                VarGrid.ContextMenu.IsOpen = msg > 0;
+                VarGrid.ContextMenu.IsOpen = selectedCount > 0;
             }
-            catch (Exception ex)
+            catch (Exception)
             {
 
             }
