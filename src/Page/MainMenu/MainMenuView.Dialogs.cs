@@ -26,9 +26,9 @@ namespace Form.Page.MainMenu
             if (!((DataContext as MainMenuViewModel)?.SelectedVarTabItem is VarTabItem tab)) return;
             new ModifyNodeView("", "", (no, name) =>
             {
-                var dto = new VarRange { ShebeiBiaoshi = tab.ShebeiBiaoshi, Er = Guid.NewGuid().ToString(), Row = tab.VarRanges.Count + 1, Name = name, No = no };
-                EplanPorts.Method(transaction => XmlHelper.saveVarRanges(dto));
-                tab.VarRanges.Add(dto);
+                var newRange = new VarRange { ShebeiBiaoshi = tab.ShebeiBiaoshi, Er = Guid.NewGuid().ToString(), Row = tab.VarRanges.Count + 1, Name = name, No = no };
+                EplanPorts.Method(transaction => XmlHelper.saveVarRanges(newRange));
+                tab.VarRanges.Add(newRange);
             }) { Owner = this }.ShowDialog();
         }
 
@@ -37,9 +37,9 @@ namespace Form.Page.MainMenu
         /// </summary>
         private void EditVarItems(object sender, RoutedEventArgs e)
         {
-            var packer = DataContext as MainMenuViewModel;
-            if (!(VarGrid.SelectedItem is VarRange range) || packer == null) return;
-            string device = packer.VarTabItems[packer.SelectedIndex].ShebeiBiaoshi;
+            var viewModel = DataContext as MainMenuViewModel;
+            if (!(VarGrid.SelectedItem is VarRange range) || viewModel == null) return;
+            string device = viewModel.VarTabItems[viewModel.SelectedIndex].ShebeiBiaoshi;
             var items = new BindableCollection<CopyItem>(XmlHelper.loadCopyItemsS(device, range.Er));
             new ModiItemView(items, (edited, imported) => XmlHelper.saveCopyItems(edited, device, range.Er)) { Owner = this }.ShowDialog();
         }
@@ -52,9 +52,9 @@ namespace Form.Page.MainMenu
         /// </summary>
         private void MultCopyVarRow(object sender, RoutedEventArgs e)
         {
-            var packer = DataContext as MainMenuViewModel;
-            if (!(VarGrid.SelectedItem is VarRange range) || packer == null) return;
-            VarTabItem tab = packer.VarTabItems[packer.SelectedIndex];
+            var viewModel = DataContext as MainMenuViewModel;
+            if (!(VarGrid.SelectedItem is VarRange range) || viewModel == null) return;
+            VarTabItem tab = viewModel.VarTabItems[viewModel.SelectedIndex];
             int count = 0;
             new InputNumView(n => count = n) { Owner = this }.ShowDialog();
             if (count <= 0) return;
@@ -63,10 +63,10 @@ namespace Form.Page.MainMenu
             {
                 foreach (var group in copied.Skip(1))
                 {
-                    var dto = new VarRange { ShebeiBiaoshi = tab.ShebeiBiaoshi, Er = Guid.NewGuid().ToString(), Row = tab.VarRanges.Count + 1, Name = range.Name, No = range.No };
-                    EplanPorts.Method(transaction => XmlHelper.saveVarRanges(dto));
-                    tab.VarRanges.Add(dto);
-                    XmlHelper.saveCopyItems(group, tab.ShebeiBiaoshi, dto.Er);
+                    var newRange = new VarRange { ShebeiBiaoshi = tab.ShebeiBiaoshi, Er = Guid.NewGuid().ToString(), Row = tab.VarRanges.Count + 1, Name = range.Name, No = range.No };
+                    EplanPorts.Method(transaction => XmlHelper.saveVarRanges(newRange));
+                    tab.VarRanges.Add(newRange);
+                    XmlHelper.saveCopyItems(group, tab.ShebeiBiaoshi, newRange.Er);
                 }
             }) { Owner = this, TxtNum = { Text = (count + 1).ToString() } }.ShowDialog();
         }
