@@ -22,15 +22,15 @@ public partial class AddSheetView : Window
     public AddSheetView(string sheetName, int pageCount, Action<string, string, string, string, string> callback)
     {
         InitializeComponent();
-        var cof = ConfigFile.Instance;
+        var config = ConfigFile.Instance;
         TxtName.Text = sheetName;
         TxtPageCount.Text = pageCount.ToString();
         Callback = callback;
         // A new number is generated each time the dialog opens.
         TxtNo.Text = Util.GenerateUniqueId();
-        TxtGnfp.Text = cof.GetValue("GnfpPath");
-        TxtGcdh.Text = cof.GetValue("GcdhPath");
-        TxtWzdh.Text = cof.GetValue("WzdhPath");
+        TxtGnfp.Text = config.GetValue("GnfpPath");
+        TxtGcdh.Text = config.GetValue("GcdhPath");
+        TxtWzdh.Text = config.GetValue("WzdhPath");
     }
 
     private void Window_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
