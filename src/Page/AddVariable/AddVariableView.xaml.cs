@@ -69,10 +69,9 @@ public partial class AddVariableView : Window
 
     private void CbxType_SelectionChanged(object sender, SelectionChangedEventArgs e)
     {
-        var tb = TxtValue;
         // A BOOL default value can't be typed in. Any text already in the box is kept and is still
         // sent on confirm.
-        tb.IsReadOnly = SelectedType() == VariableType.BOOL.ToString();
+        TxtValue.IsReadOnly = SelectedType() == VariableType.BOOL.ToString();
     }
 
     private void Confirm(object sender, RoutedEventArgs e)
