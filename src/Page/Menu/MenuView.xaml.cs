@@ -38,7 +38,7 @@ namespace Form.Page.Menu
                 // Tag "Abc" resolves to Form.Page.Abc.AbcView in the executing assembly. A missing
                 // type throws, and a type that is not a UserControl leaves view null; either way
                 // the catch ends the process.
-                var treetype = targetButton.Tag.ToString();
+                var pageName = targetButton.Tag.ToString();
 
                 // Every child of StkAllBtk is cast to Button, so the panel may hold nothing else.
                 foreach (Button menuBtn in StkAllBtk.Children)
@@ -49,15 +49,15 @@ namespace Form.Page.Menu
 
                 // mainPage is the nearest Border above this menu; it carries the main view model.
                 var mainPage = FindFirstParentBorder<Border>(this);
-                AssemblyName assembly = Assembly.GetExecutingAssembly().GetName();
-                var view = Activator.CreateInstance(assembly.Name, $"Form.Page.{treetype}.{treetype}View").Unwrap() as UserControl;
+                AssemblyName assemblyName = Assembly.GetExecutingAssembly().GetName();
+                var view = Activator.CreateInstance(assemblyName.Name, $"Form.Page.{pageName}.{pageName}View").Unwrap() as UserControl;
 
                 var mainViewModel = mainPage.DataContext as MainMenuViewModel;
                 mainViewModel.Bind(view);
-                var operatType = targetButton.Content.ToString().Trim();
+                var catalog = targetButton.Content.ToString().Trim();
                 // If no tab has that Catalog, SelectedVarTabItem is set to null.
-                var vari = mainViewModel.VarTabItems.FirstOrDefault(x => x.Catalog == operatType);
-                mainViewModel.SelectedVarTabItem = vari;
+                var tabItem = mainViewModel.VarTabItems.FirstOrDefault(x => x.Catalog == catalog);
+                mainViewModel.SelectedVarTabItem = tabItem;
 
             }
             catch
