@@ -57,9 +57,9 @@ namespace Form.Page.InputNum
         /// </summary>
         private void Confrim(object sender, RoutedEventArgs e)
         {
-            if(int.TryParse(TxtNum.Text,out int num))
+            if(int.TryParse(TxtNum.Text,out int count))
             {
-                Copy(num);
+                Copy(count);
             }
            
             this.Close();
