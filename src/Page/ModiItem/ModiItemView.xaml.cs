@@ -60,7 +60,7 @@ namespace Form.Page.ModiItem
             times += 1;
             DispatcherTimer timer = new DispatcherTimer();
             timer.Interval = TimeSpan.FromSeconds(0.5); // 延迟0.5秒
-            timer.Tick += (s, e1) =>
+            timer.Tick += (s, tickArgs) =>
             {
                 timer.Stop();
                 if (times == 2)
@@ -112,15 +112,15 @@ namespace Form.Page.ModiItem
             try
             {
                 // Non-numeric input throws before anything changes, and the catch reports it.
-                int num = int.Parse(TxtNum.Text.Trim());
+                int count = int.Parse(TxtNum.Text.Trim());
                 int step = int.Parse(TxtStep.Text.Trim());
 
-                if (num < 1 || num > 30) { Message.PushAsync("数量只能在1-30之间"); return; }
+                if (count < 1 || count > 30) { Message.PushAsync("数量只能在1-30之间"); return; }
 
                 // An empty list has no previous row to derive from, so nothing happens.
                 if (CopyItems.Count != 0)
                 {
-                    for (int i = CopyItems.Count; i > num; i--)
+                    for (int i = CopyItems.Count; i > count; i--)
                     {
                         CopyItems.RemoveAt(i - 1);
                     }
@@ -137,11 +137,11 @@ namespace Form.Page.ModiItem
                         n--;
                     }
 
-                    if (CopyItems.Count < num)
+                    if (CopyItems.Count < count)
                     {
-                        // Rows are appended one by one from index Count up to num - 1, each
+                        // Rows are appended one by one from index Count up to count - 1, each
                         // reading the row just before it.
-                        for (int i = CopyItems.Count; i < num; i++)
+                        for (int i = CopyItems.Count; i < count; i++)
                         {
                             // idStr is the tail of the previous BàiáNè starting at its first "-",
                             // dash included. A BàiáNè without "-" makes Substring throw, and the
@@ -260,14 +260,13 @@ namespace Form.Page.ModiItem
                             // The name lookup gives null when no worksheet has this name, and the
                             // Dimension access below then throws into the catch; the package is
                             // disposed on the way out either way.
-                            var appendixTypeSheet = package.Workbook.Worksheets["点号配置"];
+                            var worksheet = package.Workbook.Worksheets["点号配置"];
 
                             BindableCollection<Sheet> records = new BindableCollection<Sheet>();
-                            BindableCollection<CopyItem> copyItems = new BindableCollection<CopyItem>();
 
                             // Dimension is null on a sheet with no cells, so an empty sheet also
                             // ends in the catch.
-                            var rows = appendixTypeSheet.Dimension.Rows;
+                            var rows = worksheet.Dimension.Rows;
 
 
 
@@ -277,8 +276,8 @@ namespace Form.Page.ModiItem
                             for (int i = 1; i <= rows; i++)
                             {
                                 Sheet record = new Sheet();
-                                record.BiaoTou = appendixTypeSheet.Cells[i, 1].Text.Trim();
-                                record.ZhanWei = appendixTypeSheet.Cells[i, 2].Text.Trim();
+                                record.BiaoTou = worksheet.Cells[i, 1].Text.Trim();
+                                record.ZhanWei = worksheet.Cells[i, 2].Text.Trim();
 
                                 if (!string.IsNullOrWhiteSpace(record.BiaoTou))
                                     records.Add(record);
