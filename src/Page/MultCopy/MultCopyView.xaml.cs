@@ -50,7 +50,7 @@ namespace Form.Page.MultCopy
             times += 1;
             DispatcherTimer timer = new DispatcherTimer();
             timer.Interval = TimeSpan.FromSeconds(0.5); // 延迟0.5秒
-            timer.Tick += (s, e1) =>
+            timer.Tick += (s, tickArgs) =>
             {
                 timer.Stop();
                 if (times == 2)
@@ -103,16 +103,16 @@ namespace Form.Page.MultCopy
             {
                 // A non-numeric count or step throws here, and the catch reports it before any
                 // group has changed.
-                int num = int.Parse(TxtNum.Text.Trim());
+                int count = int.Parse(TxtNum.Text.Trim());
                 int step = int.Parse(TxtStep.Text.Trim());
 
-                if (num < 1 || num > 30) { Message.PushAsync("数量只能在1-30之间"); return; }
+                if (count < 1 || count > 30) { Message.PushAsync("数量只能在1-30之间"); return; }
 
                 // With no groups there is no row to model new groups on, so nothing happens.
                 if (CopyItems.Count != 0)
                 {
                     // Groups beyond the requested count are removed from the end.
-                    for (int i = CopyItems.Count; i > num; i--)
+                    for (int i = CopyItems.Count; i > count; i--)
                     {
                         CopyItems.RemoveAt(i - 1);
                     }
@@ -123,17 +123,17 @@ namespace Form.Page.MultCopy
                     // step, with n counting down from the group count to 1. CopyItems[0][0].Bià is
                     // read once, before the first pass sets it.
                     int baseBia = int.Parse(CopyItems[0][0].Bià);
-                    foreach (var item in CopyItems)
+                    foreach (var group in CopyItems)
                     {
-                        item[0].Bià = (baseBia + (n - 1) * step).ToString();
+                        group[0].Bià = (baseBia + (n - 1) * step).ToString();
                         n--;
                     }
 
-                    if (CopyItems.Count < num)
+                    if (CopyItems.Count < count)
                     {
                         // New groups are appended one at a time, each modelled on the group just
                         // before it, so i - 1 always points at an existing group.
-                        for (int i = CopyItems.Count; i < num; i++)
+                        for (int i = CopyItems.Count; i < count; i++)
                         {
                             // The previous group's first BàiáNè is split at its first "-":
                             // beforeStr is the text before it, and idStr everything after it.
@@ -162,19 +162,17 @@ namespace Form.Page.MultCopy
                                 itemPinlian.Sheets.Add(sheet);
                             }
 
-                            var BiaoTou = beforeStr;
-
-                            // TitleIndex yields a pad string iii and a position start, and the
+                            // TitleIndex yields a pad string numberPad and a position start, and the
                             // first start characters of beforeStr become the prefix of the new
                             // number.
-                            var iii = ItemValueHelper.TitleIndex(BiaoTou, out int start);
-                            // The code is start + i in hexadecimal, left-padded with iii's first
-                            // character to iii's length. For example, iii "000" and start + i = 26
-                            // give "1a" plus one pad, "01a". A code longer than iii makes the pad
+                            var numberPad = ItemValueHelper.TitleIndex(beforeStr, out int start);
+                            // The code is start + i in hexadecimal, left-padded with numberPad's first
+                            // character to numberPad's length. For example, numberPad "000" and start + i = 26
+                            // give "1a" plus one pad, "01a". A code longer than numberPad makes the pad
                             // count negative, and the string constructor throws.
                             var newCode = Convert.ToString(start + i, 16);
-                            var iWithLength = new string(iii[0], iii.Length - newCode.Length);
-                            var newNo = $"{BiaoTou.Substring(0, start)}{iWithLength}{newCode}";
+                            var padding = new string(numberPad[0], numberPad.Length - newCode.Length);
+                            var newNo = $"{beforeStr.Substring(0, start)}{padding}{newCode}";
                             var newName = $"{newNo}-{itemPinlian.Name}";
 
                             // rowIndex numbers the new group's items from 1. An item with a blank
@@ -183,7 +181,7 @@ namespace Form.Page.MultCopy
                             var rowIndex = 1;
 
 
-                            BindableCollection<CopyItem> newCopyItem = new BindableCollection<CopyItem>();
+                            BindableCollection<CopyItem> newGroup = new BindableCollection<CopyItem>();
                             foreach (var sheet in itemPinlian.Sheets)
                             {
                                 // BindingType is "流水复制" when the modelled group had more than one
@@ -222,11 +220,11 @@ namespace Form.Page.MultCopy
                                     BindingType = itemPinlian.Sheets.Count > 1 ? "流水复制" : "无"
                                 };
 
-                                newCopyItem.Add(copyItem);
+                                newGroup.Add(copyItem);
 
                                 rowIndex += 1;
                             }
-                            CopyItems.Add(newCopyItem);
+                            CopyItems.Add(newGroup);
 
                         }
                     }
