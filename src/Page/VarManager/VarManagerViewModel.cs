@@ -32,7 +32,7 @@ namespace Form.Page.VarManager
         /// Supplies Structure, the source of all reference data, and NavigateTo for the preview; it
         /// is also handed to every row.
         /// </summary>
-        private readonly MainMenu.MainMenuViewModel _mm;
+        private readonly MainMenu.MainMenuViewModel _mainMenu;
         /// <summary>
         /// Backing list of VariablesView; RefreshAll clears and refills it, so row objects are
         /// replaced on every reload.
@@ -54,9 +54,9 @@ namespace Form.Page.VarManager
         /// </summary>
         private FormProject _boundProject;
 
-        public VarManagerViewModel(MainMenu.MainMenuViewModel mm)
+        public VarManagerViewModel(MainMenu.MainMenuViewModel mainMenu)
         {
-            _mm = mm;
+            _mainMenu = mainMenu;
             _rows = new BindableCollection<VarRow>();
             StructureTree = new BindableCollection<StructNode>();
 
@@ -64,10 +64,9 @@ namespace Form.Page.VarManager
             RefreshAll();
 
             // ---- 结构树：“全部”在最前，无引用的 var 归入“未定义”组
-            var unusedKey = StructNode.KeyUnused;
             // The two fixed entries are added first because BuildTree takes index 0 and index 1 of
             // the tree as the nodes it keeps across rebuilds.
-            var unusedNode = new StructNode { Label = "未定义", Key = unusedKey, Level = 1 };
+            var unusedNode = new StructNode { Label = "未定义", Key = StructNode.KeyUnused, Level = 1 };
 
             var allNode = new StructNode { Label = "全部", Key = StructNode.KeyAll, Level = 0 };
             StructureTree.Add(allNode);
@@ -223,7 +222,7 @@ namespace Form.Page.VarManager
                 row.Name,
                 _refsByVar != null && _refsByVar.TryGetValue(row.Name, out var refs) ? refs : new List<VarStructureGrouper.VarRefDetail>());
             container.RegisterSingleton(existing);
-            _mm.NavigateTo(existing);
+            _mainMenu.NavigateTo(existing);
             return;
 
         }
@@ -259,7 +258,7 @@ namespace Form.Page.VarManager
                 // enabled.
                 ProjectExtensions.SaveVars(
                     project: _boundProject,
-                    oldStructure: _mm.FormProject,
+                    oldStructure: _mainMenu.FormProject,
                     autoSaveSync: true,
                     toast: true);
                 _boundProject.IsProjectDirty = false;
@@ -377,13 +376,13 @@ namespace Form.Page.VarManager
             // Cleared first, so on return the rows reflect only the current project.
             _rows.Clear();
 
-            var structs = _mm.FormProject;
+            var structure = _mainMenu.FormProject;
             var grouper = new VarStructureGrouper();
 
-            if (structs != null)
+            if (structure != null)
             {
                 // The maps are built only when Structure is available.
-                _refsByVar = grouper.GroupByRef(structs);
+                _refsByVar = grouper.GroupByRef(structure);
                 _structsByVar = VarStructureGrouper.BuildVarStructMap(_refsByVar);
             }
             else
@@ -395,13 +394,13 @@ namespace Form.Page.VarManager
             _boundProject = ProjectContainer.Current?.Get<FormProject>();
             // With no Structure an empty group is used, so the grid is empty even when a project
             // is bound.
-            var groups = structs == null ? new GlobalVariableGroup() : (_boundProject != null ? new GlobalVariableGroup { Variables = _boundProject.GlobalVariables } : new GlobalVariableGroup());
+            var group = structure == null ? new GlobalVariableGroup() : (_boundProject != null ? new GlobalVariableGroup { Variables = _boundProject.GlobalVariables } : new GlobalVariableGroup());
 
-            foreach (var gv in groups.Variables.OrderBy(g => g.Name))
+            foreach (var gv in group.Variables.OrderBy(g => g.Name))
             {
                 // 每个变量带上 EPLAN 端按名称对应的变量对象，编辑/删除命令才有目标
                 if (gv.AQV?.Name != gv.Name) gv.AQV = new MasterDataConfig.DataB.AQV { Name = gv.Name };
-                _rows.Add(new VarRow(_mm, gv));
+                _rows.Add(new VarRow(_mainMenu, gv));
             }
 
             // Counts the reference details in the unused entry, not distinct names; CanClearUnused
@@ -466,13 +465,13 @@ namespace Form.Page.VarManager
             if (string.IsNullOrEmpty(structKey) || string.IsNullOrEmpty(nodeKey)) return false;
             if (structKey == nodeKey) return true;
             // nodeKey 按层级前缀匹配，不能靠整字符串 startsWith（会把 "1/11/..." 误判为 "1/1" 的子）
-            string[] sk = structKey.Split('/');
-            string[] nk = nodeKey.Split('/');
+            string[] structParts = structKey.Split('/');
+            string[] nodeParts = nodeKey.Split('/');
             // Compares whole segments. For example, "1/1/A" against "1/1" matches, while "1/11/A"
             // fails at segment 1 because "11" differs from "1".
-            if (sk.Length < nk.Length) return false;   // 结构层级比节点浅，不可能匹配
-            for (int i = 0; i < nk.Length; i++)
-                if (sk[i] != nk[i]) return false;       // 任意一级不等就不匹配
+            if (structParts.Length < nodeParts.Length) return false;   // 结构层级比节点浅，不可能匹配
+            for (int i = 0; i < nodeParts.Length; i++)
+                if (structParts[i] != nodeParts[i]) return false;       // 任意一级不等就不匹配
             return true;                                  // 逐级相等 → nodeKey 是 structKey 的前缀
         }
 
@@ -511,9 +510,9 @@ namespace Form.Page.VarManager
                 foreach (var seg in segs)
                 {
                     // 这一级的完整 key = 父 key + "/" + seg
-                    var p = seg.Parent;
+                    var parentKey = seg.Parent;
                     // Rebuilds the full path, for example "A/B".
-                    var key = !string.IsNullOrEmpty(p) ? $"{p}/{seg.Name}" : seg.Name;
+                    var key = !string.IsNullOrEmpty(parentKey) ? $"{parentKey}/{seg.Name}" : seg.Name;
 
                     // 如果该 key 在这一级已存在则跳过
                     if (StructureTree.Any(n => n.Key == key)) continue;
@@ -524,9 +523,9 @@ namespace Form.Page.VarManager
 
                     // At level 0 the parent key is empty, and the node is appended to the root
                     // list, so top nodes follow "all" in key order.
-                    var par = FindNode(p);  // 第 0 级的 p 为空，直接挂到根列表
-                    if (par != null)
-                        par.Children.Add(node);
+                    var parent = FindNode(parentKey);  // 第 0 级的 parentKey 为空，直接挂到根列表
+                    if (parent != null)
+                        parent.Children.Add(node);
                     else
                         StructureTree.Add(node);
                 }
@@ -565,16 +564,16 @@ namespace Form.Page.VarManager
         {
             // Returns an empty string for an empty key or an index past the last segment.
             if (string.IsNullOrEmpty(key)) return "";
-            var p = key.Split('/');
-            return i < p.Length ? p[i] : "";
+            var parts = key.Split('/');
+            return i < parts.Length ? parts[i] : "";
         }
 
         private static string SegOrEmpty(string key, int i)
         {
             // Same logic as Seg.
             if (string.IsNullOrEmpty(key)) return "";
-            var p = key.Split('/');
-            return i < p.Length ? p[i] : "";
+            var parts = key.Split('/');
+            return i < parts.Length ? parts[i] : "";
         }
 
         /// <summary>统计当前节点及其子孙下的变量数量</summary>
@@ -587,12 +586,12 @@ namespace Form.Page.VarManager
             // 每行变量去重（不管有几处引用，只算一次）
             int count = 0;
             // Each row counts once, however many of its keys match.
-            foreach (var r in _rows)
+            foreach (var row in _rows)
             {
                 // Rows whose name equals the unused key or label are never counted.
-                if (r.Name == StructNode.KeyUnused || string.Equals(r.Name, "未使用", System.StringComparison.Ordinal)) continue;
+                if (row.Name == StructNode.KeyUnused || string.Equals(row.Name, "未使用", System.StringComparison.Ordinal)) continue;
                 var lvl = node.Level;
-                if (_structsByVar.TryGetValue(r.Name, out var keys) && keys.Any(sk => StructMatch(sk, key, lvl)))
+                if (_structsByVar.TryGetValue(row.Name, out var keys) && keys.Any(structKey => StructMatch(structKey, key, lvl)))
                     count++;
             }
 
@@ -609,8 +608,8 @@ namespace Form.Page.VarManager
         private static StructNode FindNodeIn(StructNode n, string key)
         {
             if (n.Key == key) return n;
-            foreach (var ch in n.Children)
-                if (FindNodeIn(ch, key) is StructNode f) return f;
+            foreach (var child in n.Children)
+                if (FindNodeIn(child, key) is StructNode found) return found;
             return null;
         }
         #endregion
