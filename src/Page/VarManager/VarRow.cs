@@ -15,11 +15,11 @@ namespace Form.Page.VarManager
     /// <summary>DataGrid 行包装（继承 PropertyChangedBase 以支持 Stylet 双向绑定）</summary>
     public class VarRow : PropertyChangedBase
     {
-        private readonly MainMenu.MainMenuViewModel _mm;
+        private readonly MainMenu.MainMenuViewModel _mainMenu;
 
-        public VarRow(MainMenu.MainMenuViewModel mm, GlobalVariable gv)
+        public VarRow(MainMenu.MainMenuViewModel mainMenu, GlobalVariable gv)
         {
-            _mm = mm;
+            _mainMenu = mainMenu;
             Gv = gv;
         }
 
@@ -37,7 +37,7 @@ namespace Form.Page.VarManager
                 // Null becomes an empty string. The notification keeps the grid cell in step when
                 // Value is set from code.
                 Gv.Value = value ?? "";
-                _mm.FormProject.IsProjectDirty = true;
+                _mainMenu.FormProject.IsProjectDirty = true;
                 NotifyOfPropertyChange(nameof(Value));
             }
         }
