@@ -43,14 +43,14 @@ namespace Form.Page.VarManager
             var list = refs ?? new List<VarStructureGrouper.VarRefDetail>();
             for (int i = 0; i < list.Count; i++)
             {
-                var r = list[i];
+                var detail = list[i];
                 Lines.Add(new RefLine
                 {
                     No = i + 1,
-                    Page = r.Sheet?.SheetNo ?? "",
-                    Struct = StructText(r.Sheet),
-                    Who = r.ControlName ?? "",
-                    How = r.Kind.ToString(),
+                    Page = detail.Sheet?.SheetNo ?? "",
+                    Struct = StructText(detail.Sheet),
+                    Who = detail.ControlName ?? "",
+                    How = detail.Kind.ToString(),
                 });
             }
             // Shown over the empty grid only when no lines were added.
@@ -89,22 +89,21 @@ namespace Form.Page.VarManager
 
         public void Close()
         {
-            var _container = StyletIoC.ProjectContainer.Current;
             // Unregistering first means PreviewRefs will not find this closed instance.
-            _container.Unregister<VarRefPreviewViewModel>();
+            StyletIoC.ProjectContainer.Current.Unregister<VarRefPreviewViewModel>();
             ActivateWindow();
             this.RequestClose(null);
         }
         #region 工具
         /// <summary>结构列：取 Sheet.DesignationExtended，为空时取 CrossReferenceExtended</summary>
-        private static string StructText(Sheet s)
+        private static string StructText(Sheet sheet)
         {
             // Null sheet gives an empty column; an empty DesignationExtended falls back to
             // CrossReferenceExtended, or empty if that is null too.
-            if (s == null) return "";
-            var de = s.DesignationExtended;
-            if (string.IsNullOrEmpty(de)) return s.CrossReferenceExtended ?? string.Empty;
-            return de;
+            if (sheet == null) return "";
+            var designation = sheet.DesignationExtended;
+            if (string.IsNullOrEmpty(designation)) return sheet.CrossReferenceExtended ?? string.Empty;
+            return designation;
         }
         #endregion
     }
