@@ -21,18 +21,18 @@ namespace Form.Page.VarManager
             string a = x?.ToString() ?? "";
             string b = y?.ToString() ?? "";
 
-            if (TryTrailingNumber(a, out int pa) && TryTrailingNumber(b, out int pb))
-                return pa.CompareTo(pb);
+            if (TryTrailingNumber(a, out int numberA) && TryTrailingNumber(b, out int numberB))
+                return numberA.CompareTo(numberB);
             return string.Compare(a, b, StringComparison.Ordinal);
         }
 
-        private static bool TryTrailingNumber(string s, out int v)
+        private static bool TryTrailingNumber(string s, out int number)
         {
             // Trailing whitespace after the digits is allowed. A number too large for int makes
             // TryParse fail, and the comparison then falls back to ordinal.
-            var m = Regex.Match(s ?? "", @"(\d+)\s*$");
-            if (m.Success) return int.TryParse(m.Groups[1].Value, out v);
-            v = 0;
+            var match = Regex.Match(s ?? "", @"(\d+)\s*$");
+            if (match.Success) return int.TryParse(match.Groups[1].Value, out number);
+            number = 0;
             return false;
         }
     }
