@@ -60,28 +60,28 @@ namespace Form.Page.RenameProject
 
         private void SelectSavePath(object sender, RoutedEventArgs e)
         {
-            string[] f = EplanHelper.Instance.FolderBrowserDialog("请选择项目文件夹");
+            string[] folders = EplanHelper.Instance.FolderBrowserDialog("请选择项目文件夹");
             // The result is an array and only its first entry is used; a null, empty or blank
             // result keeps the current save path.
-            if (f == null || f.Length == 0 || string.IsNullOrWhiteSpace(f[0])) return;
-            this.TxtSavePath.Text = f[0];
+            if (folders == null || folders.Length == 0 || string.IsNullOrWhiteSpace(folders[0])) return;
+            this.TxtSavePath.Text = folders[0];
         }
 
         private void SelectMacroRoot(object sender, RoutedEventArgs e)
         {
-            string[] f = EplanHelper.Instance.FolderBrowserDialog("请选择立项根目录");
+            string[] folders = EplanHelper.Instance.FolderBrowserDialog("请选择立项根目录");
             // Same guard as the save path: a cancelled or blank pick keeps the existing macro
             // root.
-            if (f == null || f.Length == 0 || string.IsNullOrWhiteSpace(f[0])) return;
-            this.TxtMacroRoot.Text = f[0];
+            if (folders == null || folders.Length == 0 || string.IsNullOrWhiteSpace(folders[0])) return;
+            this.TxtMacroRoot.Text = folders[0];
         }
 
         private void SelectChtRoot(object sender, RoutedEventArgs e)
         {
-            string[] f = EplanHelper.Instance.FolderBrowserDialog("请选择封面目录");
+            string[] folders = EplanHelper.Instance.FolderBrowserDialog("请选择封面目录");
             // Same guard again: a cancelled or blank pick keeps the existing cover folder.
-            if (f == null || f.Length == 0 || string.IsNullOrWhiteSpace(f[0])) return;
-            this.TxtChtRoot.Text = f[0];
+            if (folders == null || folders.Length == 0 || string.IsNullOrWhiteSpace(folders[0])) return;
+            this.TxtChtRoot.Text = folders[0];
         }
 
         private void Close(object sender, MouseButtonEventArgs e)
