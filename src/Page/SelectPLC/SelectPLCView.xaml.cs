@@ -36,11 +36,11 @@ public partial class SelectPLCView : Window
 
     public Action<PLCMode> Callback { get; set; }
 
-    public SelectPLCView(PLCData pLCData, Action<PLCMode> action)
+    public SelectPLCView(PLCData plcData, Action<PLCMode> callback)
     {
         InitializeComponent();
-        Callback = action;
-        PLCData = pLCData;
+        Callback = callback;
+        PLCData = plcData;
     }
 
     /// <summary>
@@ -116,7 +116,7 @@ public partial class SelectPLCView : Window
         {
             Interval = TimeSpan.FromMilliseconds(300)
         };
-        timer.Tick += (s, e1) =>
+        timer.Tick += (s, args) =>
         {
             if (times > 1)
                 Max(null, null);
