@@ -18,13 +18,13 @@ namespace Form.Page.ShowPar
         /// <summary>
         /// 构造函数
         /// </summary>
-        /// <param name="mm">宏数据</param>
-        public ShowParView(MacroModel mm)
+        /// <param name="macro">宏数据</param>
+        public ShowParView(MacroModel macro)
         {
             this.InitializeComponent();
-            this.TxtPostiveIdentifier.Text = mm.PostiveIdentifier;
-            this.TxtnegativeIdentifier.Text = mm.NegativeIdentifier;
-            this.TxtIdentifierNo.Text = mm.IdentifierNo;
+            this.TxtPostiveIdentifier.Text = macro.PostiveIdentifier;
+            this.TxtnegativeIdentifier.Text = macro.NegativeIdentifier;
+            this.TxtIdentifierNo.Text = macro.IdentifierNo;
         }
 
         /// <summary>
