@@ -52,9 +52,9 @@ namespace Form.Page.SelectCode
         {
             // If nothing is selected, or the selected item is not a ProjectStructure, the click
             // does nothing and the window stays open.
-            if (this.TreCode.SelectedItem is ProjectStructure s)
+            if (this.TreCode.SelectedItem is ProjectStructure selected)
             {
-                this.Callback(s.No);
+                this.Callback(selected.No);
                 this.Close();
             }
         }
