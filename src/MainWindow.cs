@@ -28,7 +28,5 @@ namespace Form
         {
             Current = this;
         }
-
-        public T Cast<T>() where T : class => this as T;
     }
 }
